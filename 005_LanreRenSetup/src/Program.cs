@@ -1,0 +1,21 @@
+using SQLitePCL;
+
+namespace LanreRen.Setup;
+
+static class Program
+{
+    [STAThread]
+    static void Main(string[] args)
+    {
+        Batteries.Init();
+        ApplicationConfiguration.Initialize();
+        var options = SetupOptions.Parse(args);
+        if (options.Uninstall)
+        {
+            Application.Run(new UninstallForm(options));
+            return;
+        }
+
+        Application.Run(new SetupForm(options));
+    }
+}

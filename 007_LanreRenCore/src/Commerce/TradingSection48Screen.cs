@@ -1,0 +1,7 @@
+namespace LanreRen.Core.Commerce;
+
+/// <summary>One trading/wholesale evergreen section 48 screen (DOC-USR-010).</summary>
+public sealed record TradingSection48Screen(
+    string Key,
+    string LoopDateIso,
+    string TitleEn);
