@@ -1,3 +1,5 @@
+using LanreRen.Core.Pos;
+
 namespace LanreRen.Core.Activity;
 
 /// <summary>Business activity = enterprise classification (industry).</summary>
@@ -14,6 +16,9 @@ public static class ActivityCatalog
         return c.StartsWith("package.", StringComparison.OrdinalIgnoreCase)
             || c.Equals("pos.placeholder", StringComparison.OrdinalIgnoreCase);
     }
+
+    public static ActivityProfile Resolve(ActivityNode node, IEnumerable<string>? packCapabilities = null) =>
+        Resolve(node.Code, packCapabilities);
 
     public static ActivityProfile Resolve(string industryCode, IEnumerable<string>? packCapabilities = null)
     {
@@ -98,9 +103,11 @@ public static class ActivityCatalog
             Purchasing: physicalSet.Contains("party.supplier"),
             Inventory: physicalSet.Contains("stock.product"),
             PosPlaceholder: physicalSet.Contains("pos.placeholder"),
-            SalesDocumentType: "invoice",
-            PurchasingDocumentType: physicalSet.Contains("party.supplier") ? "purchase" : "disabled",
-            StockMode: physicalSet.Contains("stock.product") ? "stock" : "disabled");
+            SalesMode: "invoice",
+            PurchaseMode: physicalSet.Contains("party.supplier") ? "purchase" : "disabled",
+            InventoryMode: physicalSet.Contains("stock.product") ? "stock" : "disabled",
+            PosLive: PosCapability.IsLive(node.Code, physicalSet, node.Category),
+            PosKitchenLive: PosCapability.HasKitchenDisplay(node.Code, physicalSet, node.Category));
 
         return new ActivityProfile(
             Code: node.Code,
@@ -109,8 +116,8 @@ public static class ActivityCatalog
             Category: node.Category,
             Capabilities: physicalSet.OrderBy(c => c).ToArray(),
             Menus: menus,
-            Screens: screens,
-            Actions: actions,
+            HomeMasterItems: screens,
+            Screens: actions,
             Kind: node.Kind,
             Parent: node.Parent,
             CapabilityPack: node.CapabilityPack,

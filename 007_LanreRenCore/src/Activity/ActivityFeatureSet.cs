@@ -6,7 +6,9 @@ public sealed record ActivityFeatureSet(
     bool PosPlaceholder,
     string SalesMode,
     string PurchaseMode,
-    string InventoryMode);
+    string InventoryMode,
+    bool PosLive,
+    bool PosKitchenLive);
 
 /// <summary>
 /// Sub equals Main, and BranchInherited is true, when the branch activity was blank.

@@ -8,12 +8,6 @@ namespace LanreRen.Core.Activity
     /// </summary>
     internal static partial class ActivityIsolatedTxnManifest
     {
-        // 쌍 단위(activity_code → desk_id → docType).
-        private static readonly Dictionary<string, string> Map = new()
-        {
-            { Key("P200", "P10001"), "84197fcf-0b25-11f1-a79e-042e9bf63a3e" },
-        };
-
         internal static string? DocTypeFor(string? activityCode, string? deskId)
         {
             if (string.IsNullOrWhiteSpace(activityCode) || string.IsNullOrWhiteSpace(deskId))

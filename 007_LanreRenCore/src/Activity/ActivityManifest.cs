@@ -1,5 +1,4 @@
 using System.Linq;
-using LanreRen.Core.Sidebar;
 
 namespace LanreRen.Core.Activity;
 

@@ -1,5 +1,3 @@
-using LanreRen.Core.Organization;
-
 namespace LanreRen.Core.Activity;
 
 /// <summary>Entitlement ↔ API route alignment (gap-2 hardening).</summary>

@@ -1,6 +1,3 @@
-using LanreRen.Core.Enums;
-using LanreRen.Core.Helpers;
-
 namespace LanreRen.Core.Activity;
 
 /// <summary>

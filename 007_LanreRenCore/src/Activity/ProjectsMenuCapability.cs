@@ -1,5 +1,3 @@
-using LanreRen.Core.Projects;
-
 namespace LanreRen.Core.Activity;
 
 /// <summary>

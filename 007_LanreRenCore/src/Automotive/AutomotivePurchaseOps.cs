@@ -1,4 +1,3 @@
-using LanreRen.Automotive.Contracts;
 using LanreRen.BuildingBlocks;
 
 namespace LanreRen.Core.Automotive;

@@ -1,7 +1,3 @@
-using LanreRen.BuildingBlocks.Domain;
-using LanreRen.BuildingBlocks.Errors;
-using LanreRen.Core.Persistence;
-
 namespace LanreRen.Core.Bakery;
 
 /// <summary>Een voertuig voor de vlootweergave: identiteit, capaciteit, vanstock en actieve rit.</summary>

@@ -1,6 +1,3 @@
-using LanreRen.BuildingBlocks.Domain;
-using LanreRen.Core.Persistence;
-
 namespace LanreRen.Core.Bakery;
 
 /// <summary>Geaggregeerde orderregel (één artikel op een order), voor de bestellingenweergave.</summary>

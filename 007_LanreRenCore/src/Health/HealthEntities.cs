@@ -36,49 +36,6 @@ public sealed class HealthPatient
     public Guid? CreatedByUserId { get; set; }
 }
 
-public sealed class HealthPractitioner
-{
-    public Guid Id { get; set; }
-    public Guid TenantId { get; set; }
-    public Guid CompanyId { get; set; }
-    public Guid BranchId { get; set; }
-    public string Code { get; set; } = "";
-    public string Name { get; set; } = "";
-    public string? Specialty { get; set; }
-    public string? LicenseNumber { get; set; }
-    public string? Payload { get; set; }
-    /// <summary>
-    /// A 0 to 100 percentage; CommissionFor clamps values outside that range.
-    /// </summary>
-    public decimal CommissionPercent { get; set; }
-    public string Status { get; set; } = "Active";
-}
-
-public sealed class HealthAppointment
-{
-    public Guid Id { get; set; }
-    public Guid TenantId { get; set; }
-    public Guid CompanyId { get; set; }
-    public Guid BranchId { get; set; }
-    public string Number { get; set; } = "";
-    public Guid PatientId { get; set; }
-    public string? PatientName { get; set; }
-    public Guid? PractitionerId { get; set; }
-    public string? PractitionerName { get;set; }
-    public string? Department { get; set; }
-    public DateTimeOffset StartAt { get; set; }
-    public DateTimeOffset EndAt { get; set; }
-    /// <summary>Scheduled, Confirmed, Arrived, CheckedIn, Waiting, InProgress, Completed, Cancelled, NoShow.</summary>
-    public string Status { get; set; } = "Scheduled";
-    /// <summary>
-    /// When set, this appointment is left out of conflict checks in both directions.
-    /// </summary>
-    public bool AllowOverbook { get; set; }
-    public string? CancelReason { get; set; }
-    public Guid? EncounterId { get; set; }
-    public string? Notes { get; set; }
-}
-
 public sealed class HealthTriage
 {
     public Guid Id { get; set; }
@@ -97,58 +54,6 @@ public sealed class HealthTriage
     public decimal? Temperature { get; set; }
     public string? Payload { get; set; }
     public Guid? NurseUserId { get; set; }
-}
-
-public sealed class HealthEncounter
-{
-    public Guid Id { get; set; }
-    public Guid TenantId { get; set; }
-    public Guid CompanyId { get; set; }
-    public Guid BranchId { get; set; }
-    public string Number { get; set; } = "";
-    public Guid PatientId { get; set; }
-    public string? PatientName { get; set; }
-    public Guid? PractitionerId { get; set; }
-    public string? PractitionerName { get; set; }
-    public Guid? PayerId { get; set; }
-    public Guid? PolicyId { get; set; }
-    public Guid? AppointmentId { get; set; }
-    public Guid? TriageId { get; set; }
-    /// <summary>Outpatient, Inpatient, Emergency, DayCare, HomeCare, Telemedicine, Pharmacy, Optical.</summary>
-    public string EncounterType { get; set; } = "Outpatient";
-    public string? Department { get; set; }
-    /// <summary>Draft, InProgress, Completed, Billed, Closed, Cancelled.</summary>
-    public string Status { get; set; } = "InProgress";
-    public DateTimeOffset StartedAt { get; set; }
-    public DateTimeOffset? EndedAt { get; set; }
-    public string? ChiefComplaint { get; set; }
-    public string? Diagnosis { get; set; }
-    public string? DiagnosisCodes { get; set; }
-    public string? ClinicalNotes { get; set; }
-    public string? Impression { get; set; }
-    /// <summary>
-    /// Non-positive values give a Bmi of 0 when totals are recomputed.
-    /// </summary>
-    public decimal WeightKg { get; set; }
-    public decimal HeightCm { get; set; }
-    /// <summary>
-    /// Overwritten by ApplyEncounterTotals on every recompute.
-    /// </summary>
-    public decimal? Bmi { get; set; }
-    public string? VitalsJson { get; set; }
-    /// <summary>
-    /// The header money fields are sums of the line fields, each rounded to two places.
-    /// </summary>
-    public decimal GrossAmount { get; set; }
-    public decimal DiscountAmount { get; set; }
-    public decimal PayerShare { get; set; }
-    public decimal PatientShare { get; set; }
-    public decimal VatAmount { get; set; }
-    public decimal NetAmount { get; set; }
-    public Guid? InvoiceId { get; set; }
-    public Guid? ClaimId { get; set; }
-    public string? Payload { get; set; }
-    public List<HealthEncounterLine> Lines { get; set; } = [];
 }
 
 public sealed class HealthEncounterLine
@@ -220,6 +125,7 @@ public sealed class HealthPrescription
     /// </summary>
     public DateTimeOffset? ValidUntil { get; set; }
     public string? Notes { get; set; }
+    public string? Diagnosis { get; set; }
     /// <summary>Draft, Issued, PartiallyDispensed, Dispensed, Cancelled, Expired.</summary>
     public string Status { get; set; } = "Issued";
     public Guid? WarehouseId { get; set; }
@@ -227,6 +133,8 @@ public sealed class HealthPrescription
     public string PrescriptionType { get; set; } = "Outpatient";
     public string? InstructionsJson { get; set; }
     public List<HealthPrescriptionLine> Lines { get; set; } = [];
+    public DateTimeOffset CreatedAt { get; set; }
+    public DateTimeOffset? UpdatedAt { get; set; }
 }
 
 public sealed class HealthPrescriptionLine
@@ -237,10 +145,12 @@ public sealed class HealthPrescriptionLine
     public string DrugName { get; set; } = "";
     /// <summary>Formulary code — authoritative link to the item master catalog.</summary>
     public string? DrugCode { get; set; }
-    public string? Dosage { get; set; }
+    public string? Strength { get; set; }
+    public string? Form { get; set; }
+    public string? Dose { get; set; }
     public string? Frequency { get; set; }
     public string? Route { get; set; }
-    public int? Days { get; set; }
+    public int? DurationDays { get; set; }
     public decimal Quantity { get; set; }
     /// <summary>
     /// Builds up across dispenses; the line is complete once this reaches Quantity.
@@ -277,6 +187,7 @@ public sealed class PharmacyDispense
     public Guid? StockOpsDocumentId { get; set; }
     public Guid? InvoiceId { get; set; }
     public string Status { get; set; } = "Completed";
+    public string? Notes { get; set; }
     public List<PharmacyDispenseLine> Lines { get; set; } = [];
 }
 
@@ -286,7 +197,7 @@ public sealed class PharmacyDispenseLine
     public Guid DispenseId { get; set; }
     public Guid? PrescriptionLineId { get; set; }
     public Guid ProductId { get; set; }
-    public string ItemName { get; set; } = "";
+    public string DrugName { get; set; } = "";
     public string? BatchCode { get; set; }
     /// <summary>
     /// Stock whose expiry is at or before the dispense time is refused.
@@ -295,6 +206,7 @@ public sealed class PharmacyDispenseLine
     public decimal Quantity { get; set; }
     public decimal UnitPrice { get; set; }
     public decimal Amount { get; set; }
+    public bool IsControlled { get; set; }
     /// <summary>PharmacistReview or Reversed.</summary>
     public string? ClinicalOverride { get; set; }
     public Guid? OverriddenByUserId { get; set; }
@@ -309,9 +221,18 @@ public sealed class InsurancePayer
     public Guid BranchId { get; set; }
     public string Code { get; set; } = "";
     public string Name { get; set; } = "";
+    public string? LocalName { get; set; }
     /// <summary>Insurance, CorporatePanel, Government, Activity, SelfPay</summary>
     public string PayerType { get; set; } = "Insurance";
     public string? ContactInfo { get; set; }
+    public string? PayerLicense { get; set; }
+    /// <summary>Manual, Portal or Nphies.</summary>
+    public string SubmissionMode { get; set; } = "Manual";
+    /// <summary>
+    /// 0 to 100 percentages offered by the payer unless a policy says otherwise.
+    /// </summary>
+    public decimal DefaultCoveragePercent { get; set; } = 100m;
+    public decimal DefaultDiscountPercent { get; set; }
     /// <summary>Standard_Upload or Unified_Clinical_Access.</summary>
     public string IntegrationMode { get; set; } = "Standard_Upload";
     public bool RequiresManualNotification { get; set; }
@@ -325,6 +246,8 @@ public sealed class InsurancePayer
     public bool ValueBasedAgreement { get; set; }
     public string? Payload { get; set; }
     public bool IsActive { get; set; } = true;
+    /// <summary>Active, Inactive, Suspended or Expired.</summary>
+    public string Status { get; set; } = "Active";
 }
 
 public sealed class InsurancePolicy
@@ -337,7 +260,7 @@ public sealed class InsurancePolicy
     public Guid PatientId { get; set; }
     public string PolicyNumber { get; set; } = "";
     public string? MemberNumber { get; set; }
-    public string? ClassName { get; set; }
+    public string PolicyClass { get; set; } = "Standard";
     public DateOnly? StartDate { get; set; }
     public DateOnly? EndDate { get; set; }
     /// <summary>Active, Expired, Suspended, Exhausted.</summary>

@@ -318,7 +318,7 @@ public static class HealthOps
             Id = Guid.NewGuid(),
             TenantId = encounter.TenantId,
             CompanyId = encounter.CompanyId,
-            BranchId = encounter.BranchId,
+            BranchId = encounter.BranchId ?? Guid.Empty,
             PayerId = policy.PayerId,
             PolicyId = policy.Id,
             PatientId = encounter.PatientId,

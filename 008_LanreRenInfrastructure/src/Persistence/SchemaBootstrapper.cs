@@ -1566,6 +1566,93 @@ public static class SchemaBootstrapper
         => TableExistsAsync(db, table, cancellationToken);
 
     /// <summary>
+    /// Adds the column when the table lacks it, for the vertical bootstraps. The definition is
+    /// pasted raw into the ALTER, so callers pass fixed literals valid for the target engine.
+    /// </summary>
+    public static async Task EnsureColumnAsync(
+        LanreRenDbContext db,
+        string table,
+        string column,
+        string definition,
+        CancellationToken cancellationToken = default)
+    {
+        if (await ColumnExistsAsync(db, table, column, cancellationToken))
+        {
+            return;
+        }
+
+        // MySQL takes the backquoted ADD COLUMN form; SQL Anywhere, SQLite and the rest take the
+        // double-quoted plain ADD form, as SchemaUpgrader does.
+        var sql = db.Database.IsMySql() && !SqlAnywhereSession.Enabled
+            ? $"ALTER TABLE `{table}` ADD COLUMN `{column}` {definition}"
+            : $"ALTER TABLE \"{table}\" ADD \"{column}\" {definition}";
+        await db.Database.ExecuteSqlRawAsync(sql, cancellationToken);
+    }
+
+    // Lets the vertical bootstraps reuse the column-existence probe.
+    public static Task<bool> ColumnExistsForBootstrapAsync(LanreRenDbContext db, string table, string column, CancellationToken cancellationToken = default)
+        => ColumnExistsAsync(db, table, column, cancellationToken);
+
+    /// <summary>
+    /// Returns whether the table has a column of this name. Like TableExistsAsync, a failed probe
+    /// reads as "absent".
+    /// </summary>
+    private static async Task<bool> ColumnExistsAsync(LanreRenDbContext db, string table, string column, CancellationToken cancellationToken)
+    {
+        try
+        {
+            DbConnection connection = db.Database.GetDbConnection();
+            if (connection.State != System.Data.ConnectionState.Open)
+            {
+                await connection.OpenAsync(cancellationToken);
+            }
+
+            await using DbCommand command = connection.CreateCommand();
+            if (SqlAnywhereSession.Enabled)
+            {
+                // Positional "?" markers: table first, then column.
+                command.CommandText = "SELECT COUNT(1) FROM SYS.SYSTABLE t JOIN SYS.SYSCOLUMN c ON c.table_id = t.table_id " +
+                    "WHERE UPPER(t.table_name) = UPPER(?) AND UPPER(c.column_name) = UPPER(?)";
+                AddParameter(command, "?", table);
+                AddParameter(command, "?", column);
+            }
+            else if (db.Database.IsSqlite())
+            {
+                command.CommandText = "SELECT COUNT(1) FROM pragma_table_info($table) WHERE name = $column";
+                AddParameter(command, "$table", table);
+                AddParameter(command, "$column", column);
+            }
+            else if (db.Database.IsMySql())
+            {
+                command.CommandText = "SELECT COUNT(1) FROM information_schema.columns WHERE table_schema = DATABASE() AND table_name = @table AND column_name = @column";
+                AddParameter(command, "@table", table);
+                AddParameter(command, "@column", column);
+            }
+            else
+            {
+                command.CommandText = "SELECT COUNT(1) FROM information_schema.columns WHERE table_name = @table AND column_name = @column";
+                AddParameter(command, "@table", table);
+                AddParameter(command, "@column", column);
+            }
+
+            object? result = await command.ExecuteScalarAsync(cancellationToken);
+            return Convert.ToInt64(result) > 0;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+
+    private static void AddParameter(DbCommand command, string name, object value)
+    {
+        DbParameter parameter = command.CreateParameter();
+        parameter.ParameterName = name;
+        parameter.Value = value;
+        command.Parameters.Add(parameter);
+    }
+
+    /// <summary>
     /// Returns whether a base table of this name exists in the current database. Every caller uses
     /// it to decide whether to CREATE or ALTER.
     /// </summary>

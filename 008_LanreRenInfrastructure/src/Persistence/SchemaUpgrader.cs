@@ -23,7 +23,7 @@ public static class SchemaUpgrader
             [],
             last,
             diff.Tables.Count + diff.Columns.Count,
-            Applied: true);
+            DataPreserved: true);
     }
 
     /// <summary>执行升级：先创建表（不存在），再补缺列（ALTER ADD，仅末尾新增，不改不删）。</summary>
@@ -59,7 +59,7 @@ public static class SchemaUpgrader
         {
             var already = await LastRunAsync(db, cancellationToken);
             return new SchemaUpgradeReport("2026.09.09-doc-0138", ProviderOf(db), diff.Tables, diff.Columns,
-                addedTables, addedColumns, already, 0, Applied: true);
+                addedTables, addedColumns, already, 0, DataPreserved: true);
         }
 
         // The history table is created lazily, only on the first run that actually adds something.
@@ -80,7 +80,7 @@ public static class SchemaUpgrader
         await db.SaveChangesAsync(cancellationToken);
 
         return new SchemaUpgradeReport("2026.09.09-doc-0138", run.Provider, diff.Tables, diff.Columns,
-            addedTables, addedColumns, run, 0, Applied: true);
+            addedTables, addedColumns, run, 0, DataPreserved: true);
     }
 
     /// <summary>
