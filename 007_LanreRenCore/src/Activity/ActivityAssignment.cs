@@ -17,5 +17,10 @@ public enum ActivitySetupRowKind
 {
     CategoryHeader,
     IndustryGroupHeader,
-    Activity
+    Activity,
+
+    /// <summary>Same row kinds under the names the setup picker and the display builder use.</summary>
+    Category = CategoryHeader,
+    IndustryHeader = IndustryGroupHeader,
+    Subcategory = IndustryGroupHeader,
 }

@@ -85,7 +85,7 @@ public static class ActivityOperationalDepthAudit
         // This applies only when no commerce feature, no vertical kind, no dedicated finance
         // group, and fewer than 6 screens are all true together. Any one of these removes the gap.
         if (!profile.Features.Purchasing && !profile.Features.Inventory
-            && ActivityOperationalBlueprint.VerticalKind(profile) == VerticalKind.None
+            && ActivityOperationalBlueprint.VerticalKind(profile) == OperationalVerticalKind.None
             && !FinanceGroupCapability.IsDedicated(profile.Code)
             && profile.Screens.Count < 6)
             gaps.Add(new OperationalGap("THIN_PROFILE", GapSeverity.Major, "Coverage", "Minimal screens without vertical or commerce features"));
@@ -443,6 +443,8 @@ See `apps/web/src/module-settings.tsx` (ZATCA/ETA) and commercial invoice print 
         LiveSpec,
         Testing,
         Failed,
+        Shell,
+        Integrated,
         Verified
     }
 

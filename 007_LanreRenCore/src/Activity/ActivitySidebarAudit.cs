@@ -32,8 +32,13 @@ public static class ActivitySidebarAudit
     {
         P0Critical,
         P1High,
+        /// <summary>A defect not yet given a P level; it blocks like P1High until classified.</summary>
+        Unclassified,
         P2Medium,
-        P3Cosmetic
+        P3Cosmetic,
+
+        /// <summary>Alias of P1High for audits that speak of major defects.</summary>
+        Major = P1High,
     }
 
     public sealed record Defect(DefectSeverity Severity, string Code, string Message);

@@ -300,4 +300,64 @@ public static class ActivityTaxonomy
     public static string Normalize(string? industryCode) => string.IsNullOrWhiteSpace(industryCode)
         ? string.Empty
         : industryCode.Trim().ToLowerInvariant().Replace('-', '_');
+
+    /// <summary>
+    /// True when the code, after Normalize and one alias step, names a catalogued node. Unknown
+    /// codes, which Resolve turns into synthetic nodes, are not official.
+    /// </summary>
+    public static bool IsOfficial(string? industryCode) => TryGetOfficial(industryCode, out _);
+
+    /// <summary>
+    /// Like Resolve, but only for catalogued nodes: an alias leads to its target node, and an
+    /// unknown or blank code returns false with a null node.
+    /// </summary>
+    public static bool TryGetOfficial(string? industryCode, [System.Diagnostics.CodeAnalysis.NotNullWhen(true)] out ActivityNode? node)
+    {
+        var key = Normalize(industryCode);
+        var canonical = Aliases.TryGetValue(key, out var alias) ? alias : key;
+        node = null;
+        return canonical.Length > 0 && Nodes.TryGetValue(canonical, out node);
+    }
+
+    /// <summary>
+    /// The node whose code is exactly this one (ignoring case and outer spaces); aliases are not
+    /// followed and '-' is not turned into '_'.
+    /// </summary>
+    public static bool TryGetOfficialExact(string? industryCode, [System.Diagnostics.CodeAnalysis.NotNullWhen(true)] out ActivityNode? node)
+    {
+        node = null;
+        return !string.IsNullOrWhiteSpace(industryCode) && Nodes.TryGetValue(industryCode.Trim(), out node);
+    }
+
+    /// <summary>
+    /// True for a code that is only an alias key (core, service, …): such codes open through a
+    /// link but are never offered as their own choice.
+    /// </summary>
+    public static bool IsAliasSourceCode(string? industryCode)
+    {
+        var key = Normalize(industryCode);
+        return key.Length > 0 && Aliases.ContainsKey(key) && !Nodes.ContainsKey(key);
+    }
+
+    /// <summary>
+    /// Activities offered in the picker: every catalogued node except the legacy codes that
+    /// ActivityNominalMerge folds into another lane, in catalogue order.
+    /// </summary>
+    public static IReadOnlyList<ActivityNode> ForActivityPicker() => PickerNodes.Value;
+
+    /// <summary>Number of activities the picker offers.</summary>
+    public static int PickerVisibleCount => PickerNodes.Value.Count;
+
+    /// <summary>
+    /// True when the code, resolved like Resolve, is one of the picker activities.
+    /// </summary>
+    public static bool IsSupportedPickerCode(string? industryCode)
+    {
+        if (!TryGetOfficial(industryCode, out var node))
+            return false;
+        return PickerNodes.Value.Any(n => string.Equals(n.Code, node.Code, StringComparison.OrdinalIgnoreCase));
+    }
+
+    private static readonly Lazy<IReadOnlyList<ActivityNode>> PickerNodes = new(() =>
+        Nodes.Values.Where(n => !ActivityNominalMerge.IsLegacyMergedCode(n.Code)).ToArray());
 }

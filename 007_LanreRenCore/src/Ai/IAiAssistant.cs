@@ -1,5 +1,13 @@
 namespace LanreRen.Core.Ai;
 
+/// <summary>
+/// Drafts proposals for a person to review; an assistant never applies anything itself.
+/// </summary>
+public interface IAiAssistant
+{
+    AiProposal ProposeCompanySetup(string country, string industry);
+}
+
 public sealed class AiProposal
 {
     public string Title { get; init; } = string.Empty;

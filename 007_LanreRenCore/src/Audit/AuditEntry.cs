@@ -8,6 +8,7 @@ public sealed class AuditEntry
     public Guid Id { get; set; }
     public Guid TenantId { get; set; }
     public Guid? CompanyId { get; set; }
+    public Guid? BranchId { get; set; }
     public Guid? UserId { get; set; }
     public string Entity { get; set; } = string.Empty;
     public string RecordId { get; set; } = string.Empty;

@@ -89,7 +89,7 @@ public static class BakeryDashboardEngine
 
         // Shortages and planned output use a 30-day horizon with a 7-day lead time, counted from
         // asOn.
-        var mrp = BakeryMrpRules.Build(salesHistory, recipes, products, ledger, horizonDays: 30, leadTimeDays: 7, asOn);
+        var mrp = BakeryMrpRules.Build(salesHistory, recipes, products, ledger, lookbackDays: 7, horizonDays: 30, asOn);
 
         var kpis = new ManufacturingKpis(
             orders.Count,
@@ -188,19 +188,21 @@ public static class BakeryDashboardEngine
                 run?.Number,
                 run?.State);
         }).ToList();
-        string? CustomerName(BakeryDispatchRun r)
-            => r.CustomerPartyId is { } c && roleMap.CustomerNames.TryGetValue(c, out var nm) ? nm : null;
         var runRows = activeRuns.Take(30).Select(r => new FleetRunRow(
             r.Id,
             r.Number,
-            r.VehicleId,
-            r.RouteId is { } rid && routeLookup.TryGetValue(rid, out var route) ? route.Code : null,
-            r.DispatchDate,
-            CustomerName(r),
             r.State,
+            r.DispatchDate,
+            r.DeliverySlot,
+            r.VehicleId,
+            vehicles.FirstOrDefault(v => v.Id == r.VehicleId)?.Code,
+            r.RouteId is { } rid && routeLookup.TryGetValue(rid, out var route) ? route.Name : null,
+            r.Lines.Count,
             r.Lines.Sum(l => l.LoadedQuantity),
             r.Lines.Sum(l => l.DeliveredQuantity),
-            r.Lines.Sum(l => l.ReturnedQuantity))).ToList();
+            r.Lines.Sum(l => l.ReturnedQuantity),
+            r.LoadVerifiedAt is not null,
+            r.LoadVerifiedAt)).ToList();
         return new FleetDashboard(
             activeRuns.Count,
             activeRuns.Count(r => r.State == "Loading"),

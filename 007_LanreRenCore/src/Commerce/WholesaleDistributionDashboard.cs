@@ -92,14 +92,14 @@ public static class WholesaleDistributionDashboard
                 _ => ("review", "Credit review / مراجعة"),
             };
             rows.Add(new WholesaleDashboardCreditException(
-                CustomerId: customer.Id,
+                PartyId: customer.Id,
                 CustomerCode: customer.Code,
                 CustomerName: string.IsNullOrWhiteSpace(customer.Name) ? customer.Code : customer.Name,
-                CreditLimit: evaluation.Limit,
-                Outstanding: evaluation.Outstanding,
+                Limit: evaluation.Limit,
+                Exposure: evaluation.Outstanding,
                 OverAmount: over,
-                Severity: recommendation.Item1,
-                Recommendation: recommendation.Item2));
+                ActionCode: recommendation.Item1,
+                ActionLabel: recommendation.Item2));
         }
 
         // Largest overrun first, ties by name, capped at 100 rows.
@@ -147,12 +147,12 @@ public static class WholesaleDistributionDashboard
                 ? ("awaiting_release", "Awaiting credit / release")
                 : ("reservation", "Incomplete stock reservation");
             rows.Add(new WholesaleDashboardBlockedOrder(
-                FulfillmentId: order.Id,
+                OrderId: order.Id,
                 OrderNumber: order.Number,
-                CustomerId: order.PartyId,
+                PartyId: order.PartyId,
                 CustomerName: name,
-                Reason: reason,
-                Recommendation: recommendation));
+                ReasonCode: reason,
+                ReasonLabel: recommendation));
         }
 
         // Order numbers are sorted as text, so numbers of different length may not fall in numeric

@@ -1,9 +1,11 @@
+using LanreRen.Core.Activity;
+
 namespace LanreRen.Core.Commercial;
 
 /// <summary>
 /// Invoice record fields only; nothing here keeps totals, paid and outstanding amounts consistent.
 /// </summary>
-public sealed class CommercialInvoice
+public sealed class CommercialInvoice : IOperatingActivityScoped
 {
     public Guid Id { get; set; }
     public Guid TenantId { get; set; }
@@ -72,6 +74,19 @@ public sealed class CommercialInvoice
     public bool UpdateStock { get; set; } = true;
     public Guid? JournalEntryId { get; set; }
     public Guid? EInvoiceId { get; set; }
+    public string? ActivityCode { get; set; }
+    /// <summary>
+    /// Progress certificate (IPC) billed by this invoice; the amounts are copied from the
+    /// certificate preview by ConstructionOps.
+    /// </summary>
+    public Guid? CertificateId { get; set; }
+    public string? CertificateNumber { get; set; }
+    public string? CertificateType { get; set; }
+    public decimal WorkCertified { get; set; }
+    public decimal CumulativeWorkCertified { get; set; }
+    public decimal RetentionWithheld { get; set; }
+    public decimal RetentionReleased { get; set; }
+    public decimal AdvanceRecovered { get; set; }
     public DateTimeOffset CreatedAt { get; set; }
     public DateTimeOffset UpdatedAt { get; set; }
     /// <summary>

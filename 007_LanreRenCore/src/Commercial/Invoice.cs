@@ -3,59 +3,6 @@ using LanreRen.BuildingBlocks;
 namespace LanreRen.Core.Commercial;
 
 /// <summary>
-/// Sales or purchase invoice whose totals are all derived by InvoiceCalculator.Recalculate;
-/// Subtotal, TaxAmount, Total, RoundedTotal and OutstandingAmount are overwritten on every
-/// recalculation.
-/// </summary>
-public sealed class CommercialInvoice
-{
-    public Guid Id { get; set; }
-    public Guid TenantId { get; set; }
-    public Guid CompanyId { get; set; }
-    public Guid? BranchId { get; set; }
-    public Guid PartyId { get; set; }
-    public string Number { get; set; } = "";
-    public string Direction { get; set; } = "Sales";
-    public string State { get; set; } = "Draft";
-    public string Currency { get; set; } = "EGP";
-    public decimal ExchangeRate { get; set; } = 1m;
-    public decimal Subtotal { get; set; }
-    public decimal TaxAmount { get; set; }
-    public decimal Total { get; set; }
-    public Guid? PostedJournalEntryId { get; set; }
-    public bool UpdateStock { get; set; } = true;
-    public string? ReversalReason { get; set; }
-    public DateTimeOffset InvoiceDate { get; set; }
-    public decimal DiscountAmount { get; set; }
-    public decimal FreightAmount { get; set; }
-    public decimal OtherCharges { get; set; }
-    public decimal RoundedTotal { get; set; }
-    public decimal PaidAmount { get; set; }
-    public decimal OutstandingAmount { get; set; }
-    public string? InWords { get; set; }
-    public string? Notes { get; set; }
-    public string? WhtCertificateNo { get; set; }
-    public string? StampDutyNo { get; set; }
-    public Guid? WarehouseId { get; set; }
-    public DateTimeOffset? DeliveryDate { get; set; }
-    public Guid? SourceQuotationId { get; set; }
-    public Guid? SourceOrderId { get; set; }
-    public Guid? SourceDeliveryId { get; set; }
-    public string? DebitTo { get; set; }
-    public string? CreditTo { get; set; }
-    public decimal TaxWithholdingAmount { get; set; }
-    public decimal AdditionalDiscountAmount { get; set; }
-    public decimal HeaderDiscountPercent { get; set; }
-    public decimal PaymentDiscountPercent { get; set; }
-    public string? TaxTemplateRef { get; set; }
-    public DateTimeOffset CreatedAt { get; set; }
-    public DateTimeOffset UpdatedAt { get; set; }
-    public List<CommercialInvoiceLine> Lines { get; set; } = new();
-    public List<CommercialInvoiceTaxCharge> TaxCharges { get; set; } = new();
-    public List<CommercialInvoicePaymentSchedule> PaymentSchedules { get; set; } = new();
-}
-
-/// <summary>
 /// One installment of an invoice's payment plan, ordered by LineNo.
 /// </summary>
 public sealed class CommercialInvoicePaymentSchedule

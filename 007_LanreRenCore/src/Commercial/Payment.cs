@@ -1,11 +1,12 @@
 using LanreRen.BuildingBlocks;
+using LanreRen.Core.Activity;
 
 namespace LanreRen.Core.Commercial;
 
 /// <summary>
 /// Money received or paid, split across invoices through Allocations.
 /// </summary>
-public sealed class CommercialPayment
+public sealed class CommercialPayment : IOperatingActivityScoped
 {
     public Guid Id { get; set; }
     public Guid TenantId { get; set; }
@@ -20,6 +21,7 @@ public sealed class CommercialPayment
     public string Method { get; set; } = "BankTransfer";
     public string? AccountCode { get; set; }
     public Guid? JournalEntryId { get; set; }
+    public string? ActivityCode { get; set; }
     public DateTimeOffset PaidAt { get; set; }
     public DateTimeOffset CreatedAt { get; set; }
     public DateTimeOffset UpdatedAt { get; set; }

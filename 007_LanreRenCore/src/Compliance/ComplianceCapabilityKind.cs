@@ -27,7 +27,13 @@ public enum ComplianceImplementationStatus
     ResearchProfile = 2,
     PartiallySupported = 3,
     FullySupported = 4,
-    BlockedExternalPrerequisite = 5
+    BlockedExternalPrerequisite = 5,
+
+    /// <summary>Validated against the authority's sandbox; live submission not enabled yet.</summary>
+    SandboxReady = 6,
+
+    /// <summary>Ready for live submission to the authority.</summary>
+    LiveReady = 7
 }
 
 /// <summary>

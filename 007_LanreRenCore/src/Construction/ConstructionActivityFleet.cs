@@ -185,9 +185,9 @@ public static class ConstructionActivityFleet
                 "General contracting",
                 "industry",
                 "realestate",
-                ParentCode: null,
-                DefaultLegalEntityType: "trading",
-                AllowActiveContract: true),
+                Parent: null,
+                CapabilityPack: "trading",
+                LivePack: true),
         };
 
         foreach (var sec in ConstructionSectorCatalog.All)
@@ -202,7 +202,7 @@ public static class ConstructionActivityFleet
                 "realestate",
                 GeneralContractingCode,
                 "trading",
-                AllowActiveContract: true));
+                LivePack: true));
 
             foreach (var spec in sec.Specialties)
             {
@@ -217,7 +217,7 @@ public static class ConstructionActivityFleet
                     "realestate",
                     secCode,
                     "trading",
-                    AllowActiveContract: true));
+                    LivePack: true));
             }
         }
 

@@ -1,4 +1,5 @@
 using LanreRen.BuildingBlocks;
+using LanreRen.Core.Activity;
 using LanreRen.Core.Masters;
 
 namespace LanreRen.Core.Crm;
@@ -7,7 +8,7 @@ namespace LanreRen.Core.Crm;
 /// Customer or supplier master record. Defaults are an organization that is active and priced in
 /// EGP.
 /// </summary>
-public sealed class Party
+public sealed class Party : IOperatingActivityScoped
 {
     public Guid Id { get; set; }
     public Guid TenantId { get; set; }
@@ -32,6 +33,11 @@ public sealed class Party
     public string? TaxId { get; set; }
     public bool IsCustomer { get; set; }
     public bool IsSupplier { get; set; }
+    /// <summary>
+    /// A payee (for example an employee) may receive payment vouchers without being a supplier.
+    /// </summary>
+    public bool IsPayee { get; set; }
+    public bool IsSubcontractor { get; set; }
     public string? Email { get; set; }
     public string? Phone { get; set; }
     public string? Mobile { get; set; }
@@ -41,6 +47,7 @@ public sealed class Party
     public string? ReceivableAccountCode { get; set; }
     public string? PayableAccountCode { get; set; }
     public string? Notes { get; set; }
+    public string? ActivityCode { get; set; }
     public DateTimeOffset CreatedAt { get; set; }
     public DateTimeOffset UpdatedAt { get; set; }
 }

@@ -31,9 +31,9 @@ public static class DesktopApiBootstrap
 
         return DesktopMaintenanceClient.RefreshLocalCatalogAsync(
             endpoint,
-            settings: null,
+            maintenanceKey: null,
             cancellationToken,
-            forceFullRefresh: false);
+            force: false);
     }
 
     /// <summary>
@@ -58,9 +58,9 @@ public static class DesktopApiBootstrap
             cancellationToken.ThrowIfCancellationRequested();
             var (ok, message) = await DesktopMaintenanceClient.RefreshLocalCatalogAsync(
                 endpoint,
-                settings: null,
+                maintenanceKey: null,
                 cancellationToken,
-                forceFullRefresh: false);
+                force: false);
             lastMessage = message;
 
             if (!ok)
@@ -103,7 +103,7 @@ public static class DesktopApiBootstrap
         CancellationToken cancellationToken = default) =>
         DesktopMaintenanceClient.RefreshLocalCatalogAsync(
             endpoint,
-            settings: null,
+            maintenanceKey: null,
             cancellationToken,
-            forceFullRefresh: true);
+            force: true);
 }

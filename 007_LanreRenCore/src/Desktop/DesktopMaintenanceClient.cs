@@ -1,7 +1,6 @@
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using LanreRen.Core.Deploy;
 using LanreRen.Core.Platform;
 
 namespace LanreRen.Core.Desktop;

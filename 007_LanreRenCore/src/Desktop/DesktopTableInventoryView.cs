@@ -12,9 +12,9 @@ public sealed class DesktopTableInventoryView
     public int CacheCount { get; init; }
     public int MissingFromCache { get; init; }
     public int StaleInCache { get; init; }
-    public string InventorySource { get; init; } = "";
+    public string InventorySource { get; set; } = "";
     public int EfMappedCount { get; init; }
     public bool Ready { get; init; }
-    public string? NoteAr { get; init; }
-    public string? CachePath { get; init; }
+    public string? NoteAr { get; set; }
+    public string? CachePath { get; set; }
 }

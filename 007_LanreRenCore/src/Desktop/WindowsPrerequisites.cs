@@ -43,6 +43,13 @@ public static class WindowsPrerequisites
         return false;
     }
 
+    /// <summary>
+    /// Creates the data folders (database, attachments, logs) under the writable data root of this
+    /// installation.
+    /// </summary>
+    public static void EnsureDataLayout(string contentRoot) =>
+        DesktopWritablePaths.EnsureWritableDataLayout(contentRoot);
+
     public static string MissingWebView2Message()
     {
         // This link must stay equal to WindowsInstallRules.WebView2DownloadUrl.

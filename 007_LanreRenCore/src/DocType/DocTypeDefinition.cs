@@ -24,4 +24,10 @@ public sealed class StateTransition
     public string From { get; set; } = string.Empty;
     public string To { get; set; } = string.Empty;
     public string Action { get; set; } = string.Empty;
+    /// <summary>
+    /// Null means the step has no expected duration and no escalation.
+    /// </summary>
+    public int? ExpectedDurationMinutes { get; set; }
+    public bool NotifyNextStep { get; set; }
+    public int? EscalationAfterMinutes { get; set; }
 }

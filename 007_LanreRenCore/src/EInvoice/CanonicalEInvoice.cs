@@ -10,6 +10,11 @@ public sealed class CanonicalEInvoice
     public Guid TenantId { get; set; }
     public Guid CompanyId { get; set; }
     public Guid? BranchId { get; set; }
+    /// <summary>
+    /// Operating activity of the source document; the print view falls back to it when no seller
+    /// activity code is set.
+    /// </summary>
+    public string? ActivityCode { get; set; }
     public Guid SourceInvoiceId { get; set; }
     public string DocumentKind { get; set; } = "I";
     public string InternalId { get; set; } = string.Empty;

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace LanreRen.Core.EInvoice;
 
 public static class EtaQrEncoder
@@ -16,4 +18,25 @@ public static class EtaQrEncoder
     /// </summary>
     public static string BuildPhase1Payload(string uuid, string internalId, string sellerTaxId) =>
         $"{BuildVerificationUrl(uuid)}|{internalId}|{sellerTaxId}";
+
+    /// <summary>
+    /// Receipt portal roots of the e-receipt share link: the pre-production portal serves the
+    /// "test" and "preprod" receipt environments, the production portal every other value.
+    /// </summary>
+    public const string ReceiptShareBaseUrl = "https://invoicing.eta.gov.eg/receipts/search/";
+    public const string PreprodReceiptShareBaseUrl = "https://preprod.invoicing.eta.gov.eg/receipts/search/";
+
+    /// <summary>
+    /// E-receipt QR link: {portal}/receipts/search/{uuid}/share/{issued UTC}#Total:{total},IssuerRIN:{rin}.
+    /// The issue time uses the receipt's dateTimeIssued format and the total is written with the
+    /// invariant culture.
+    /// </summary>
+    public static string BuildShareUrl(string uuid, DateTimeOffset issuedAt, decimal total, string rin, string? environment)
+    {
+        var test = string.Equals(environment?.Trim(), "test", StringComparison.OrdinalIgnoreCase)
+            || string.Equals(environment?.Trim(), "preprod", StringComparison.OrdinalIgnoreCase);
+        var root = test ? PreprodReceiptShareBaseUrl : ReceiptShareBaseUrl;
+        var issued = issuedAt.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+        return $"{root}{Uri.EscapeDataString(uuid.Trim())}/share/{issued}#Total:{total.ToString(CultureInfo.InvariantCulture)},IssuerRIN:{rin}";
+    }
 }

@@ -5,7 +5,13 @@ namespace LanreRen.Core.EInvoice;
 
 public static class ZatcaUblBuilder
 {
-    public static string Build(CanonicalEInvoice document)
+    public static string Build(CanonicalEInvoice document) => Build(document, null, null);
+
+    /// <summary>
+    /// Same invoice with the ZATCA chain references: the invoice counter (ICV) and the previous
+    /// invoice hash (PIH), each written as an additional document reference when given.
+    /// </summary>
+    public static string Build(CanonicalEInvoice document, long? icv, string? previousInvoiceHashBase64)
     {
         var issueDate = (document.SignedAt ?? document.CreatedAt).ToString("yyyy-MM-dd", global::System.Globalization.CultureInfo.InvariantCulture);
         var issueTime = (document.SignedAt ?? document.CreatedAt).ToString("HH:mm:ss", global::System.Globalization.CultureInfo.InvariantCulture);
@@ -23,6 +29,10 @@ public static class ZatcaUblBuilder
         sb.Append($"<IssueDate>{issueDate}</IssueDate>");
         sb.Append($"<IssueTime>{issueTime}</IssueTime>");
         sb.Append($"<DocumentCurrencyCode>{Escape(document.Currency)}</DocumentCurrencyCode>");
+        if (icv is { } counter)
+            sb.Append($"<AdditionalDocumentReference><ID>ICV</ID><UUID>{counter.ToString(global::System.Globalization.CultureInfo.InvariantCulture)}</UUID></AdditionalDocumentReference>");
+        if (!string.IsNullOrWhiteSpace(previousInvoiceHashBase64))
+            sb.Append($"<AdditionalDocumentReference><ID>PIH</ID><Attachment><EmbeddedDocumentBinaryObject mimeCode=\"text/plain\">{Escape(previousInvoiceHashBase64)}</EmbeddedDocumentBinaryObject></Attachment></AdditionalDocumentReference>");
         sb.Append("<AccountingSupplierParty><Party><PartyTaxScheme><CompanyID>");
         sb.Append(Escape(document.SellerTaxId ?? ""));
         sb.Append("</CompanyID></PartyTaxScheme><PartyLegalEntity><RegistrationName>");

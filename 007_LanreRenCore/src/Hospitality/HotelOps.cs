@@ -9,7 +9,7 @@ public static class HotelOps
     /// Only reservations in these states hold a room; Inquiry, Tentative, Waitlisted, Cancelled,
     /// NoShow, CheckedOut and Completed never cause a conflict.
     /// </summary>
-    private static readonly HashSet<string> ActiveReservationStates = new(StringComparer.OrdinalIgnoreCase)
+    internal static readonly HashSet<string> ActiveReservationStates = new(StringComparer.OrdinalIgnoreCase)
     {
         "Confirmed", "Guaranteed", "CheckedIn", "InHouse"
     };

@@ -1,10 +1,12 @@
+using LanreRen.Core.Activity;
+
 namespace LanreRen.Core.Inventory;
 
 /// <summary>
 /// Product master record. Code and Name default to empty and UnitOfMeasure to EA;
 /// ProductProfile.Normalize fills a blank unit and requires a name.
 /// </summary>
-public sealed class Product
+public sealed class Product : IOperatingActivityScoped
 {
     public Guid Id { get; set; }
     public Guid TenantId { get; set; }
@@ -35,6 +37,23 @@ public sealed class Product
     public Guid? DefaultWarehouseId { get; set; }
     public string? IncomeAccountCode { get; set; }
     public string? ExpenseAccountCode { get; set; }
+    public string? ActivityCode { get; set; }
+    public Guid? ItemCategoryId { get; set; }
+    public string? SubCategory { get; set; }
+    /// <summary>
+    /// Bakery kind: FinishedProduct, SemiFinished, RawMaterial or Packaging. Null means the
+    /// product is not a bakery product.
+    /// </summary>
+    public string? ProductKind { get; set; }
+    public string? PurchaseUnit { get; set; }
+    public string? ProductionUnit { get; set; }
+    public string? SalesUnit { get; set; }
+    /// <summary>
+    /// Null means no shelf life is tracked.
+    /// </summary>
+    public int? ShelfLifeDays { get; set; }
+    public decimal StandardCost { get; set; }
+    public decimal ReorderPoint { get; set; }
     public DateTimeOffset CreatedAt { get; set; }
     public DateTimeOffset? UpdatedAt { get; set; }
 }

@@ -95,7 +95,7 @@ public static class StockEntryRules
     /// Sums rows up to and including asOn for each product and warehouse; a pair with no rows does
     /// not appear at all.
     /// </summary>
-    public static IReadOnlyList<(Guid ProductId, Guid WarehouseId, decimal Quantity)> BalanceAsOn(
+    public static IReadOnlyList<(Guid ProductId, Guid WarehouseId, decimal Qty)> BalanceAsOn(
         IEnumerable<StockLedgerEntry> ledger,
         DateTimeOffset asOn,
         Guid? warehouseId = null)
@@ -105,6 +105,56 @@ public static class StockEntryRules
             .Select(g => (g.Key.ProductId, g.Key.WarehouseId, g.Sum(x => x.Quantity)))
             .OrderBy(x => x.ProductId)
             .ToArray();
+
+    /// <summary>
+    /// Sums rows up to and including asOn per product, over one warehouse or, when warehouseId is
+    /// null, over all warehouses. A product with no rows is absent, so lookups should fall back
+    /// to zero.
+    /// </summary>
+    public static IReadOnlyDictionary<Guid, decimal> BalanceByProductAsOn(
+        IEnumerable<StockLedgerEntry> ledger,
+        DateTimeOffset asOn,
+        Guid? warehouseId = null)
+        => ledger
+            .Where(row => row.OccurredAt <= asOn && (warehouseId is null || row.WarehouseId == warehouseId))
+            .GroupBy(row => row.ProductId)
+            .ToDictionary(g => g.Key, g => g.Sum(x => x.Quantity));
+
+    /// <summary>
+    /// Checks that posting the proposed rows leaves no product below zero in any warehouse the
+    /// proposal touches, counting existing rows up to and including asOn. Pairs the proposal does
+    /// not touch are not checked. With allowNegative the check is skipped.
+    /// </summary>
+    public static Result EnsureNonNegativeBalances(
+        IEnumerable<StockLedgerEntry> existingLedger,
+        IEnumerable<StockLedgerEntry> proposedEntries,
+        DateTimeOffset asOn,
+        bool allowNegative)
+    {
+        if (allowNegative) return Result.Ok();
+
+        var proposed = proposedEntries.ToList();
+        var touched = proposed.Select(row => (row.ProductId, row.WarehouseId)).ToHashSet();
+        if (touched.Count == 0) return Result.Ok();
+
+        var balances = existingLedger
+            .Where(row => row.OccurredAt <= asOn && touched.Contains((row.ProductId, row.WarehouseId)))
+            .Concat(proposed)
+            .GroupBy(row => (row.ProductId, row.WarehouseId))
+            .Select(g => (g.Key.ProductId, g.Key.WarehouseId, Quantity: g.Sum(x => x.Quantity)))
+            .OrderBy(b => b.ProductId)
+            .ThenBy(b => b.WarehouseId);
+
+        foreach (var balance in balances)
+        {
+            if (balance.Quantity < 0)
+                return Result.Fail(
+                    "VALIDATION",
+                    $"Insufficient stock for product {balance.ProductId} in warehouse {balance.WarehouseId} (balance would be {balance.Quantity:0.###}).");
+        }
+
+        return Result.Ok();
+    }
 
     private static StockLedgerEntry Ledger(StockEntry entry, Guid productId, Guid warehouseId, decimal quantity, DateTimeOffset now) => new()
     {

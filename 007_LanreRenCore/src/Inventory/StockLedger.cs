@@ -8,6 +8,14 @@ public sealed class Warehouse
     public Guid? BranchId { get; set; }
     public string Code { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
+    /// <summary>
+    /// Role of the store, e.g. Main, Raw, Finished, Showroom or Van; null when not set.
+    /// </summary>
+    public string? WarehouseKind { get; set; }
+    /// <summary>
+    /// The vehicle whose van stock this warehouse holds.
+    /// </summary>
+    public Guid? LinkedVehicleId { get; set; }
 }
 
 /// <summary>
@@ -29,4 +37,10 @@ public sealed class StockLedgerEntry
     /// </summary>
     public Guid? SourceId { get; set; }
     public DateTimeOffset OccurredAt { get; set; }
+    /// <summary>
+    /// Lot of the row; rows without a batch code or expiry form their own batch balance.
+    /// </summary>
+    public string? BatchCode { get; set; }
+    public DateTimeOffset? ProductionDate { get; set; }
+    public DateTimeOffset? ExpiryDate { get; set; }
 }

@@ -8,19 +8,19 @@ public sealed record LearningAskResponse(
     IReadOnlyList<string> Steps,
     IReadOnlyList<string> CommonErrors,
     IReadOnlyList<LearningNavTarget> RelatedScreens,
-    LearningNavTarget PrimaryNav,
+    LearningNavTarget? PrimaryNav,
     string Source,
-    string? TopicId,
+    string? TopicId = null,
     /// <summary>Close-scoring but not chosen topics, formatted as short labels + one-click nav.
     /// The AI renders them as chips below the answer so the user can redirect without retyping.</summary>
-    IReadOnlyList<LearningAskAlternative> Alternatives,
+    IReadOnlyList<LearningAskAlternative>? Alternatives = null,
     /// <summary>True when the match cleared the TopicId override / strong-exact floor — the AI
     /// uses this to trigger walkthrough capture ("when a previously unmatched question reaches
     /// Verified, capture a message-page").</summary>
-    bool Verified,
+    bool Verified = false,
     /// <summary>The recorded walkthrough backing the verified topic. Null when no walkthrough has
     /// been captured for this topic.</summary>
-    LearningWalkthroughResponse? Walkthrough);
+    LearningWalkthroughResponse? Walkthrough = null);
 
 /// <summary>
 /// Each alternative carries its own nav target, so a chip can redirect the user without a second

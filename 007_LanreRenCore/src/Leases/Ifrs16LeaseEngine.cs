@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LanreRen.BuildingBlocks;
+using LanreRen.Core.Assets;
 using LanreRen.Core.Masters;
 
 namespace LanreRen.Core.Leases;

@@ -1,5 +1,4 @@
 using LanreRen.BuildingBlocks;
-using LanreRen.Core.Shared;
 using LanreRen.Core.Commercial;
 
 namespace LanreRen.Core.Masters;

@@ -56,7 +56,7 @@ public static class IpcRules
                     $"البند «{node.Code}» مكرر داخل نفس المستخلص.");
 
             // Section nodes are headings and cannot be billed themselves.
-            if (node.NodeKind == ProjectWbsNodeKinds.Section)
+            if (node.NodeKind == BoqNodeKinds.Section)
                 return Result<List<ProjectProgressCertificateLine>>.Fail(ErrorCodes.Validation,
                     $"البند «{node.Code}» عنوان رئيسي ولا يُستخلص مباشرة.");
 
@@ -128,7 +128,7 @@ public static class IpcRules
         decimal cumulativeCertified)
     {
         // Only non-section nodes contribute, so parent headings are never counted twice.
-        var leaves = nodes.Where(n => n.NodeKind != ProjectWbsNodeKinds.Section).ToList();
+        var leaves = nodes.Where(n => n.NodeKind != BoqNodeKinds.Section).ToList();
 
         decimal Pct(ProjectWbsNode n)
         {

@@ -50,7 +50,7 @@ public static class ProjectInvoiceRules
             if (!isSubcontractorCertificate)
                 return Result.Ok();
 
-            if (project.SubcontractorPartyId is null or Guid.Empty)
+            if (project.SubcontractorPartyId is null || project.SubcontractorPartyId == Guid.Empty)
             {
                 // Only consulted when the project has no subcontractor of its own; a party with
                 // status "Closed" does not count.
@@ -75,7 +75,7 @@ public static class ProjectInvoiceRules
             return Result.Ok();
 
         var salesDocRequiringClient = workCertified > 0m || !string.IsNullOrWhiteSpace(certificateNumber);
-        if (project.CustomerPartyId is null or Guid.Empty)
+        if (project.CustomerPartyId is null || project.CustomerPartyId == Guid.Empty)
             return Result.Fail("VALIDATION", salesDocRequiringClient
                 ? "لا يمكن إصدار مستخلص لمشروع بلا عميل مسجّل."
                 : "لا يمكن إصدار فاتورة مبيعات لمشروع بلا عميل مسجّل.");

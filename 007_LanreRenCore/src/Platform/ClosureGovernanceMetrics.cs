@@ -216,18 +216,18 @@ public static class ClosureGovernanceMetrics
     private static readonly Dictionary<string, string> SharedTableToEntity =
         new(StringComparer.OrdinalIgnoreCase)
         {
-            ["parties"] = nameof(Core.Entities.Party),
-            ["products"] = nameof(Core.Entities.Product),
-            ["projects"] = nameof(Core.Entities.Project),
-            ["commercial_invoices"] = nameof(Core.Entities.CommercialInvoice),
-            ["commercial_orders"] = nameof(Core.Entities.CommercialOrder),
-            ["commercial_quotes"] = nameof(Core.Entities.CommercialQuote),
-            ["commercial_payments"] = nameof(Core.Entities.CommercialPayment),
-            ["commercial_deliveries"] = nameof(Core.Entities.CommercialDelivery),
-            ["commercial_material_requests"] = nameof(Core.Entities.CommercialMaterialRequest),
-            ["stock_ledger"] = nameof(Core.Entities.StockLedgerEntry),
-            ["file_attachments"] = nameof(Core.Entities.FileAttachment),
-            ["workflow_definitions"] = nameof(Core.Entities.WorkflowDefinition),
+            ["parties"] = nameof(Core.Crm.Party),
+            ["products"] = nameof(Core.Inventory.Product),
+            ["projects"] = nameof(Core.Masters.Project),
+            ["commercial_invoices"] = nameof(Core.Commercial.CommercialInvoice),
+            ["commercial_orders"] = nameof(Core.Commercial.CommercialOrder),
+            ["commercial_quotes"] = nameof(Core.Commercial.CommercialQuote),
+            ["commercial_payments"] = nameof(Core.Commercial.CommercialPayment),
+            ["commercial_deliveries"] = nameof(Core.Commercial.CommercialDelivery),
+            ["commercial_material_requests"] = nameof(Core.Commercial.CommercialMaterialRequest),
+            ["stock_ledger"] = nameof(Core.Inventory.StockLedgerEntry),
+            ["file_attachments"] = nameof(Core.Files.FileAttachment),
+            ["workflow_definitions"] = nameof(Core.Workflows.WorkflowDefinition),
         };
 
     public sealed record Snapshot(

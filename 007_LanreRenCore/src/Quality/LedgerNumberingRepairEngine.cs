@@ -3,22 +3,6 @@ using LanreRen.Core.Masters;
 
 namespace LanreRen.Core.Quality;
 
-/// <summary>نموذج تدقيق دفتري مستقل عن EF Core.</summary>
-public sealed record LedgerJournalSnapshot(Guid Id, Guid CompanyId, string Number,
-    DateTimeOffset PostedAt, string Status, IReadOnlyList<LedgerJournalLineSnapshot> Lines);
-
-public sealed record LedgerJournalLineSnapshot(Guid Id, int LineNo, string AccountCode);
-
-public sealed record LedgerMaintenanceIssue(
-    string Ledger,
-    string Code,
-    string Severity,
-    string EntityId,
-    string EntityCode,
-    string Message,
-    string SuggestedFix,
-    bool AutoFixAvailable);
-
 public sealed record LedgerMaintenanceReport(
     string CompanyCode,
     string BranchCode,
@@ -33,17 +17,6 @@ public sealed record LedgerMaintenanceReport(
     public bool HasBlockingIssues => Issues.Any(static i => i.Severity is "High" or "Critical");
     public int TotalIssues => Issues.Count;
 }
-
-public sealed record CoaRenumberPlanRow(
-    Guid AccountId,
-    string OldCode,
-    string OldLocalCode,
-    string AccountName,
-    string NewCode,
-    string NewLocalCode,
-    string Action,
-    string Reason,
-    bool HasActivity);
 
 public sealed record CoaRenumberPlanSummary(
     string CompanyCode,

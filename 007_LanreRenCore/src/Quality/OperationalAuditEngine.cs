@@ -93,7 +93,7 @@ public static class OperationalAuditEngine
             $"Rows={pl.Rows.Count} Income={income:0.##} Expense={expense:0.##}"));
 
         list.Add(new AuditRecord("RPT-BS-001", "Reports", "Balance Sheet report runs",
-            bs.Rows.Count > 0 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+            bs.Rows.Count > 0 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
             "At least one BS row",
             $"Rows={bs.Rows.Count}"));
 
@@ -113,7 +113,7 @@ public static class OperationalAuditEngine
             // is High.
             var bsOk = Math.Abs(assets - liabEq) < 1m;
             list.Add(new AuditRecord("RPT-BS-002", "Reports", "Balance Sheet — Assets ≈ Liabilities + Equity",
-                bsOk ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.High,
+                bsOk ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.High,
                 "Assets = Liabilities + Equity (approx)",
                 $"Assets={assets:0.##} Liab+Eq={liabEq:0.##}"));
         }
@@ -126,13 +126,13 @@ public static class OperationalAuditEngine
         var list = new List<AuditRecord>();
         var ar = ReportEngine.Run(ReportCatalog.Get("ar"), snapshot, new ReportQuery());
         list.Add(new AuditRecord("AR-001", "Customers", "AR subledger report",
-            ar.Rows.Count > 0 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+            ar.Rows.Count > 0 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
             "Customer balances present",
             $"Parties={ar.Rows.Count} Outstanding={ar.Totals.GetValueOrDefault("outstanding"):0.##}"));
 
         var ap = ReportEngine.Run(ReportCatalog.Get("ap"), snapshot, new ReportQuery());
         list.Add(new AuditRecord("AP-001", "Suppliers", "AP subledger report",
-            ap.Rows.Count > 0 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+            ap.Rows.Count > 0 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
             "Supplier balances present",
             $"Parties={ap.Rows.Count} Outstanding={ap.Totals.GetValueOrDefault("outstanding"):0.##}"));
 
@@ -256,13 +256,13 @@ public static class OperationalAuditEngine
     public static IReadOnlyList<AuditRecord> RunMasterDataAudits(OperationalAuditContext context) =>
     [
         new AuditRecord("MD-CUST-001", "MasterData", "Customer count ≥ 30",
-            context.CustomerCount >= 30 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+            context.CustomerCount >= 30 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
             ">= 30", $"{context.CustomerCount}"),
         new AuditRecord("MD-SUP-001", "MasterData", "Supplier count ≥ 20",
-            context.SupplierCount >= 20 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+            context.SupplierCount >= 20 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
             ">= 20", $"{context.SupplierCount}"),
         new AuditRecord("MD-ITEM-001", "MasterData", "Item count ≥ 100",
-            context.ItemCount >= 100 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+            context.ItemCount >= 100 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
             ">= 100", $"{context.ItemCount}"),
         new AuditRecord("MD-YD-001", "Operations", "Year demo documents (YD- prefix)",
             context.YearDemoDocumentCount > 0 ? AuditStatus.Pass : AuditStatus.Fail, AuditSeverity.High,
@@ -295,10 +295,10 @@ public static class OperationalAuditEngine
                 AuditSeverity.Critical, "0 over-billed projects",
                 context.OverBilledProjects == 0 ? "OK" : $"{context.OverBilledProjects} projects exceed contract"),
             new AuditRecord("CON-BOQ-001", "Contracting", "WBS BOQ lines present on active projects",
-                context.ProjectsWithBoq > 0 ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+                context.ProjectsWithBoq > 0 ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
                 ">= 1 project with BOQ", $"{context.ProjectsWithBoq} projects · {context.BoqLineCount} lines"),
             new AuditRecord("CON-RET-001", "Contracting", "Retention withheld tracked on certificates",
-                context.RetentionTracked ? AuditStatus.Pass : AuditStatus.Warn, AuditSeverity.Medium,
+                context.RetentionTracked ? AuditStatus.Pass : AuditStatus.Warning, AuditSeverity.Medium,
                 "Retention on posted IPCs",
                 context.RetentionTracked ? "OK" : "No retention on certificates"),
             new AuditRecord("CON-DEMO-001", "Contracting", "Year demo includes certificates",

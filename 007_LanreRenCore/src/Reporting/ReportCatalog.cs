@@ -11,6 +11,19 @@ public static class ReportCatalog
         All.FirstOrDefault(r => r.Id.Equals(id, System.StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
+    /// Resolves a report type by its screen code first, then by its id, both ignoring case; a
+    /// blank key or no match gives null.
+    /// </summary>
+    public static ReportDefinition? GetByScreenOrId(string? key)
+    {
+        if (string.IsNullOrWhiteSpace(key))
+            return null;
+        var k = key.Trim();
+        return All.FirstOrDefault(r => r.ScreenId.Equals(k, System.StringComparison.OrdinalIgnoreCase))
+            ?? Get(k);
+    }
+
+    /// <summary>
     /// Shorthand that keeps the table below compact; arguments are passed to ReportDefinition in
     /// the same order: id, screen code, title key, columns, filters. Get matches ids ignoring case
     /// and returns the first match in list order, so ids must stay distinct even when case is

@@ -22,7 +22,7 @@ public static class SodConflictsEngine
             rows.Add(new UserConflictRow(
                 user.UserId,
                 user.Email,
-                [.. conflicts.Select(h => new ConflictHit(h.Left, h.Right, h.ReasonAr))]));
+                [.. conflicts.Select(h => new ConflictHit(h.Left, h.Right, h.Reason))]));
         }
         // Ordering makes output stable across calls regardless of input order.
         return [.. rows.OrderBy(r => r.Email, StringComparer.OrdinalIgnoreCase)];

@@ -25,6 +25,7 @@ public static class StandardRoleCatalog
     public const string Warehouse = "warehouse.clerk";
     public const string Accountant = "finance.accountant";
     public const string Controller = "finance.controller";
+    public const string ActivityManager = "activity.manager";
 
     public static readonly Guid AdministratorId = Guid.Parse("44444444-4444-4444-4444-444444444444");
     public static readonly Guid AuditorId = Guid.Parse("44444444-4444-4444-4444-444444444450");
@@ -120,6 +121,14 @@ public static class StandardRoleCatalog
 
     public static bool IsAdministrator(IEnumerable<string> roleCodes)
         => roleCodes.Any(c => Find(c)?.Code == Administrator || string.Equals(c, "Administrator", StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>
+    /// The activity manager role (code "activity.manager", or its display name) runs one
+    /// activity's whole workspace without being a system administrator.
+    /// </summary>
+    public static bool IsActivityManager(IEnumerable<string> roleCodes)
+        => roleCodes.Any(c => string.Equals(c?.Trim(), ActivityManager, StringComparison.OrdinalIgnoreCase)
+            || string.Equals(c?.Trim(), "Activity Manager", StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// Exact, case-sensitive match on the canonical code. An English name or different casing gets

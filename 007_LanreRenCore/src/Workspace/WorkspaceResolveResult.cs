@@ -1,7 +1,7 @@
 namespace LanreRen.Core.Workspace;
 
 /// <summary>
-/// Permissions, PrimaryMenuId and PrimaryDeskId default to null when omitted, so callers must
+/// Permissions, PrimaryMenu and PrimaryDesk default to null when omitted, so callers must
 /// handle absence. Record equality compares the list members by reference only.
 /// </summary>
 public sealed record WorkspaceResolveResult(
@@ -12,8 +12,8 @@ public sealed record WorkspaceResolveResult(
     IReadOnlyList<string> RoleCodes,
     IReadOnlyList<WorkspaceQuickAction> QuickActions,
     IReadOnlyList<WorkspaceWidget> Widgets,
-    string WorkspaceKind,
+    string LayoutMode,
     bool LegalAccountantMode,
-    string? PrimaryMenuId = null,
-    string? PrimaryDeskId = null,
+    string? PrimaryMenu = null,
+    string? PrimaryDesk = null,
     IReadOnlyList<WorkspacePermission>? Permissions = null);

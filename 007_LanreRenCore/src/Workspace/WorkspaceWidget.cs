@@ -1,7 +1,7 @@
 namespace LanreRen.Core.Workspace;
 
 /// <summary>
-/// Payload is free-form per Kind; the record's equality compares the dictionary by reference, not
+/// Payload is free-form per Kind and may be omitted; the record's equality compares the dictionary by reference, not
 /// contents.
 /// </summary>
 public sealed record WorkspaceWidget(
@@ -9,4 +9,4 @@ public sealed record WorkspaceWidget(
     string Kind,
     string TitleAr,
     string TitleEn,
-    IReadOnlyDictionary<string, object> Payload);
+    IReadOnlyDictionary<string, object>? Payload = null);

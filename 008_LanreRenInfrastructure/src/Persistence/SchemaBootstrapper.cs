@@ -3,8 +3,6 @@ using System.Data.Common;
 using System.Threading;
 using System.Threading.Tasks;
 using LanreRen.Core.Tenancy;
-using LanreRen.Infrastructure.Security;
-using LanreRen.Infrastructure.Shell;
 using Microsoft.EntityFrameworkCore;
 
 namespace LanreRen.Infrastructure.Persistence;

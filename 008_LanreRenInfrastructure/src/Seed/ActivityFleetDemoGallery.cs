@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using System.Text;
 using LanreRen.Core.Activity;
-using LanreRen.Core.Catalog;
 using LanreRen.Core.Tenancy;
 using LanreRen.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;

@@ -87,6 +87,38 @@ public static class InstallBootstrapper
         log?.Invoke("اكتملت تهيئة قاعدة البيانات.");
     }
 
+    /// <summary>
+    /// Brings an existing database up to the program's schema during an update: additive only, no
+    /// tenant or company is created. Reports what was pending before and what is left after.
+    /// </summary>
+    public static async Task<DatabaseUpgradeSummary> UpgradeExistingDatabaseAsync(
+        string connection,
+        string provider,
+        Action<string>? log = null,
+        CancellationToken cancellationToken = default)
+    {
+        var tenantContext = new TenantContext { BypassQueryFilters = true };
+        var builder = new DbContextOptionsBuilder<LanreRenDbContext>();
+        DatabaseProvider.Use(builder, connection, provider);
+
+        await using var db = new LanreRenDbContext(builder.Options, tenantContext);
+
+        log?.Invoke("فحص مخطط قاعدة البيانات...");
+        var before = await SchemaUpgrader.PreviewAsync(db, cancellationToken);
+        log?.Invoke($"عناصر مطلوبة: {before.PendingCount}");
+
+        log?.Invoke("ترقية هيكل قاعدة البيانات دون حذف البيانات...");
+        await SchemaBootstrapper.EnsureCurrentSchemaAsync(db, cancellationToken);
+
+        var after = await SchemaUpgrader.PreviewAsync(db, cancellationToken);
+        log?.Invoke($"اكتملت ترقية قاعدة البيانات — المتبقي: {after.PendingCount}");
+        return new DatabaseUpgradeSummary(
+            after.ProgramSchema,
+            before.PendingCount,
+            after.PendingCount,
+            after.LastRun?.AppliedAt);
+    }
+
     private static async Task SyncProvisionedAdminAsync(
         LanreRenDbContext db,
         CompanyProvisionRequest company,

@@ -71,7 +71,7 @@ public static class EtaLegalPrintBuilder
         // Seller tax id prefers the document value, then the company's, and is empty rather than
         // null.
         var tin = doc.SellerTaxId ?? company.TaxId ?? "";
-        var url = EtaQrEncoder.BuildVerificationUrl(doc.Uuid, null);
+        var url = EtaQrEncoder.BuildVerificationUrl(doc.Uuid);
         var lines = ReadInvoiceLines(doc.PayloadJson);
         return new EtaInvoicePrintModel(
             doc.InternalId,

@@ -5,6 +5,6 @@ namespace LanreRen.Core.EInvoice.Zatca;
 /// </summary>
 public enum ZatcaFatooraFlowKind
 {
-    Reporting = 0,
-    Clearance = 1,
+    SimplifiedReporting = 0,
+    StandardClearance = 1,
 }

@@ -18,7 +18,7 @@ public static class ZatcaVirtualFatoora
     public static ZatcaVirtualSubmitResult Submit(string invoiceHashBase64, string uuid, string invoiceXmlUtf8, ZatcaFatooraFlowKind flow, bool simulateReject = false)
     {
         const string apiRoot = "virtual://zatca-fatoora/simulation";
-        var path = flow == ZatcaFatooraFlowKind.Clearance ? "/invoices/clearance/single" : "/invoices/reporting/single";
+        var path = flow == ZatcaFatooraFlowKind.StandardClearance ? "/invoices/clearance/single" : "/invoices/reporting/single";
 
         // A rejection is checked before the flow, so it returns HTTP 400 for both Clearance and
         // Reporting.
@@ -47,7 +47,7 @@ public static class ZatcaVirtualFatoora
             };
         }
 
-        if (flow == ZatcaFatooraFlowKind.Clearance)
+        if (flow == ZatcaFatooraFlowKind.StandardClearance)
         {
             // The cleared invoice is the input XML with a comment appended, then Base64 encoded,
             // so it never equals the submitted bytes.
