@@ -36,6 +36,9 @@ public sealed class AccountMap
     public string Inventory { get; init; } = "1300";
     public string Cogs { get; init; } = "5100";
     public string Cash { get; init; } = "1000";
+    public string RetentionReceivable { get; init; } = "1200";
+    public string AdvanceReceived { get; init; } = "2100";
+    public string AdvancePaid { get; init; } = "1400";
 }
 
 public sealed class AccountingEventPostingService

@@ -2,7 +2,7 @@ using LanreRen.BuildingBlocks;
 
 namespace LanreRen.Accounting;
 
-public sealed class JournalLine { public Guid Id { get; set; } public Guid JournalEntryId { get; set; } public string AccountCode { get; set; } = string.Empty; public decimal Debit { get; set; } public decimal Credit { get; set; } public string? CostCenter { get; set; } }
+public sealed class JournalLine { public Guid Id { get; set; } public Guid JournalEntryId { get; set; } public Guid? AccountId { get; set; } public string AccountCode { get; set; } = string.Empty; public decimal Debit { get; set; } public decimal Credit { get; set; } public string? CostCenter { get; set; } public string? Project { get; set; } }
 public sealed class JournalEntry { public Guid Id { get; set; } public Guid TenantId { get; set; } public Guid CompanyId { get; set; } public Guid? BranchId { get; set; } public string Number { get; set; } = string.Empty; public string Memo { get; set; } = string.Empty; public string Status { get; set; } = "Posted"; public DateTimeOffset PostedAt { get; set; } public Guid PostedBy { get; set; } public List<JournalLine> Lines { get; set; } = new(); }
 public sealed class JournalDraft { public required string Memo { get; init; } public required IReadOnlyList<JournalLineDraft> Lines { get; init; } }
 public sealed class JournalLineDraft { public required string AccountCode { get; init; } public decimal Debit { get; init; } public decimal Credit { get; init; } public string? CostCenter { get; init; } }

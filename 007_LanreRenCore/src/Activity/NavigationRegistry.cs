@@ -7,7 +7,8 @@ namespace LanreRen.Core.Activity;
 /// Canonical navigation items (AR/EN labels, screen ids): one item per Core screen the activity
 /// catalog can grant, labelled from the I18n menu catalog, plus the point of sale desks. An item
 /// is visible to a profile when the profile holds its menu; whether its screen is granted is a
-/// separate check (ActivityCatalog.AllowsScreen).
+/// separate check (ActivityCatalog.AllowsScreen). Payables reports sit under purchasing, the menu
+/// that comes with the screens they open.
 /// </summary>
 public static class NavigationRegistry
 {
@@ -69,9 +70,9 @@ public static class NavigationRegistry
         ("trial", "reports", "RP-TB", "menu.trial"),
         ("gl", "reports", "RP-GL", "menu.rpt.gl"),
         ("territories", "reports", "RP-AREA", "menu.territories"),
-        ("purchase-register", "reports", "RP-PREG", "menu.rpt.purchaseInvoices"),
-        ("ap", "reports", "RP-AP", "menu.rpt.ap"),
-        ("ap-ageing", "reports", "RP-APAGE", "menu.rpt.apage"),
+        ("purchase-register", "purchasing", "RP-PREG", "menu.rpt.purchaseInvoices"),
+        ("ap", "purchasing", "RP-AP", "menu.rpt.ap"),
+        ("ap-ageing", "purchasing", "RP-APAGE", "menu.rpt.apage"),
 
         ("languages", "admin", "AD-I18N", "menu.languages"),
         ("packages", "admin", "AD-PKG", "menu.packages"),

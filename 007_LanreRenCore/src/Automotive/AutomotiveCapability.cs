@@ -31,7 +31,7 @@ public static class AutomotiveCapability
     /// The capabilities argument is ignored; only the activity code decides, compared
     /// case-insensitively after trimming.
     /// </summary>
-    public static bool IsLive(string activityCode, IEnumerable<string> capabilities) =>
+    public static bool IsLive(string activityCode, IEnumerable<string>? capabilities = null) =>
         !string.IsNullOrWhiteSpace(activityCode) && LiveCodes.Contains(activityCode.Trim());
 
     /// <summary>

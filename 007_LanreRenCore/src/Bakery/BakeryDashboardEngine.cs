@@ -87,8 +87,8 @@ public static class BakeryDashboardEngine
                 unassigned.OrderByDescending(o => o.OrderDate).Select(MapOrder).ToList()));
         }
 
-        // Shortages and planned output use a 30-day horizon with a 7-day lead time, counted from
-        // asOn.
+        // Shortages and planned output use a 30-day horizon over a 7-day sales lookback, counted
+        // from asOn.
         var mrp = BakeryMrpRules.Build(salesHistory, recipes, products, ledger, lookbackDays: 7, horizonDays: 30, asOn);
 
         var kpis = new ManufacturingKpis(

@@ -2,10 +2,8 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using LanreRen.Core.Companies;
 using LanreRen.Core.EInvoice;
 using LanreRen.Core.EInvoice.Eta;
-using LanreRen.Core.EInvoice.Eta.Unified;
 
 namespace LanreRen.Infrastructure.EInvoice;
 

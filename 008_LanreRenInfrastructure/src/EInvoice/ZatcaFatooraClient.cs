@@ -2,7 +2,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
-using LanreRen.Core.Companies;
 using LanreRen.Core.EInvoice;
 
 namespace LanreRen.Infrastructure.EInvoice;
@@ -69,7 +68,7 @@ public sealed class ZatcaFatooraClient
     }
 
     public static string PathForFlow(ZatcaFatooraFlow flow)
-        => flow == ZatcaFatooraFlow.Clearance ? "/invoices/clearance/single" : "/invoices/reporting/single";
+        => flow == ZatcaFatooraFlow.StandardClearance ? "/invoices/clearance/single" : "/invoices/reporting/single";
 
     public async Task<ZatcaFatooraSubmitResult> SubmitAsync(
         ZatcaFatooraSubmitRequest request,
@@ -104,7 +103,7 @@ public sealed class ZatcaFatooraClient
         http.Headers.Add("Accept-Version", "V2");
         http.Headers.Add("Accept-Language", settings.AcceptLanguage ?? "ar");
         // Clearance-Status is sent only on the clearance flow; reporting omits it.
-        if (request.Flow == ZatcaFatooraFlow.Clearance)
+        if (request.Flow == ZatcaFatooraFlow.StandardClearance)
             http.Headers.Add("Clearance-Status", "1");
 
         http.Content = new StringContent(JsonSerializer.Serialize(payload, JsonOptions), Encoding.UTF8, "application/json");

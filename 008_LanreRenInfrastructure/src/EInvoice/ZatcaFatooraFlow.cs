@@ -12,6 +12,6 @@ namespace LanreRen.Infrastructure.EInvoice;
 /// </summary>
 public enum ZatcaFatooraFlow
 {
-    Reporting,
-    Clearance,
+    SimplifiedReporting,
+    StandardClearance,
 }

@@ -121,6 +121,109 @@ public sealed class LanreRenDbContext : DbContext
 
     public DbSet<SchemaUpgradeRun> SchemaUpgradeRuns => Set<SchemaUpgradeRun>();
 
+    // ---- chart of accounts structure / balances ----
+    public DbSet<LanreRen.Core.Masters.AccountClass> AccountClasses => Set<LanreRen.Core.Masters.AccountClass>();
+    public DbSet<LanreRen.Core.Masters.AccountGroup> AccountGroups => Set<LanreRen.Core.Masters.AccountGroup>();
+    public DbSet<LanreRen.Core.Masters.AccountRoleAssignment> AccountRoleAssignments => Set<LanreRen.Core.Masters.AccountRoleAssignment>();
+    public DbSet<LanreRen.Core.Masters.AccountPeriodBalance> AccountPeriodBalances => Set<LanreRen.Core.Masters.AccountPeriodBalance>();
+    public DbSet<LanreRen.Core.Masters.CoaSegmentDefinition> CoaSegmentDefinitions => Set<LanreRen.Core.Masters.CoaSegmentDefinition>();
+    public DbSet<LanreRen.Core.Masters.CoaDimensionValue> CoaDimensionValues => Set<LanreRen.Core.Masters.CoaDimensionValue>();
+
+    // ---- HR / project / asset masters ----
+    public DbSet<LanreRen.Core.Masters.HrDepartment> HrDepartments => Set<LanreRen.Core.Masters.HrDepartment>();
+    public DbSet<LanreRen.Core.Masters.HrPosition> HrPositions => Set<LanreRen.Core.Masters.HrPosition>();
+    public DbSet<LanreRen.Core.Masters.LeaveType> LeaveTypes => Set<LanreRen.Core.Masters.LeaveType>();
+    public DbSet<LanreRen.Core.Masters.ProjectTimesheet> ProjectTimesheets => Set<LanreRen.Core.Masters.ProjectTimesheet>();
+    public DbSet<LanreRen.Core.Masters.ProjectWbsNode> ProjectWbsNodes => Set<LanreRen.Core.Masters.ProjectWbsNode>();
+    public DbSet<LanreRen.Core.Assets.AssetLeaseScheduleLine> AssetLeaseScheduleLines => Set<LanreRen.Core.Assets.AssetLeaseScheduleLine>();
+
+    // ---- inventory masters ----
+    public DbSet<LanreRen.Core.Inventory.ItemCategory> ItemCategories => Set<LanreRen.Core.Inventory.ItemCategory>();
+    public DbSet<LanreRen.Core.Inventory.MeasureUnit> MeasureUnits => Set<LanreRen.Core.Inventory.MeasureUnit>();
+    public DbSet<LanreRen.Core.Inventory.ProductUnitConversion> ProductUnitConversions => Set<LanreRen.Core.Inventory.ProductUnitConversion>();
+
+    // ---- module settings / e-invoice submissions ----
+    public DbSet<LanreRen.Core.Settings.CompanyModuleSetting> CompanyModuleSettings => Set<LanreRen.Core.Settings.CompanyModuleSetting>();
+    public DbSet<LanreRen.Core.EInvoice.EInvoiceSubmissionAttempt> EInvoiceSubmissionAttempts => Set<LanreRen.Core.EInvoice.EInvoiceSubmissionAttempt>();
+
+    // ---- platform support / learning ----
+    public DbSet<LanreRen.Core.Platform.SupportTicket> SupportTickets => Set<LanreRen.Core.Platform.SupportTicket>();
+    public DbSet<LanreRen.Core.Platform.SystemErrorReport> SystemErrorReports => Set<LanreRen.Core.Platform.SystemErrorReport>();
+    public DbSet<LanreRen.Core.Learning.LearningTopicRow> LearningTopics => Set<LanreRen.Core.Learning.LearningTopicRow>();
+
+    // ---- POS ----
+    public DbSet<LanreRen.Core.Pos.PosOrder> PosOrders => Set<LanreRen.Core.Pos.PosOrder>();
+    public DbSet<LanreRen.Core.Pos.PosOrderLine> PosOrderLines => Set<LanreRen.Core.Pos.PosOrderLine>();
+
+    // ---- finance suite (fin_*) ----
+    public DbSet<LanreRen.Core.Finance.FinProduct> FinProducts => Set<LanreRen.Core.Finance.FinProduct>();
+    public DbSet<LanreRen.Core.Finance.FinApplication> FinApplications => Set<LanreRen.Core.Finance.FinApplication>();
+    public DbSet<LanreRen.Core.Finance.FinCreditDecision> FinCreditDecisions => Set<LanreRen.Core.Finance.FinCreditDecision>();
+    public DbSet<LanreRen.Core.Finance.FinContract> FinContracts => Set<LanreRen.Core.Finance.FinContract>();
+    public DbSet<LanreRen.Core.Finance.FinInstallment> FinInstallments => Set<LanreRen.Core.Finance.FinInstallment>();
+    public DbSet<LanreRen.Core.Finance.FinDisbursement> FinDisbursements => Set<LanreRen.Core.Finance.FinDisbursement>();
+    public DbSet<LanreRen.Core.Finance.FinRepayment> FinRepayments => Set<LanreRen.Core.Finance.FinRepayment>();
+    public DbSet<LanreRen.Core.Finance.FinContractStage> FinContractStages => Set<LanreRen.Core.Finance.FinContractStage>();
+    public DbSet<LanreRen.Core.Finance.FinEclRun> FinEclRuns => Set<LanreRen.Core.Finance.FinEclRun>();
+    public DbSet<LanreRen.Core.Finance.FinEclRunLine> FinEclRunLines => Set<LanreRen.Core.Finance.FinEclRunLine>();
+    public DbSet<LanreRen.Core.Finance.FinAlmRun> FinAlmRuns => Set<LanreRen.Core.Finance.FinAlmRun>();
+    public DbSet<LanreRen.Core.Finance.FinAlmGapLine> FinAlmGapLines => Set<LanreRen.Core.Finance.FinAlmGapLine>();
+    public DbSet<LanreRen.Core.Finance.FinAlmFtpLine> FinAlmFtpLines => Set<LanreRen.Core.Finance.FinAlmFtpLine>();
+    public DbSet<LanreRen.Core.Finance.FinContractAccountSnapshot> FinContractAccountSnapshots => Set<LanreRen.Core.Finance.FinContractAccountSnapshot>();
+    public DbSet<LanreRen.Core.Finance.FinApiIdempotencyRecord> FinApiIdempotencyRecords => Set<LanreRen.Core.Finance.FinApiIdempotencyRecord>();
+    public DbSet<LanreRen.Core.Finance.FinCollectionsCase> FinCollectionsCases => Set<LanreRen.Core.Finance.FinCollectionsCase>();
+    public DbSet<LanreRen.Core.Finance.FinContractEvent> FinContractEvents => Set<LanreRen.Core.Finance.FinContractEvent>();
+    public DbSet<LanreRen.Core.Finance.FinGlReconLine> FinGlReconLines => Set<LanreRen.Core.Finance.FinGlReconLine>();
+    public DbSet<LanreRen.Core.Finance.FinLendingGroup> FinLendingGroups => Set<LanreRen.Core.Finance.FinLendingGroup>();
+    public DbSet<LanreRen.Core.Finance.FinLendingGroupMember> FinLendingGroupMembers => Set<LanreRen.Core.Finance.FinLendingGroupMember>();
+    public DbSet<LanreRen.Core.Finance.FinLeaseScheduleLine> FinLeaseScheduleLines => Set<LanreRen.Core.Finance.FinLeaseScheduleLine>();
+    public DbSet<LanreRen.Core.Finance.FinAlmShockRun> FinAlmShockRuns => Set<LanreRen.Core.Finance.FinAlmShockRun>();
+    public DbSet<LanreRen.Core.Finance.FinFactoringInvoice> FinFactoringInvoices => Set<LanreRen.Core.Finance.FinFactoringInvoice>();
+    public DbSet<LanreRen.Core.Finance.FinOpRiskLossEvent> FinOpRiskLossEvents => Set<LanreRen.Core.Finance.FinOpRiskLossEvent>();
+    public DbSet<LanreRen.Core.Finance.FinMigrationRecord> FinMigrationRecords => Set<LanreRen.Core.Finance.FinMigrationRecord>();
+    public DbSet<LanreRen.Core.Finance.FinCollateral> FinCollaterals => Set<LanreRen.Core.Finance.FinCollateral>();
+
+    // ---- automotive ----
+    public DbSet<LanreRen.Core.Automotive.AutomotiveVehicle> AutomotiveVehicles => Set<LanreRen.Core.Automotive.AutomotiveVehicle>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveInstallmentContract> AutomotiveInstallmentContracts => Set<LanreRen.Core.Automotive.AutomotiveInstallmentContract>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveInstallmentLine> AutomotiveInstallmentLines => Set<LanreRen.Core.Automotive.AutomotiveInstallmentLine>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveRentalContract> AutomotiveRentalContracts => Set<LanreRen.Core.Automotive.AutomotiveRentalContract>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveRentalCharge> AutomotiveRentalCharges => Set<LanreRen.Core.Automotive.AutomotiveRentalCharge>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveTruckTrip> AutomotiveTruckTrips => Set<LanreRen.Core.Automotive.AutomotiveTruckTrip>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveVehicleEvent> AutomotiveVehicleEvents => Set<LanreRen.Core.Automotive.AutomotiveVehicleEvent>();
+    public DbSet<LanreRen.Core.Automotive.AutomotiveVehicleReservation> AutomotiveVehicleReservations => Set<LanreRen.Core.Automotive.AutomotiveVehicleReservation>();
+
+    // ---- bakery ----
+    public DbSet<LanreRen.Core.Bakery.BakeryRecipe> BakeryRecipes => Set<LanreRen.Core.Bakery.BakeryRecipe>();
+    public DbSet<LanreRen.Core.Bakery.BakeryProductionOrder> BakeryProductionOrders => Set<LanreRen.Core.Bakery.BakeryProductionOrder>();
+    public DbSet<LanreRen.Core.Bakery.BakeryShift> BakeryShifts => Set<LanreRen.Core.Bakery.BakeryShift>();
+    public DbSet<LanreRen.Core.Bakery.BakeryWasteEntry> BakeryWasteEntries => Set<LanreRen.Core.Bakery.BakeryWasteEntry>();
+    public DbSet<LanreRen.Core.Bakery.BakeryQualityCheck> BakeryQualityChecks => Set<LanreRen.Core.Bakery.BakeryQualityCheck>();
+    public DbSet<LanreRen.Core.Bakery.BakeryRoute> BakeryRoutes => Set<LanreRen.Core.Bakery.BakeryRoute>();
+    public DbSet<LanreRen.Core.Bakery.BakeryVehicle> BakeryVehicles => Set<LanreRen.Core.Bakery.BakeryVehicle>();
+    public DbSet<LanreRen.Core.Bakery.BakeryDispatchRun> BakeryDispatchRuns => Set<LanreRen.Core.Bakery.BakeryDispatchRun>();
+
+    // ---- health ----
+    public DbSet<LanreRen.Core.Health.Patient> Patients => Set<LanreRen.Core.Health.Patient>();
+    public DbSet<LanreRen.Core.Health.PatientAllergy> PatientAllergies => Set<LanreRen.Core.Health.PatientAllergy>();
+    public DbSet<LanreRen.Core.Health.HealthPractitioner> HealthPractitioners => Set<LanreRen.Core.Health.HealthPractitioner>();
+    public DbSet<LanreRen.Core.Health.ClinicService> ClinicServices => Set<LanreRen.Core.Health.ClinicService>();
+    public DbSet<LanreRen.Core.Health.HealthAppointment> HealthAppointments => Set<LanreRen.Core.Health.HealthAppointment>();
+    public DbSet<LanreRen.Core.Health.HealthEncounter> HealthEncounters => Set<LanreRen.Core.Health.HealthEncounter>();
+    public DbSet<LanreRen.Core.Health.HealthEncounterLine> HealthEncounterLines => Set<LanreRen.Core.Health.HealthEncounterLine>();
+    public DbSet<LanreRen.Core.Health.HealthPrescription> HealthPrescriptions => Set<LanreRen.Core.Health.HealthPrescription>();
+    public DbSet<LanreRen.Core.Health.HealthLabOrder> HealthLabOrders => Set<LanreRen.Core.Health.HealthLabOrder>();
+    public DbSet<LanreRen.Core.Health.DrugInteraction> DrugInteractions => Set<LanreRen.Core.Health.DrugInteraction>();
+
+    // ---- hospitality ----
+    public DbSet<LanreRen.Core.Hospitality.HotelProperty> HotelProperties => Set<LanreRen.Core.Hospitality.HotelProperty>();
+    public DbSet<LanreRen.Core.Hospitality.HotelRoomType> HotelRoomTypes => Set<LanreRen.Core.Hospitality.HotelRoomType>();
+    public DbSet<LanreRen.Core.Hospitality.HotelRoom> HotelRooms => Set<LanreRen.Core.Hospitality.HotelRoom>();
+    public DbSet<LanreRen.Core.Hospitality.HotelRatePlan> HotelRatePlans => Set<LanreRen.Core.Hospitality.HotelRatePlan>();
+    public DbSet<LanreRen.Core.Hospitality.HotelRatePlanPrice> HotelRatePlanPrices => Set<LanreRen.Core.Hospitality.HotelRatePlanPrice>();
+    public DbSet<LanreRen.Core.Hospitality.HotelGuest> HotelGuests => Set<LanreRen.Core.Hospitality.HotelGuest>();
+    public DbSet<LanreRen.Core.Hospitality.HotelReservation> HotelReservations => Set<LanreRen.Core.Hospitality.HotelReservation>();
+
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         // ---- Phase 0.2: identity / tenancy / security ----
@@ -454,6 +557,429 @@ public sealed class LanreRenDbContext : DbContext
             e.Property(x => x.Tax).HasPrecision(18, 4);
             e.Property(x => x.Total).HasPrecision(18, 4);
         });
+
+        // ---- chart of accounts structure / balances ----
+        ConfigureTenant<LanreRen.Core.Masters.AccountClass>(modelBuilder, "account_classes");
+        ConfigureTenant<LanreRen.Core.Masters.AccountGroup>(modelBuilder, "account_groups");
+        ConfigureTenant<LanreRen.Core.Masters.AccountRoleAssignment>(modelBuilder, "account_role_assignments");
+        ConfigureTenant<LanreRen.Core.Masters.AccountPeriodBalance>(modelBuilder, "account_period_balances");
+        modelBuilder.Entity<LanreRen.Core.Masters.AccountPeriodBalance>(e =>
+        {
+            e.Property(x => x.PeriodDebit).HasPrecision(18, 4);
+            e.Property(x => x.PeriodCredit).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Masters.CoaSegmentDefinition>(modelBuilder, "coa_segment_definitions");
+        ConfigureTenant<LanreRen.Core.Masters.CoaDimensionValue>(modelBuilder, "coa_dimension_values");
+
+        // ---- HR / project / asset masters ----
+        ConfigureTenant<LanreRen.Core.Masters.HrDepartment>(modelBuilder, "hr_departments");
+        ConfigureTenant<LanreRen.Core.Masters.HrPosition>(modelBuilder, "hr_positions");
+        ConfigureTenant<LanreRen.Core.Masters.LeaveType>(modelBuilder, "leave_types");
+        ConfigureTenant<LanreRen.Core.Masters.ProjectTimesheet>(modelBuilder, "project_timesheets");
+        modelBuilder.Entity<LanreRen.Core.Masters.ProjectTimesheet>(e => e.Property(x => x.Hours).HasPrecision(18, 4));
+        ConfigureTenant<LanreRen.Core.Masters.ProjectWbsNode>(modelBuilder, "project_wbs_nodes");
+        modelBuilder.Entity<LanreRen.Core.Masters.ProjectWbsNode>(e =>
+        {
+            e.Property(x => x.Quantity).HasPrecision(18, 4);
+            e.Property(x => x.UnitRate).HasPrecision(18, 4);
+            e.Property(x => x.CostRate).HasPrecision(18, 4);
+            e.Property(x => x.MeasuredQty).HasPrecision(18, 4);
+            e.Property(x => x.PurchasedQty).HasPrecision(18, 4);
+            e.Property(x => x.BilledQty).HasPrecision(18, 4);
+            e.Property(x => x.PlannedCost).HasPrecision(18, 4);
+            e.Property(x => x.BudgetCost).HasPrecision(18, 4);
+            e.Property(x => x.CommittedCost).HasPrecision(18, 4);
+            e.Property(x => x.ActualCost).HasPrecision(18, 4);
+            e.Property(x => x.PlannedHours).HasPrecision(18, 4);
+            e.Property(x => x.ActualHours).HasPrecision(18, 4);
+            e.Property(x => x.ProgressPercent).HasPrecision(18, 4);
+            e.Property(x => x.OverrunTolerancePercent).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Assets.AssetLeaseScheduleLine>(modelBuilder, "asset_lease_schedule_lines");
+        modelBuilder.Entity<LanreRen.Core.Assets.AssetLeaseScheduleLine>(e =>
+        {
+            e.Property(x => x.Payment).HasPrecision(18, 4);
+            e.Property(x => x.Interest).HasPrecision(18, 4);
+            e.Property(x => x.Principal).HasPrecision(18, 4);
+            e.Property(x => x.ClosingLiability).HasPrecision(18, 4);
+        });
+
+        // ---- inventory masters ----
+        ConfigureTenant<LanreRen.Core.Inventory.ItemCategory>(modelBuilder, "item_categories");
+        ConfigureTenant<LanreRen.Core.Inventory.MeasureUnit>(modelBuilder, "measure_units");
+        ConfigureTenant<LanreRen.Core.Inventory.ProductUnitConversion>(modelBuilder, "product_unit_conversions");
+        modelBuilder.Entity<LanreRen.Core.Inventory.ProductUnitConversion>(e => e.Property(x => x.Factor).HasPrecision(18, 4));
+
+        // ---- module settings / e-invoice submissions ----
+        ConfigureTenant<LanreRen.Core.Settings.CompanyModuleSetting>(modelBuilder, "company_module_settings");
+        ConfigureTenant<LanreRen.Core.EInvoice.EInvoiceSubmissionAttempt>(modelBuilder, "e_invoice_submission_attempts");
+
+        // ---- platform support / learning ----
+        ConfigureTenant<LanreRen.Core.Platform.SupportTicket>(modelBuilder, "support_tickets");
+        ConfigureTenant<LanreRen.Core.Platform.SystemErrorReport>(modelBuilder, "system_error_reports");
+        // Learning topics with a null TenantId are the global catalog rows; they stay visible to
+        // every tenant next to that tenant's own rows.
+        modelBuilder.Entity<LanreRen.Core.Learning.LearningTopicRow>(e =>
+        {
+            e.ToTable("learning_topics");
+            e.HasQueryFilter(x => _tenant.BypassQueryFilters || _tenant.TenantId == null
+                || x.TenantId == null || x.TenantId == _tenant.TenantId);
+        });
+
+        // ---- POS ----
+        ConfigureTenant<LanreRen.Core.Pos.PosOrder>(modelBuilder, "pos_orders");
+        modelBuilder.Entity<LanreRen.Core.Pos.PosOrder>(e =>
+        {
+            e.HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.OrderId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.Subtotal).HasPrecision(18, 4);
+            e.Property(x => x.DiscountAmount).HasPrecision(18, 4);
+            e.Property(x => x.TaxAmount).HasPrecision(18, 4);
+            e.Property(x => x.Total).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Pos.PosOrderLine>(e =>
+        {
+            e.ToTable("pos_order_lines");
+            e.Property(x => x.Quantity).HasPrecision(18, 4);
+            e.Property(x => x.UnitPrice).HasPrecision(18, 4);
+            e.Property(x => x.DiscountPercent).HasPrecision(18, 4);
+            e.Property(x => x.DiscountAmount).HasPrecision(18, 4);
+            e.Property(x => x.LineAmount).HasPrecision(18, 4);
+            e.Property(x => x.TaxRate).HasPrecision(18, 4);
+            e.Property(x => x.TaxAmount).HasPrecision(18, 4);
+        });
+
+        // ---- finance suite (fin_*) ----
+        ConfigureTenant<LanreRen.Core.Finance.FinProduct>(modelBuilder, "fin_products");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinProduct>(e =>
+        {
+            e.Property(x => x.AnnualRatePercent).HasPrecision(18, 4);
+            e.Property(x => x.MaxPrincipal).HasPrecision(18, 4);
+            e.Property(x => x.BalloonPercentAtEnd).HasPrecision(18, 4);
+            e.Property(x => x.EclRateStage1Percent).HasPrecision(18, 4);
+            e.Property(x => x.EclRateStage2Percent).HasPrecision(18, 4);
+            e.Property(x => x.EclRateStage3Percent).HasPrecision(18, 4);
+            e.Property(x => x.EarlySettlementPenaltyPercent).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinApplication>(modelBuilder, "fin_applications");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinApplication>(e => e.Property(x => x.RequestedPrincipal).HasPrecision(18, 4));
+        modelBuilder.Entity<LanreRen.Core.Finance.FinCreditDecision>(e =>
+        {
+            e.ToTable("fin_credit_decisions");
+            e.Property(x => x.ApprovedLimit).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinContract>(modelBuilder, "fin_contracts");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinContract>(e =>
+        {
+            e.Property(x => x.Principal).HasPrecision(18, 4);
+            e.Property(x => x.OutstandingPrincipal).HasPrecision(18, 4);
+            e.Property(x => x.AnnualRatePercent).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinInstallment>(e =>
+        {
+            e.ToTable("fin_installments");
+            e.Property(x => x.PrincipalDue).HasPrecision(18, 4);
+            e.Property(x => x.InterestDue).HasPrecision(18, 4);
+            e.Property(x => x.FeeDue).HasPrecision(18, 4);
+            e.Property(x => x.PrincipalPaid).HasPrecision(18, 4);
+            e.Property(x => x.InterestPaid).HasPrecision(18, 4);
+            e.Property(x => x.FeePaid).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinDisbursement>(e =>
+        {
+            e.ToTable("fin_disbursements");
+            e.Property(x => x.Amount).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinRepayment>(e =>
+        {
+            e.ToTable("fin_repayments");
+            e.Property(x => x.Amount).HasPrecision(18, 4);
+            e.Property(x => x.AllocatedPrincipal).HasPrecision(18, 4);
+            e.Property(x => x.AllocatedInterest).HasPrecision(18, 4);
+            e.Property(x => x.AllocatedFee).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinContractStage>(e =>
+        {
+            e.ToTable("fin_contract_stages");
+            e.Property(x => x.EclAllowance).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinEclRun>(modelBuilder, "fin_ecl_runs");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinEclRunLine>(e =>
+        {
+            e.ToTable("fin_ecl_run_lines");
+            e.Property(x => x.ProvisionAmount).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinAlmRun>(modelBuilder, "fin_alm_runs");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinAlmGapLine>(e =>
+        {
+            e.ToTable("fin_alm_gap_lines");
+            e.Property(x => x.Assets).HasPrecision(18, 4);
+            e.Property(x => x.Liabilities).HasPrecision(18, 4);
+            e.Property(x => x.Gap).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinAlmFtpLine>(e =>
+        {
+            e.ToTable("fin_alm_ftp_lines");
+            e.Property(x => x.BaseFtpRatePercent).HasPrecision(18, 4);
+            e.Property(x => x.SpreadPercent).HasPrecision(18, 4);
+            e.Property(x => x.TransferPrice).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinContractAccountSnapshot>(e =>
+        {
+            e.ToTable("fin_contract_account_snapshots");
+            e.Property(x => x.OutstandingPrincipal).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Finance.FinApiIdempotencyRecord>(e => e.ToTable("fin_api_idempotency"));
+        ConfigureTenant<LanreRen.Core.Finance.FinCollectionsCase>(modelBuilder, "fin_collections_cases");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinContractEvent>(e => e.ToTable("fin_contract_events"));
+        ConfigureTenant<LanreRen.Core.Finance.FinGlReconLine>(modelBuilder, "fin_gl_recon_lines");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinGlReconLine>(e =>
+        {
+            e.Property(x => x.SubledgerOutstanding).HasPrecision(18, 4);
+            e.Property(x => x.GlReceivableBalance).HasPrecision(18, 4);
+            e.Property(x => x.Difference).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinLendingGroup>(modelBuilder, "fin_lending_groups");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinLendingGroupMember>(e => e.ToTable("fin_lending_group_members"));
+        modelBuilder.Entity<LanreRen.Core.Finance.FinLeaseScheduleLine>(e =>
+        {
+            e.ToTable("fin_lease_schedule_lines");
+            e.Property(x => x.LeasePayment).HasPrecision(18, 4);
+            e.Property(x => x.Interest).HasPrecision(18, 4);
+            e.Property(x => x.Principal).HasPrecision(18, 4);
+            e.Property(x => x.LiabilityBalance).HasPrecision(18, 4);
+            e.Property(x => x.RouDepreciation).HasPrecision(18, 4);
+            e.Property(x => x.RouNetBookValue).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinAlmShockRun>(modelBuilder, "fin_alm_shock_runs");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinAlmShockRun>(e =>
+        {
+            e.Property(x => x.RateShockBps).HasPrecision(18, 4);
+            e.Property(x => x.StressedGapTotal).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinFactoringInvoice>(modelBuilder, "fin_factoring_invoices");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinFactoringInvoice>(e =>
+        {
+            e.Property(x => x.FaceAmount).HasPrecision(18, 4);
+            e.Property(x => x.AdvanceRatePercent).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinOpRiskLossEvent>(modelBuilder, "fin_op_risk_loss_events");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinOpRiskLossEvent>(e =>
+        {
+            e.Property(x => x.GrossLoss).HasPrecision(18, 4);
+            e.Property(x => x.NetLoss).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinMigrationRecord>(modelBuilder, "fin_migration_records");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinMigrationRecord>(e =>
+        {
+            e.Property(x => x.LegacyOutstanding).HasPrecision(18, 4);
+            e.Property(x => x.ImportedOutstanding).HasPrecision(18, 4);
+            e.Property(x => x.Difference).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Finance.FinCollateral>(modelBuilder, "fin_collaterals");
+        modelBuilder.Entity<LanreRen.Core.Finance.FinCollateral>(e =>
+        {
+            e.Property(x => x.AppraisedValue).HasPrecision(18, 4);
+            e.Property(x => x.LtvCapPercent).HasPrecision(18, 4);
+        });
+
+        // ---- automotive ----
+        ConfigureTenant<LanreRen.Core.Automotive.AutomotiveVehicle>(modelBuilder, "automotive_vehicles");
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveVehicle>(e =>
+        {
+            e.Property(x => x.PurchaseCost).HasPrecision(18, 4);
+            e.Property(x => x.LandedTransportCost).HasPrecision(18, 4);
+            e.Property(x => x.LandedCustomsCost).HasPrecision(18, 4);
+            e.Property(x => x.LandedReconCost).HasPrecision(18, 4);
+            e.Property(x => x.ListPrice).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Automotive.AutomotiveInstallmentContract>(modelBuilder, "automotive_installment_contracts");
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveInstallmentContract>(e =>
+        {
+            e.HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.ContractId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.TradeInAppraisedValue).HasPrecision(18, 4);
+            e.Property(x => x.CommissionRatePercent).HasPrecision(18, 4);
+            e.Property(x => x.VehiclePrice).HasPrecision(18, 4);
+            e.Property(x => x.DownPayment).HasPrecision(18, 4);
+            e.Property(x => x.FinancedAmount).HasPrecision(18, 4);
+            e.Property(x => x.AnnualInterestRate).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveInstallmentLine>(e =>
+        {
+            e.ToTable("automotive_installment_lines");
+            e.Property(x => x.Principal).HasPrecision(18, 4);
+            e.Property(x => x.Interest).HasPrecision(18, 4);
+            e.Property(x => x.TotalDue).HasPrecision(18, 4);
+            e.Property(x => x.PaidAmount).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Automotive.AutomotiveRentalContract>(modelBuilder, "automotive_rental_contracts");
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveRentalContract>(e =>
+        {
+            e.HasMany(x => x.Charges).WithOne().HasForeignKey(x => x.ContractId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.DailyRate).HasPrecision(18, 4);
+            e.Property(x => x.WeeklyRate).HasPrecision(18, 4);
+            e.Property(x => x.ExtraKmRate).HasPrecision(18, 4);
+            e.Property(x => x.DepositAmount).HasPrecision(18, 4);
+            e.Property(x => x.DepositHeld).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveRentalCharge>(e =>
+        {
+            e.ToTable("automotive_rental_charges");
+            e.Property(x => x.Amount).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Automotive.AutomotiveTruckTrip>(modelBuilder, "automotive_truck_trips");
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveTruckTrip>(e =>
+        {
+            e.Property(x => x.LoadWeightTon).HasPrecision(18, 4);
+            e.Property(x => x.FreightRevenue).HasPrecision(18, 4);
+            e.Property(x => x.FuelCost).HasPrecision(18, 4);
+            e.Property(x => x.TollCost).HasPrecision(18, 4);
+            e.Property(x => x.DriverAllowance).HasPrecision(18, 4);
+            e.Property(x => x.OtherCost).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Automotive.AutomotiveVehicleEvent>(modelBuilder, "automotive_vehicle_events");
+        ConfigureTenant<LanreRen.Core.Automotive.AutomotiveVehicleReservation>(modelBuilder, "automotive_vehicle_reservations");
+        modelBuilder.Entity<LanreRen.Core.Automotive.AutomotiveVehicleReservation>(e =>
+        {
+            e.Property(x => x.AgreedPrice).HasPrecision(18, 4);
+            e.Property(x => x.DepositAmount).HasPrecision(18, 4);
+        });
+
+        // ---- bakery ----
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryRecipe>(modelBuilder, "bakery_recipes");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryRecipe>(e =>
+        {
+            e.HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.RecipeId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.BatchSize).HasPrecision(18, 4);
+            e.Property(x => x.YieldPercent).HasPrecision(18, 4);
+            e.Property(x => x.ExpectedWastePercent).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryRecipeLine>(e =>
+        {
+            e.ToTable("bakery_recipe_lines");
+            e.Property(x => x.Quantity).HasPrecision(18, 4);
+            e.Property(x => x.ExpectedLossPercent).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryProductionOrder>(modelBuilder, "bakery_production_orders");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryProductionOrder>(e =>
+        {
+            e.HasMany(x => x.MaterialLines).WithOne().HasForeignKey(x => x.ProductionOrderId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.PlannedQuantity).HasPrecision(18, 4);
+            e.Property(x => x.ActualQuantity).HasPrecision(18, 4);
+            e.Property(x => x.ExpectedWasteQuantity).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryProductionMaterialLine>(e =>
+        {
+            e.ToTable("bakery_production_material_lines");
+            e.Property(x => x.PlannedQuantity).HasPrecision(18, 4);
+            e.Property(x => x.ActualQuantity).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryShift>(modelBuilder, "bakery_shifts");
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryWasteEntry>(modelBuilder, "bakery_waste_entries");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryWasteEntry>(e =>
+        {
+            e.Property(x => x.Quantity).HasPrecision(18, 4);
+            e.Property(x => x.Value).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryQualityCheck>(modelBuilder, "bakery_quality_checks");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryQualityCheck>(e => e.Property(x => x.WeightGrams).HasPrecision(18, 4));
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryRoute>(modelBuilder, "bakery_routes");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryRoute>(e => e.HasMany(x => x.Stops).WithOne().HasForeignKey(x => x.RouteId).OnDelete(DeleteBehavior.Cascade));
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryRouteStop>(e => e.ToTable("bakery_route_stops"));
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryVehicle>(modelBuilder, "bakery_vehicles");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryVehicle>(e => e.Property(x => x.CapacityKg).HasPrecision(18, 4));
+        ConfigureTenant<LanreRen.Core.Bakery.BakeryDispatchRun>(modelBuilder, "bakery_dispatch_runs");
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryDispatchRun>(e =>
+        {
+            e.HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.DispatchRunId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.LoadedValue).HasPrecision(18, 4);
+            e.Property(x => x.DeliveredValue).HasPrecision(18, 4);
+            e.Property(x => x.ReturnedValue).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Bakery.BakeryDispatchLine>(e =>
+        {
+            e.ToTable("bakery_dispatch_lines");
+            e.Property(x => x.OrderedQuantity).HasPrecision(18, 4);
+            e.Property(x => x.LoadedQuantity).HasPrecision(18, 4);
+            e.Property(x => x.VerifiedQuantity).HasPrecision(18, 4);
+            e.Property(x => x.DeliveredQuantity).HasPrecision(18, 4);
+            e.Property(x => x.ReturnedQuantity).HasPrecision(18, 4);
+        });
+
+        // ---- health ----
+        ConfigureTenant<LanreRen.Core.Health.Patient>(modelBuilder, "health_patients");
+        ConfigureTenant<LanreRen.Core.Health.PatientAllergy>(modelBuilder, "health_patient_allergies");
+        ConfigureTenant<LanreRen.Core.Health.HealthPractitioner>(modelBuilder, "health_practitioners");
+        modelBuilder.Entity<LanreRen.Core.Health.HealthPractitioner>(e => e.Property(x => x.CommissionPercent).HasPrecision(18, 4));
+        ConfigureTenant<LanreRen.Core.Health.ClinicService>(modelBuilder, "health_services");
+        modelBuilder.Entity<LanreRen.Core.Health.ClinicService>(e =>
+        {
+            e.Property(x => x.Price).HasPrecision(18, 4);
+            e.Property(x => x.VatPercent).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Health.HealthAppointment>(modelBuilder, "health_appointments");
+        ConfigureTenant<LanreRen.Core.Health.HealthEncounter>(modelBuilder, "health_encounters");
+        modelBuilder.Entity<LanreRen.Core.Health.HealthEncounter>(e =>
+        {
+            e.HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.EncounterId).OnDelete(DeleteBehavior.Cascade);
+            e.Property(x => x.Temperature).HasPrecision(18, 4);
+            e.Property(x => x.OxygenSaturation).HasPrecision(18, 4);
+            e.Property(x => x.WeightKg).HasPrecision(18, 4);
+            e.Property(x => x.HeightCm).HasPrecision(18, 4);
+            e.Property(x => x.Bmi).HasPrecision(18, 4);
+            e.Property(x => x.GrossAmount).HasPrecision(18, 4);
+            e.Property(x => x.DiscountAmount).HasPrecision(18, 4);
+            e.Property(x => x.PayerShare).HasPrecision(18, 4);
+            e.Property(x => x.PatientShare).HasPrecision(18, 4);
+            e.Property(x => x.VatAmount).HasPrecision(18, 4);
+            e.Property(x => x.NetAmount).HasPrecision(18, 4);
+        });
+        modelBuilder.Entity<LanreRen.Core.Health.HealthEncounterLine>(e =>
+        {
+            e.ToTable("health_encounter_lines");
+            e.Property(x => x.Quantity).HasPrecision(18, 4);
+            e.Property(x => x.UnitPrice).HasPrecision(18, 4);
+            e.Property(x => x.GrossAmount).HasPrecision(18, 4);
+            e.Property(x => x.DiscountPercent).HasPrecision(18, 4);
+            e.Property(x => x.DiscountAmount).HasPrecision(18, 4);
+            e.Property(x => x.CoveragePercent).HasPrecision(18, 4);
+            e.Property(x => x.PayerShare).HasPrecision(18, 4);
+            e.Property(x => x.PatientShare).HasPrecision(18, 4);
+            e.Property(x => x.VatPercent).HasPrecision(18, 4);
+            e.Property(x => x.VatAmount).HasPrecision(18, 4);
+            e.Property(x => x.NetAmount).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Health.HealthPrescription>(modelBuilder, "health_prescriptions");
+        modelBuilder.Entity<LanreRen.Core.Health.HealthPrescription>(e => e.HasMany(x => x.Lines).WithOne().HasForeignKey(x => x.PrescriptionId).OnDelete(DeleteBehavior.Cascade));
+        modelBuilder.Entity<LanreRen.Core.Health.HealthPrescriptionLine>(e =>
+        {
+            e.ToTable("health_prescription_lines");
+            e.Property(x => x.Quantity).HasPrecision(18, 4);
+            e.Property(x => x.DispensedQuantity).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Health.HealthLabOrder>(modelBuilder, "health_lab_orders");
+        modelBuilder.Entity<LanreRen.Core.Health.HealthLabOrder>(e => e.HasMany(x => x.Results).WithOne().HasForeignKey(x => x.LabOrderId).OnDelete(DeleteBehavior.Cascade));
+        modelBuilder.Entity<LanreRen.Core.Health.HealthLabResult>(e =>
+        {
+            e.ToTable("health_lab_results");
+            e.Property(x => x.ReferenceLow).HasPrecision(18, 4);
+            e.Property(x => x.ReferenceHigh).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Health.DrugInteraction>(modelBuilder, "health_drug_interactions");
+
+        // ---- hospitality ----
+        ConfigureTenant<LanreRen.Core.Hospitality.HotelProperty>(modelBuilder, "hotel_properties");
+        ConfigureTenant<LanreRen.Core.Hospitality.HotelRoomType>(modelBuilder, "hotel_room_types");
+        modelBuilder.Entity<LanreRen.Core.Hospitality.HotelRoomType>(e => e.Property(x => x.DefaultRate).HasPrecision(18, 4));
+        ConfigureTenant<LanreRen.Core.Hospitality.HotelRoom>(modelBuilder, "hotel_rooms");
+        ConfigureTenant<LanreRen.Core.Hospitality.HotelRatePlan>(modelBuilder, "hotel_rate_plans");
+        modelBuilder.Entity<LanreRen.Core.Hospitality.HotelRatePlanPrice>(e =>
+        {
+            e.ToTable("hotel_rate_plan_prices");
+            e.Property(x => x.NightlyRate).HasPrecision(18, 4);
+        });
+        ConfigureTenant<LanreRen.Core.Hospitality.HotelGuest>(modelBuilder, "hotel_guests");
+        ConfigureTenant<LanreRen.Core.Hospitality.HotelReservation>(modelBuilder, "hotel_reservations");
+        modelBuilder.Entity<LanreRen.Core.Hospitality.HotelReservation>(e => e.Property(x => x.RateAmount).HasPrecision(18, 4));
     }
 
     private void ConfigureCompany(EntityTypeBuilder<Company> e)

@@ -20,7 +20,7 @@ public static class SchemaBootstrapper
         {
             // The connection must be closed before the delete. Otherwise the open handle keeps the
             // SQLite file in use and deletion cannot proceed.
-            await db.Database.CloseConnectionAsync();
+            await db.Database.GetDbConnection().CloseAsync();
             try
             {
                 // An IOException here, such as a file still locked by another process, is

@@ -1,3 +1,4 @@
+using LanreRen.Core.Assets;
 using LanreRen.Core.Crm;
 using LanreRen.Core.Masters;
 using LanreRen.Infrastructure.Persistence;

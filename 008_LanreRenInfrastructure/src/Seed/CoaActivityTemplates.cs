@@ -16,6 +16,13 @@ public static class CoaActivityTemplates
         => ActivityTaxonomy.Resolve(industryCode).CapabilityPack;
 
     /// <summary>
+    /// The CoA template pack for an industry code: "construction" for construction activities,
+    /// else the capability pack ("services", "trading" or "retail").
+    /// </summary>
+    public static string TemplatePackFor(string? industryCode)
+        => ConstructionOps.IsConstructionActivity(industryCode) ? "construction" : ResolvePack(industryCode ?? string.Empty);
+
+    /// <summary>
     /// ParentSubHeaderCode is the key that SubHeaderIdFor resolves, so it must be one of "11",
     /// "21", "3", "41", "5", "51", "1", "2" or "4". Any other value quietly rolls up to the Asset
     /// header.

@@ -218,11 +218,20 @@ public static partial class DatabaseSeeder
     /// <summary>
     /// Loads the sample parties and products for an existing company.
     /// </summary>
+    /// <remarks>
+    /// This loader writes only the base sample rows: it runs no isolated activity pack and writes
+    /// no downstream documents, so <paramref name="skipIsolatedActivityPack"/> and
+    /// <paramref name="downstreamWrites"/> have nothing to switch here. <paramref name="observer"/>
+    /// receives progress (percent, step) like the year demo packs' reportProgress.
+    /// </remarks>
     public static async Task<object?> EnsureSampleDataForCompanyAsync(
         LanreRenDbContext db,
         Guid companyId,
         bool force,
-        CancellationToken ct = default)
+        CancellationToken ct = default,
+        bool skipIsolatedActivityPack = false,
+        Action<int, string>? observer = null,
+        bool downstreamWrites = false)
     {
         var company = await db.Companies.AsNoTracking().FirstOrDefaultAsync(c => c.Id == companyId, ct)
             ?? throw new InvalidOperationException("Company not found.");
@@ -251,7 +260,9 @@ public static partial class DatabaseSeeder
         // and two re-added, so partiesAdded is 0 and the "already present" message is returned.
         var beforeParties = await db.Parties.CountAsync(p => p.CompanyId == companyId, ct);
         var beforeProducts = await db.Products.CountAsync(p => p.CompanyId == companyId, ct);
+        observer?.Invoke(10, "بيانات تجريبية — أطراف وأصناف...");
         await SeedSampleDataForCompanyAsync(db, request, DateTimeOffset.UtcNow, force, ct);
+        observer?.Invoke(100, "اكتملت البيانات التجريبية.");
         var afterParties = await db.Parties.CountAsync(p => p.CompanyId == companyId, ct);
         var afterProducts = await db.Products.CountAsync(p => p.CompanyId == companyId, ct);
 
@@ -930,12 +941,12 @@ public static partial class DatabaseSeeder
         {
             // Definitions are saved before the templates so each template's DefinitionId refers to
             // a stored row.
-            if (!await db.DocumentDefinitions.AnyAsync(d => d.Id == def.Id, ct))
+            if (!await db.DocumentDefinitions.AnyAsync(d => d.Id == def.id, ct))
             {
                 db.DocumentDefinitions.Add(new DocumentDefinition
                 {
-                    Id = def.Id, Code = def.Code, NameAr = def.NameAr,
-                    Category = def.Category, Source = def.Source, IsActive = true
+                    Id = def.id, Code = def.code, NameAr = def.title,
+                    Category = def.documentType, Source = def.code, IsActive = true
                 });
             }
         }
@@ -947,9 +958,9 @@ public static partial class DatabaseSeeder
             // Each definition gets two system templates whose codes come from its Source. For
             // example, a Source of "sales.invoice" gives "sales.invoice.a4.ar" and
             // "sales.invoice.compact.ar".
-            await UpsertSystemTemplateAsync(db, def.Id, def.Source + ".a4.ar", def.NameAr + " — A4 عربي",
+            await UpsertSystemTemplateAsync(db, def.id, def.code + ".a4.ar", def.title + " — A4 عربي",
                 SystemPrintCatalog.CommercialHtml(), isDefault: true, now, ct);
-            await UpsertSystemTemplateAsync(db, def.Id, def.Source + ".compact.ar", def.NameAr + " — مختصر",
+            await UpsertSystemTemplateAsync(db, def.id, def.code + ".compact.ar", def.title + " — مختصر",
                 SystemPrintCatalog.CompactHtml(), isDefault: false, now, ct);
         }
         await db.SaveChangesAsync(ct);

@@ -77,7 +77,6 @@ public static class OperationalAuditRunner
                 i.InvoiceType,
                 i.State,
                 i.PartyId,
-                pt != null ? pt.Code : "",
                 pt != null ? pt.Name : i.BillToName ?? "—",
                 i.InvoiceDate,
                 i.DueDate,
@@ -86,10 +85,7 @@ public static class OperationalAuditRunner
                 Core.Commercial.PaymentAllocator.OutstandingOf(i),
                 i.Currency,
                 i.Lines.Select(l => new ReportInvoiceLine(
-                    l.ProductId, l.Description ?? "", l.Quantity, l.LineAmount, l.TaxAmount)).ToList(),
-                i.Project,
-                i.RetentionWithheld,
-                i.WorkCertified);
+                    l.ProductId, l.Description ?? "", l.Quantity, l.LineAmount, l.TaxAmount)).ToList());
         }).ToList();
 
         var journalEntries = await db.JournalEntries.Include(j => j.Lines).AsNoTracking()
@@ -99,8 +95,7 @@ public static class OperationalAuditRunner
         var reportJournal = journalEntries
             .SelectMany(j => j.Lines.Select(l => new ReportJournalLine(
                 j.Id, j.Number, j.PostedAt, j.Memo,
-                l.AccountCode, l.Debit, l.Credit,
-                l.CostCenter, l.Project, null)))
+                l.AccountCode, l.Debit, l.Credit)))
             .ToList();
 
         var products = await db.Products.AsNoTracking()
@@ -133,15 +128,13 @@ public static class OperationalAuditRunner
             parties.TryGetValue(p.PartyId, out var pt);
             return new ReportPayment(
                 p.Id, p.Number, p.Direction, p.State,
-                p.PartyId, pt != null ? pt.Code : "", pt != null ? pt.Name : "—",
+                p.PartyId,
                 p.Amount, p.Currency, p.PaidAt);
         }).ToList();
 
-        // Only the first five collections are filled. The remaining slots of the snapshot are
-        // passed as null.
+        // All five collections of the snapshot are filled.
         return new ReportSnapshot(
-            reportInvoices, reportJournal, reportStock, accounts, reportPayments,
-            null, null, null, null, null);
+            reportInvoices, reportJournal, reportStock, accounts, reportPayments);
     }
 
     private static async Task<OperationalAuditContext> BuildContextAsync(LanreRenDbContext db, Guid companyId, CancellationToken ct)
