@@ -980,6 +980,11 @@ public sealed class LanreRenDbContext : DbContext
         ConfigureTenant<LanreRen.Core.Hospitality.HotelGuest>(modelBuilder, "hotel_guests");
         ConfigureTenant<LanreRen.Core.Hospitality.HotelReservation>(modelBuilder, "hotel_reservations");
         modelBuilder.Entity<LanreRen.Core.Hospitality.HotelReservation>(e => e.Property(x => x.RateAmount).HasPrecision(18, 4));
+
+        // SQLite cannot ORDER BY a DateTimeOffset; stored as ticks there it sorts. SQL Anywhere runs on
+        // the same provider but maps these columns to timestamps itself.
+        if (Database.IsSqlite() && !SqlAnywhereSession.Enabled)
+            SqliteModelCompat.ApplyDateTimeOffsetAsTicks(modelBuilder);
     }
 
     private void ConfigureCompany(EntityTypeBuilder<Company> e)
