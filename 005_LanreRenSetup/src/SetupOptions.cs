@@ -1,3 +1,5 @@
+using LanreRen.Core.Desktop;
+
 namespace LanreRen.Setup;
 
 internal sealed class SetupOptions
@@ -24,6 +26,13 @@ internal sealed class SetupOptions
     public bool Silent { get; set; }
     public bool Uninstall { get; set; }
     public bool LaunchWhenDone { get; set; } = true;
+
+    /// <summary>The role the program's own name says (TELRINIA-Server-Update.exe gives Server).</summary>
+    public LanInstallRole Role { get; set; } = LanInstallRoleRules.DetectFromExecutableName(
+        System.IO.Path.GetFileNameWithoutExtension(Environment.ProcessPath));
+    /// <summary>Personal, NetworkServer or NetworkClient; blank until the role or the installed settings give one.</summary>
+    public string SqlAnywhereMode { get; set; } = string.Empty;
+    public int SqlAnywherePort { get; set; } = 2638;
 
     public string TenantCode { get; set; } = "MAIN";
     public string TenantName { get; set; } = string.Empty;
@@ -57,6 +66,21 @@ internal sealed class SetupOptions
             AdminPassword = AdminPassword,
             AdminDisplayName = AdminDisplayName
         };
+
+    /// <summary>
+    /// Fills what the role implies and was not given: a server runs the network server, a client
+    /// reaches one, a single machine runs the personal engine.
+    /// </summary>
+    public static void ApplyRoleDefaults(SetupOptions options)
+    {
+        if (string.IsNullOrWhiteSpace(options.SqlAnywhereMode))
+            options.SqlAnywhereMode = options.Role switch
+            {
+                LanInstallRole.Server => "NetworkServer",
+                LanInstallRole.Client => "NetworkClient",
+                _ => "Personal",
+            };
+    }
 
     public static SetupOptions Parse(string[] args)
     {

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using LanreRen.Core.Data;
 using LanreRen.Core.Desktop;
-using LanreRen.Infrastructure.Db;
 using LanreRen.Infrastructure.Seed;
 
 namespace LanreRen.Setup;

@@ -90,9 +90,13 @@ public sealed record SqlAnywhereDeployment
             : null;
 
     private static int ReadInt(JsonElement parent, string name, int fallback) =>
-        parent.TryGetProperty(name, out var value) && value.TryGetInt32(out var result)
-            ? result
-            : fallback;
+        !parent.TryGetProperty(name, out var value) ? fallback : value.ValueKind switch
+        {
+            JsonValueKind.Number when value.TryGetInt32(out var result) => result,
+            // The setup and ProductionHostSettingsStore write the port as a string ("2638").
+            JsonValueKind.String when int.TryParse(value.GetString(), out var result) => result,
+            _ => fallback
+        };
 
     private static bool ReadBool(JsonElement parent, string name, bool fallback)
     {

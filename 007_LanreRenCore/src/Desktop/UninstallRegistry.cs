@@ -21,11 +21,21 @@ public static class UninstallRegistry
         key.SetValue("DisplayVersion", version);
         key.SetValue("Publisher", WindowsInstallRules.ProductName);
         key.SetValue("InstallLocation", installDirectory);
-        key.SetValue("UninstallString", $"\"{uninstallerPath}\"");
+        // The uninstaller is a copy of the setup program, which opens its removal form on /UNINSTALL.
+        key.SetValue("UninstallString", $"\"{uninstallerPath}\" /UNINSTALL");
         key.SetValue("DisplayIcon", Path.Combine(installDirectory, WindowsInstallRules.DesktopExe));
         key.SetValue("InstallDate", DateTime.Now.ToString("yyyyMMdd"));
         key.SetValue("NoModify", 1, RegistryValueKind.DWord);
         key.SetValue("NoRepair", 1, RegistryValueKind.DWord);
+    }
+
+    /// <summary>Removes the entry; a missing entry is not an error.</summary>
+    public static void Unregister()
+    {
+        if (!OperatingSystem.IsWindows())
+            return;
+
+        Registry.LocalMachine.DeleteSubKeyTree(KeyPath, throwOnMissingSubKey: false);
     }
 
     /// <summary>The registered install folder, or null when there is none (or off Windows).</summary>
