@@ -1,5 +1,3 @@
-using LanreRen.Accounting.Accounts;
-using LanreRen.Core.Abstractions.Persistence;
 using Microsoft.EntityFrameworkCore;
 
 namespace LanreRen.Host.Endpoints;

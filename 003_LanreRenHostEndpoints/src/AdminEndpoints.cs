@@ -50,7 +50,7 @@ public static class AdminEndpoints
                         .Where(c => c.Length > 0).ToList();
                     var hits = StandardRoleCatalog.Conflicts(held);
                     return new { userId = user.Id, email = user.Email,
-                        conflicts = hits.Select(h => new { a = h.A, b = h.B, reason = h.Reason }) };
+                        conflicts = hits.Select(h => new { a = h.Left, b = h.Right, reason = h.Reason }) };
                 })
                 .Where(row => row.conflicts.Any()).ToList();
 
@@ -188,7 +188,7 @@ public static class AdminEndpoints
                 {
                     code = "segregation-of-duties",
                     error = hits[0].Reason,
-                    conflicts = hits.Select(h => new { a = h.A, b = h.B, reason = h.Reason })
+                    conflicts = hits.Select(h => new { a = h.Left, b = h.Right, reason = h.Reason })
                 });
 
             // This runs only after the conflict check, so re-posting an existing role is still

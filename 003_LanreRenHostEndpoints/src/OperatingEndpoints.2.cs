@@ -4,7 +4,6 @@ using LanreRen.Core.Audit;
 using LanreRen.Core.Commercial;
 using LanreRen.Core.DocType;
 using LanreRen.Core.Inventory;
-using LanreRen.Core.Meta;
 using LanreRen.Core.Security;
 using LanreRen.Infrastructure.Persistence;
 using Microsoft.AspNetCore.Http.HttpResults;

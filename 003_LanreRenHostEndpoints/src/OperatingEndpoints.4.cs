@@ -3,7 +3,9 @@ using Microsoft.EntityFrameworkCore;
 using LanreRen.Core.Commercial;
 using LanreRen.Core.Inventory;
 using LanreRen.Core.Security;
+using LanreRen.BuildingBlocks;
 using LanreRen.Infrastructure;
+using LanreRen.Infrastructure.Persistence;
 
 namespace LanreRen.Host.Endpoints;
 
@@ -16,7 +18,7 @@ public static partial class OperatingEndpoints
         var g = app.MapGroup("/api/operating");
 
         // ── Document Flow gate (operating-design-v1 §3): one invoice + its whole chain ──
-        g.MapGet("/invoices/{id:guid}", async (Guid id, LanreRenDbContext db, ITenantContext tenant, CancellationToken ct) =>
+        g.MapGet("/invoices/{id:guid}", async (Guid id, LanreRenDbContext db, TenantContext tenant, CancellationToken ct) =>
         {
             // Tenant scoping is applied before the id lookup, so an invoice outside the caller's
             // company or branch returns 404 exactly like a missing one.

@@ -36,7 +36,7 @@ public static class ReportEndpoints
             // party, account and state filtering happens in the engine, not the database.
             var snapshot = await LoadSnapshotAsync(db, tenant, ct);
             var query = new ReportQuery(From: from, To: to, AsOn: asOn,
-                PartyId: partyId, AccountCode: account, State: state);
+                PartyId: partyId, Account: account, State: state);
             return Results.Ok(ReportEngine.Run(definition, snapshot, query));
         });
     }

@@ -332,6 +332,8 @@ public sealed class LanreRenDbContext : DbContext
         modelBuilder.Entity<LanreRen.Core.Inventory.StockEntryLine>(e =>
         {
             e.ToTable("stock_entry_lines");
+            // Lines get their ids in code; a line with an id added to a tracked entry is new.
+            e.Property(x => x.Id).ValueGeneratedNever();
             e.Property(x => x.Quantity).HasPrecision(18, 4);
         });
 
@@ -358,6 +360,8 @@ public sealed class LanreRenDbContext : DbContext
             // The key is declared explicitly here; this type is configured without ConfigureTenant
             // and has no tenant filter.
             e.HasKey(x => x.Id);
+            // Items get their ids in code; an item with an id added to a tracked list is new.
+            e.Property(x => x.Id).ValueGeneratedNever();
             e.Property(x => x.Rate).HasPrecision(18, 4);
         });
         ConfigureTenant<LanreRen.Core.Masters.PaymentTerm>(modelBuilder, "payment_terms");
