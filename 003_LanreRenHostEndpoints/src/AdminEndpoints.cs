@@ -485,7 +485,7 @@ public static class AdminEndpoints
         }).WithOpenApi();
 
         // Sample-data fill / replace (Doc 81).
-        g.MapPost("/admin/sample-data", async (SampleDataRequest request, LanreRenDbContext db, TenantContext tenant,
+        g.MapPost("/admin/sample-data", async (SampleDataRequest? request, LanreRenDbContext db, TenantContext tenant,
             PermissionEvaluator evaluator, CancellationToken ct) =>
         {
             var forbidden = await RequireAdmin(db, tenant, evaluator, ct);

@@ -73,7 +73,8 @@ public static class I18nEndpoints {
         group.MapPut("/{locale}/entries", async (string locale, I18nEntriesRequest request, LanreRenDbContext db, TenantContext tenant, CancellationToken ct) => {
             if (tenant.TenantId is null) return Results.Unauthorized();
             foreach (var item in request.Entries ?? []) {
-                var existing = await db.I18nEntries.FirstOrDefaultAsync(e => e.TenantId == tenant.TenantId && e.Locale == locale && e.Key == item.Key, ct);
+                var key = (item.Key ?? string.Empty).Trim(); // the key as I18nRules.NormalizeEntry stores it
+                var existing = await db.I18nEntries.FirstOrDefaultAsync(e => e.TenantId == tenant.TenantId && e.Locale == locale && e.Key == key, ct);
                 if (string.IsNullOrWhiteSpace(item.Value)) {
                     if (existing is not null) db.I18nEntries.Remove(existing);
                     continue;

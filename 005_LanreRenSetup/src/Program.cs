@@ -10,6 +10,12 @@ static class Program
         Batteries.Init();
         ApplicationConfiguration.Initialize();
         var options = SetupOptions.Parse(args);
+        if (Path.GetFileNameWithoutExtension(Environment.ProcessPath)?.Contains("Update", StringComparison.OrdinalIgnoreCase) == true)
+        {
+            Application.Run(new UpdateForm(options));
+            return;
+        }
+
         if (options.Uninstall)
         {
             Application.Run(new UninstallForm(options));

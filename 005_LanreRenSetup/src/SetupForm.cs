@@ -9,7 +9,7 @@ using LanreRen.Core.Desktop;
 namespace LanreRen.Setup;
 
 /// <summary>
-/// معالج تثبيت TELRINIA: مجلد التثبيت، قاعدة البيانات، الشركة ونشاطها، والمدير.
+/// معالج تثبيت البرنامج: مجلد التثبيت، قاعدة البيانات، الشركة ونشاطها، والمدير.
 /// </summary>
 internal sealed class SetupForm : Form
 {
@@ -43,7 +43,7 @@ internal sealed class SetupForm : Form
     public SetupForm(SetupOptions options)
     {
         _options = options;
-        Text = "تثبيت TELRINIA";
+        Text = $"تثبيت {WindowsInstallRules.ProductName}";
         Font = new Font("Segoe UI", 10f);
         RightToLeft = RightToLeft.Yes;
         RightToLeftLayout = true;
@@ -51,7 +51,7 @@ internal sealed class SetupForm : Form
 
         var title = new Label
         {
-            Text = "تثبيت TELRINIA (النظام + قاعدة البيانات + الشركة)",
+            Text = $"تثبيت {WindowsInstallRules.ProductName} (النظام + قاعدة البيانات + الشركة)",
             Dock = DockStyle.Top,
             Height = 44,
             Font = new Font("Segoe UI", 13f, FontStyle.Bold),
@@ -225,7 +225,7 @@ internal sealed class SetupForm : Form
         using var dlg = new FolderBrowserDialog
         {
             SelectedPath = Directory.Exists(_dir.Text) ? _dir.Text : WindowsInstallRules.DefaultInstallDirectory,
-            Description = "اختر مجلد تثبيت TELRINIA",
+            Description = $"اختر مجلد تثبيت {WindowsInstallRules.ProductName}",
         };
         if (dlg.ShowDialog(this) == DialogResult.OK)
         {
@@ -301,7 +301,7 @@ internal sealed class SetupForm : Form
 
             if (!_options.Silent)
             {
-                MessageBox.Show(this, "اكتمل تثبيت TELRINIA.\nبيانات الدخول في data\\LOGIN.txt.", "TELRINIA",
+                MessageBox.Show(this, $"اكتمل تثبيت {WindowsInstallRules.ProductName}.\nبيانات الدخول في data\\LOGIN.txt.", WindowsInstallRules.ProductName,
                     MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 

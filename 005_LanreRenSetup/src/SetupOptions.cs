@@ -27,7 +27,7 @@ internal sealed class SetupOptions
     public bool Uninstall { get; set; }
     public bool LaunchWhenDone { get; set; } = true;
 
-    /// <summary>The role the program's own name says (TELRINIA-Server-Update.exe gives Server).</summary>
+    /// <summary>The role the program's own name says (…-Server-Update.exe gives Server).</summary>
     public LanInstallRole Role { get; set; } = LanInstallRoleRules.DetectFromExecutableName(
         System.IO.Path.GetFileNameWithoutExtension(Environment.ProcessPath));
     /// <summary>Personal, NetworkServer or NetworkClient; blank until the role or the installed settings give one.</summary>

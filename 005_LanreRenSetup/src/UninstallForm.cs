@@ -11,7 +11,7 @@ using LanreRen.Core.Desktop;
 namespace LanreRen.Setup;
 
 /// <summary>
-/// إزالة TELRINIA: ما ثبّته InstallerEngine — مجلد التثبيت والاختصارات وتسجيل «إضافة أو إزالة البرامج».
+/// إزالة البرنامج: ما ثبّته InstallerEngine — مجلد التثبيت والاختصارات وتسجيل «إضافة أو إزالة البرامج».
 /// </summary>
 internal sealed class UninstallForm : Form
 {
@@ -27,7 +27,7 @@ internal sealed class UninstallForm : Form
         _options = options;
         _launch = UninstallLaunchOptions.Parse(Environment.GetCommandLineArgs().Skip(1).ToArray());
         _dir = ResolveInstallDirectory(_launch);
-        Text = "إزالة TELRINIA";
+        Text = $"إزالة {WindowsInstallRules.ProductName}";
         Font = new Font("Segoe UI", 10f);
         RightToLeft = RightToLeft.Yes;
         RightToLeftLayout = true;
@@ -35,7 +35,7 @@ internal sealed class UninstallForm : Form
 
         var title = new Label
         {
-            Text = "إزالة TELRINIA من: " + _dir,
+            Text = $"إزالة {WindowsInstallRules.ProductName} من: " + _dir,
             Dock = DockStyle.Top,
             Height = 44,
             Font = new Font("Segoe UI", 12f, FontStyle.Bold),
@@ -101,7 +101,7 @@ internal sealed class UninstallForm : Form
             await Task.Run(() => Uninstall(removeData));
             if (!_launch.Silent)
             {
-                MessageBox.Show(this, "تمت إزالة TELRINIA.", "TELRINIA", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(this, $"تمت إزالة {WindowsInstallRules.ProductName}.", WindowsInstallRules.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
             Close();
@@ -123,9 +123,9 @@ internal sealed class UninstallForm : Form
     {
         // Only a folder the installer filled is removed, so a wrong DIR= cannot empty another folder.
         if (!File.Exists(Path.Combine(_dir, WindowsInstallRules.DesktopExe))
-            && !File.Exists(Path.Combine(_dir, "TELRINIA-Uninstall.exe")))
+            && !File.Exists(Path.Combine(_dir, $"{WindowsInstallRules.ProductName}-Uninstall.exe")))
         {
-            throw new InvalidOperationException("المجلد لا يحتوي تثبيت TELRINIA: " + _dir);
+            throw new InvalidOperationException($"المجلد لا يحتوي تثبيت {WindowsInstallRules.ProductName}: " + _dir);
         }
 
         StopProcesses();
@@ -191,7 +191,7 @@ internal sealed class UninstallForm : Form
             SqlAnywhereRules.ExtraBinDirectory = bundled;
         SqlAnywhereRules.TryStopEngine(_options.EngineName);
 
-        foreach (var name in new[] { "TELRINIA", "LanreRen.Host", "TELRINIA-ApiTray", "dbeng17", "dbsrv17" })
+        foreach (var name in new[] { WindowsInstallRules.ProductName, "LanreRen.Host", $"{WindowsInstallRules.ProductName}-ApiTray", "dbeng17", "dbsrv17" })
         {
             foreach (var process in Process.GetProcessesByName(name))
             {

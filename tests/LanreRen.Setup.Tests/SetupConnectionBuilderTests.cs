@@ -2,7 +2,7 @@ namespace LanreRen.Setup.Tests;
 
 public class SetupConnectionBuilderTests
 {
-    private const string InstallDirectory = "/opt/telrinia";
+    private const string InstallDirectory = "/opt/erp";
 
     [Fact]
     public void The_embedded_engine_connects_to_this_installs_own_database_file()
@@ -27,11 +27,11 @@ public class SetupConnectionBuilderTests
     {
         var options = new SetupOptions
         {
-            DbProvider = "SqlServer", DbServer = "db.local\\ERP", DbName = "TELRINIA", DbUser = "sa", DbPassword = "S3cret!",
+            DbProvider = "SqlServer", DbServer = "db.local\\ERP", DbName = "ERPDB", DbUser = "sa", DbPassword = "S3cret!",
         };
 
         Assert.Equal(
-            "Server=db.local\\ERP;Database=TELRINIA;User Id=sa;Password=S3cret!;TrustServerCertificate=True;Encrypt=False;MultipleActiveResultSets=True",
+            "Server=db.local\\ERP;Database=ERPDB;User Id=sa;Password=S3cret!;TrustServerCertificate=True;Encrypt=False;MultipleActiveResultSets=True",
             SetupConnectionBuilder.Build(options, InstallDirectory));
     }
 

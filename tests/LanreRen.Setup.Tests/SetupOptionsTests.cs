@@ -19,13 +19,13 @@ public class SetupOptionsTests
     {
         var options = SetupOptions.Parse(
         [
-            "DBPASSWORD=a=b=c", "--dir=\" C:\\Apps\\TEL=RINIA \"", "-Company=Acme Trading",
+            "DBPASSWORD=a=b=c", "--dir=\" C:\\Apps\\ERP=ONE \"", "-Company=Acme Trading",
             "/DBPORT=3307", "DBPORT=not-a-port", "SAMPLEDATA=YES", "ACTIVITYCOA=0",
             "DBNAME=first", "dbname=last", "provider=sqlserver",
         ]);
 
         Assert.Equal("a=b=c", options.DbPassword);
-        Assert.Equal(" C:\\Apps\\TEL=RINIA ", options.InstallDirectory);
+        Assert.Equal(" C:\\Apps\\ERP=ONE ", options.InstallDirectory);
         Assert.Equal("Acme Trading", options.CompanyName);
         Assert.Equal(3307, options.DbPort);
         Assert.Equal((true, false), (options.LoadSampleData, options.LoadActivityCoa));

@@ -4,12 +4,12 @@ using LanreRen.Core.Desktop;
 namespace LanreRen.Core.Data;
 
 /// <summary>
-/// The gentle way to bring the database up: start the TELRINIA-DbServer tray (which owns the
+/// The gentle way to bring the database up: start the product's DbServer tray (which owns the
 /// engine) rather than an engine process of our own, then wait for the database to answer.
 /// </summary>
 public static class SqlAnywhereTrayAutostart
 {
-    public const string TrayExe = "TELRINIA-DbServer.exe";
+    public const string TrayExe = $"{WindowsInstallRules.ProductName}-DbServer.exe";
 
     /// <summary>
     /// True when the database answers, at once or within 15 s of the tray being started (or found
@@ -30,7 +30,7 @@ public static class SqlAnywhereTrayAutostart
         {
             if (!IsRunning())
             {
-                status?.Invoke("تشغيل TELRINIA-DbServer…");
+                status?.Invoke($"تشغيل {WindowsInstallRules.ProductName}-DbServer…");
                 Process.Start(new ProcessStartInfo(exe, "--minimized")
                 {
                     WorkingDirectory = Path.GetDirectoryName(exe)!,

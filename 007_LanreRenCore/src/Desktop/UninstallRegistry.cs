@@ -4,7 +4,7 @@ namespace LanreRen.Core.Desktop;
 
 /// <summary>
 /// The product's entry in Windows "Add or remove programs"
-/// (HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\TELRINIA). Windows only.
+/// (HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\, a key named after the product). Windows only.
 /// </summary>
 public static class UninstallRegistry
 {

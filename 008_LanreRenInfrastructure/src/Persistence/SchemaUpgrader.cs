@@ -236,7 +236,7 @@ public static class SchemaUpgrader
         {
             return declared;
         }
-        var clr = Nullable.GetUnderlyingType(property.ClrType) ?? property.ClrType;
+        var clr = StoredClrType(property, dialect);
         var max = property.GetMaxLength();
         if (clr == typeof(string))
         {
@@ -288,7 +288,7 @@ public static class SchemaUpgrader
 
     private static string DefaultLiteral(IProperty property, string dialect)
     {
-        var clr = Nullable.GetUnderlyingType(property.ClrType) ?? property.ClrType;
+        var clr = StoredClrType(property, dialect);
         if (clr == typeof(string))
         {
             return "''";
@@ -309,6 +309,16 @@ public static class SchemaUpgrader
             return dialect switch { "mysql" => "CURRENT_TIMESTAMP(6)", "sqlite" => "CURRENT_TIMESTAMP", _ => "CURRENT TIMESTAMP" };
         }
         return dialect == "sqlite" ? "''" : "''";
+    }
+
+    /// <summary>
+    /// The CLR type a column holds. On SQLite that is the value converter's provider type, so a
+    /// DateTimeOffset stored as ticks gets an INTEGER column with the constant default 0.
+    /// </summary>
+    private static Type StoredClrType(IProperty property, string dialect)
+    {
+        var type = dialect == "sqlite" ? property.GetValueConverter()?.ProviderClrType ?? property.ClrType : property.ClrType;
+        return Nullable.GetUnderlyingType(type) ?? type;
     }
 
     private static string Quote(string dialect, string name)

@@ -53,7 +53,7 @@ public class HostJobTests(HostFactory host)
 
         // Sample data and the purge run in the second demo company, so the other jobs keep their data.
         var sa = host.Admin(DemoSaCompanyId);
-        var (_, sample) = await sa.PostAsJsonAsync("/v1/admin/sample-data", new { force = false }).Send();
+        var (_, sample) = await sa.PostAsync("/v1/admin/sample-data", null).Send(); // no body: force false
         Assert.Equal(DemoSaCompanyId.ToString(), sample.Str("companyId"));
         await sa.PostAsJsonAsync("/v1/stock-entries", new
         {
@@ -167,6 +167,10 @@ public class HostJobTests(HostFactory host)
 
         var (_, pack) = await _admin.GetAsync("/v1/i18n/fr").Send();
         Assert.Equal(("fr", "LanreRen FR"), (pack.GetProperty("language").Str("code"), pack.GetProperty("dictionary").Str("app.name")));
+        // The same key sent with spaces updates its one row, so the list still answers.
+        await _admin.PutAsJsonAsync("/v1/i18n/fr/entries", new { entries = new[] { new { key = " app.name ", value = "LanreRen Fr" } } }).Send();
+        var (listed, list) = await _admin.GetAsync("/v1/i18n/fr/entries").Send();
+        Assert.Equal((200, "LanreRen Fr"), (listed, list.GetProperty("entries").EnumerateArray().Single(e => e.Str("key") == "app.name").Str("value")));
         var (anonymous, english) = await host.CreateClient().GetAsync("/v1/i18n/en").Send();
         Assert.Equal((200, "en"), (anonymous, english.GetProperty("language").Str("dictionary")));
     }

@@ -76,6 +76,23 @@ public class InstallBootstrapTests : IClassFixture<DemoSeededDatabase>
         Assert.Equal(0, await db.FinApiIdempotencyRecords.CountAsync());
     }
 
+    [Fact]
+    public async Task Upgrade_adds_a_missing_not_null_date_column_to_a_table_that_holds_rows()
+    {
+        using var copy = _demo.Copy();
+        await using (var old = copy.Open())
+        {
+            await old.Database.ExecuteSqlRawAsync("ALTER TABLE tenants DROP COLUMN CreatedAt");
+        }
+
+        var summary = await InstallBootstrapper.UpgradeExistingDatabaseAsync(copy.Connection, DatabaseProvider.Sqlite);
+
+        Assert.Equal((1, 0), (summary.PendingBefore, summary.PendingAfter));
+        await using var db = copy.Open();
+        var tenant = await db.Tenants.SingleAsync();
+        Assert.Equal(("DEMO", DateTimeOffset.MinValue), (tenant.Code, tenant.CreatedAt));
+    }
+
     private static async Task<int[]> RowCountsAsync(LanreRenDbContext db) =>
     [
         await db.Tenants.CountAsync(), await db.Companies.CountAsync(), await db.Branches.CountAsync(),
