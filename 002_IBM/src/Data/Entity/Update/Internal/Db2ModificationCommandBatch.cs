@@ -39,7 +39,7 @@ namespace IBM.Data.Entity.Update.Internal
                                        int? maxBatchSize = null)
       : base(dependencies)
     {
-      MaxBatchSize = (int)maxBatchSize;
+      MaxBatchSize = maxBatchSize ?? MaxRowCount;
     }
 
     /// <summary>
@@ -299,7 +299,7 @@ namespace IBM.Data.Entity.Update.Internal
           // are reported together.
           var rowsExpected = rowsAffected + 1;
           while (++commandIndex < ResultSetMappings.Count
-              && ResultSetMappings[commandIndex - 1] == ResultSetMapping.NotLastInResultSet)
+              && ResultSetMappings[commandIndex - 1].HasFlag(ResultSetMapping.NotLastInResultSet))
           {
             rowsExpected++;
           }
@@ -320,7 +320,7 @@ namespace IBM.Data.Entity.Update.Internal
         rowsAffected++;
       } while (
           ++commandIndex < ResultSetMappings.Count
-          && ResultSetMappings[commandIndex - 1] == ResultSetMapping.NotLastInResultSet);
+          && ResultSetMappings[commandIndex - 1].HasFlag(ResultSetMapping.NotLastInResultSet));
 
       return commandIndex;
 
@@ -343,7 +343,7 @@ namespace IBM.Data.Entity.Update.Internal
         {
           var rowsExpected = rowsAffected + 1;
           while (++commandIndex < ResultSetMappings.Count
-              && ResultSetMappings[commandIndex - 1] == ResultSetMapping.NotLastInResultSet)
+              && ResultSetMappings[commandIndex - 1].HasFlag(ResultSetMapping.NotLastInResultSet))
           {
             rowsExpected++;
           }
@@ -362,7 +362,7 @@ namespace IBM.Data.Entity.Update.Internal
         rowsAffected++;
       } while (
           ++commandIndex < ResultSetMappings.Count
-          && ResultSetMappings[commandIndex - 1] == ResultSetMapping.NotLastInResultSet);
+          && ResultSetMappings[commandIndex - 1].HasFlag(ResultSetMapping.NotLastInResultSet));
 
       return commandIndex;
     }
