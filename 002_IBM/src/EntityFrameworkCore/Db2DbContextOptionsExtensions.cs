@@ -63,7 +63,7 @@ namespace IBM.EntityFrameworkCore
         {
             // Goes through object because the generic and non-generic builders have no direct
             // conversion. The non-generic overload returns the instance it received.
-            return (DbContextOptionsBuilder<TContext>)(object)optionsBuilder.UseDb2(db2OptionsAction);
+            return (DbContextOptionsBuilder<TContext>)(object)((DbContextOptionsBuilder)optionsBuilder).UseDb2(db2OptionsAction);
         }
 
 
@@ -164,7 +164,7 @@ namespace IBM.EntityFrameworkCore
         {
             // The non-generic overload returns the same builder, which makes the cast through
             // object valid.
-            return (DbContextOptionsBuilder<TContext>)(object)optionsBuilder.UseDb2(connectionString, Db2OptionsAction);
+            return (DbContextOptionsBuilder<TContext>)(object)((DbContextOptionsBuilder)optionsBuilder).UseDb2(connectionString, Db2OptionsAction);
         }
 
         //
@@ -191,7 +191,7 @@ namespace IBM.EntityFrameworkCore
         public static DbContextOptionsBuilder<TContext> UseDb2<TContext>(this DbContextOptionsBuilder<TContext> optionsBuilder, DbConnection connection, Action<Db2DbContextOptionsBuilder> Db2OptionsAction) where TContext : DbContext
         {
             // Same cast as the other generic overloads; the builder is returned unchanged.
-            return (DbContextOptionsBuilder<TContext>)(object)optionsBuilder.UseDb2(connection, Db2OptionsAction);
+            return (DbContextOptionsBuilder<TContext>)(object)((DbContextOptionsBuilder)optionsBuilder).UseDb2(connection, Db2OptionsAction);
         }
 
         /// <summary>
