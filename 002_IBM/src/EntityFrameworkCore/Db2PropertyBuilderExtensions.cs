@@ -55,6 +55,8 @@ public static class Db2PropertyBuilderExtensions
         // Switching to HiLo clears any identity seed and increment left on the property. This
         // keeps a previous UseDb2IdentityColumn call from leaving stale identity settings behind.
         Db2PropertyExtensions.SetValueGenerationStrategy(property, Db2ValueGenerationStrategy.SequenceHiLo);
+        Db2PropertyExtensions.SetHiLoSequenceName(property, name);
+        Db2PropertyExtensions.SetHiLoSequenceSchema(property, schema);
         Db2PropertyExtensions.SetIdentitySeed(property, null);
         Db2PropertyExtensions.SetIdentityIncrement(property, null);
 
