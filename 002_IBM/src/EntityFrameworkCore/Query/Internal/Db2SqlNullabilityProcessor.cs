@@ -238,8 +238,7 @@ namespace IBM.EntityFrameworkCore.Query.Internal
 
                 // Conversions were stripped above so a non-nullable column wrapped in a cast is
                 // still recognised.
-                var shouldRemoveNulls = subqueryItemInner is ColumnExpression { IsNullable: false }
-                    or SqlConstantExpression { Value: null };
+                var shouldRemoveNulls = subqueryItemInner is ColumnExpression { IsNullable: false };
 
                 if (UseRelationalNulls)
                 {
