@@ -62,11 +62,10 @@ namespace IBM.EntityFrameworkCore.Storage.Internal
         private readonly DoubleTypeMapping _double = new Db2DoubleTypeMapping("float");
         private readonly Db2DateTimeOffsetTypeMapping _datetimeoffset = new Db2DateTimeOffsetTypeMapping("datetimeoffset", DbType.DateTimeOffset);
         /// <summary>
-        /// The store type for real is chosen when the class is created. Where
-        /// Db2GetConnInfo.m_bOS390 is set, "real" maps to a double mapping, and float properties
-        /// then fail the CLR-type check on this entry.
+        /// The store type for real maps to a single-precision mapping on every target, so float
+        /// properties pass the CLR-type check on this entry.
         /// </summary>
-        private readonly RelationalTypeMapping _real = Db2GetConnInfo.m_bOS390 ? new Db2DoubleTypeMapping("real") : new Db2SingleTypeMapping("real");
+        private readonly RelationalTypeMapping _real = new Db2SingleTypeMapping("real");
         private readonly RelationalTypeMapping _uniqueidentifier = new GuidTypeMapping("uniqueidentifier", DbType.Guid);
         private readonly DecimalTypeMapping _decimal = new DecimalTypeMapping("decimal(18, 2)", DbType.Decimal);
         private readonly DecimalTypeMapping _decfloat = new DecimalTypeMapping("decimal(30, 0)", DbType.Decimal);
