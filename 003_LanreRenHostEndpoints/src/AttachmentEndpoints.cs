@@ -17,7 +17,7 @@ public static class AttachmentEndpoints
         b.MapGet("/attachments", async (string entity, Guid recordId, LanreRenDbContext db, TenantContext tenant, CancellationToken ct) =>
         {
             var rows = await db.FileAttachments.AsNoTracking()
-                .Where(a => a.Entity == entity && a.RecordId == recordId && (tenant.CompanyId == null || a.CompanyId == tenant.CompanyId))
+                .Where(a => a.Entity == entity && a.RecordId == recordId && a.TenantId == tenant.TenantId && (tenant.CompanyId == null || a.CompanyId == tenant.CompanyId))
                 .OrderByDescending(a => a.CreatedAt)
                 .Select(a => new { a.Id, a.FileName, a.ContentType, a.Size, a.CreatedAt })
                 .ToListAsync(ct);
@@ -27,7 +27,7 @@ public static class AttachmentEndpoints
         b.MapGet("/attachments/{id:guid}", async (Guid id, LanreRenDbContext db, TenantContext tenant, DiskAttachmentStore store, CancellationToken ct) =>
         {
             var row = await db.FileAttachments.AsNoTracking()
-                .FirstOrDefaultAsync(a => a.Id == id && (tenant.CompanyId == null || a.CompanyId == tenant.CompanyId), ct);
+                .FirstOrDefaultAsync(a => a.Id == id && a.TenantId == tenant.TenantId && (tenant.CompanyId == null || a.CompanyId == tenant.CompanyId), ct);
             if (row is null)
             {
                 return Results.NotFound();
@@ -95,7 +95,7 @@ public static class AttachmentEndpoints
         b.MapDelete("/attachments/{id:guid}", async (Guid id, LanreRenDbContext db, TenantContext tenant, DiskAttachmentStore store, CancellationToken ct) =>
         {
             var row = await db.FileAttachments
-                .FirstOrDefaultAsync(a => a.Id == id && (tenant.CompanyId == null || a.CompanyId == tenant.CompanyId), ct);
+                .FirstOrDefaultAsync(a => a.Id == id && a.TenantId == tenant.TenantId && (tenant.CompanyId == null || a.CompanyId == tenant.CompanyId), ct);
             if (row is null)
             {
                 return Results.NotFound();
