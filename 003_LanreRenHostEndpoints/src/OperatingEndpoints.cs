@@ -30,7 +30,7 @@ public static class OperatingEndpoints
 {
     public static IEndpointRouteBuilder MapOperatingEndpoints(this IEndpointRouteBuilder app)
     {
-        var group = app.MapGroup("/api/operating").WithTags("Operating").AllowAnonymous();
+        var group = app.MapGroup("/api/operating").WithTags("Operating").RequireAuthorization();
 
         // ===== Logistics =====
         group.MapGet("/warehouses", async (AppDbContext db, CancellationToken ct) => await db.Warehouses.AsNoTracking().OrderByDescending(x => x.IsDefault).ThenBy(x => x.Name).ToListAsync(ct));
@@ -68,7 +68,7 @@ public static class OperatingEndpoints
                 : wh.Where(w => w.Code == warehouseCode).Select(w => w.Id).ToHashSet();
 
             var query = db.WarehouseBins.AsNoTracking().AsQueryable();
-            if (!string.IsNullOrWhiteSpace(warehouseCode)) query = query.Where(z => whIds.Contains(z.WarehouseId));
+            query = query.Where(z => whIds.Contains(z.WarehouseId));
             return Results.Ok(await query.OrderBy(z => z.WarehouseId).ThenBy(z => z.Code)
                 .Select(z => new { z.Id, z.WarehouseId, z.ZoneId, z.Code, z.Name, z.Position, z.IsBlocked, z.IsDefault, z.Capacity, z.IsActive })
                 .ToListAsync(ct));
