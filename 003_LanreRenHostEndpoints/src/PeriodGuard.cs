@@ -34,7 +34,7 @@ public static class PeriodGuard
             // The value is copied into a local so the expression tree captures a plain Guid rather
             // than the nullable.
             var bid = branchId.GetValueOrDefault();
-            query = query.Where(p => p.BranchId == bid);
+            query = query.Where(p => p.BranchId == bid || p.BranchId == null);
         }
 
         // AsNoTracking suits this read-only check, since the periods are only inspected.

@@ -255,6 +255,10 @@ public class HostJobTests(HostFactory host)
         });
         var backDated = await Draft(new(2020, 1, 15, 0, 0, 0, TimeSpan.Zero), 1m);
         Assert.Equal(409, (await _admin.PostAsync($"{backDated}/post", null).Send()).Status);
+        // The company-wide closing holds an entry made in a branch too.
+        _admin.DefaultRequestHeaders.Add("X-Branch-Id", DemoHqBranchId.ToString());
+        var inBranch = await Draft(new(2020, 1, 15, 0, 0, 0, TimeSpan.Zero), 1m);
+        Assert.Equal(409, (await _admin.PostAsync($"{inBranch}/post", null).Send()).Status);
     }
 
     [Fact]
