@@ -429,7 +429,8 @@ sealed class InstallerEngine
             "TELRINIA — بيانات الدخول بعد التثبيت\r\n=====================================\r\n\r\n" +
             "المستأجر (Tenant): " + tenant + "\r\n" +
             "البريد: " + options.AdminEmail + "\r\n" +
-            "كلمة المرور: " + options.AdminPassword + "\r\n" +
+            // Only the setup's public default password is written out; a password typed in stays out.
+            "كلمة المرور: " + (options.AdminPassword == new SetupOptions().AdminPassword ? options.AdminPassword : "كما أُدخلت أثناء التثبيت") + "\r\n" +
             "\r\nاحفظ هذا الملف في مكان آمن، ثم غيّر كلمة المرور من داخل النظام.\r\n" +
             "ملاحظة: DEMO / admin@demo.local للتطوير فقط — لا تُنشأ تلقائياً بعد التثبيت.\r\n";
         File.WriteAllText(Path.Combine(dataDir, "LOGIN.txt"), text, System.Text.Encoding.UTF8);
