@@ -42,9 +42,9 @@ public static class AccountRoleResolver
     /// <summary>
     /// Sources are tried in a fixed order: assignment, party, document, setting, activity slot,
     /// then fallback. A source that names a missing or non-postable account does not stop the
-    /// search. PickPostable still falls back to the role's local codes and then any postable
-    /// account of the type, so an earlier source that is set usually ends the chain, labelled with
-    /// that source's name even if the code came from the fallbacks. The result is "missing" for an
+    /// search. Each source's code is accepted only if that exact account exists and can post; the
+    /// role's local codes and any postable account of the type are tried only in the final
+    /// fallback step. The result is "missing" for an
     /// unknown role and "none" with an empty code when nothing postable exists.
     /// </summary>
     public static (string Code, string Source) ResolveRoleWithSource(string roleKey, AccountRoleResolveContext context)
@@ -56,7 +56,7 @@ public static class AccountRoleResolver
         var assignment = PickAssignment(context.Assignments, roleKey, context.ActivityCode);
         if (assignment is not null)
         {
-            var pick = PickPostable(context.Accounts, assignment.AccountCode, def.AccountType, def.FallbackLocalCodes);
+            var pick = PickExact(context.Accounts, assignment.AccountCode);
             if (!string.IsNullOrWhiteSpace(pick))
                 return (pick, "assignment");
         }
@@ -65,7 +65,7 @@ public static class AccountRoleResolver
         var party = PartyPreferred(roleKey, context.Party);
         if (!string.IsNullOrWhiteSpace(party))
         {
-            var pick = PickPostable(context.Accounts, party, def.AccountType, def.FallbackLocalCodes);
+            var pick = PickExact(context.Accounts, party);
             if (!string.IsNullOrWhiteSpace(pick))
                 return (pick, "party");
         }
@@ -75,7 +75,7 @@ public static class AccountRoleResolver
         var document = DocumentPreferred(roleKey, context);
         if (!string.IsNullOrWhiteSpace(document))
         {
-            var pick = PickPostable(context.Accounts, document, def.AccountType, def.FallbackLocalCodes);
+            var pick = PickExact(context.Accounts, document);
             if (!string.IsNullOrWhiteSpace(pick))
                 return (pick, "document");
         }
@@ -84,7 +84,7 @@ public static class AccountRoleResolver
             context.Settings.TryGetValue(def.SettingsKey, out var fromSettings) &&
             !string.IsNullOrWhiteSpace(fromSettings))
         {
-            var pick = PickPostable(context.Accounts, fromSettings, def.AccountType, def.FallbackLocalCodes);
+            var pick = PickExact(context.Accounts, fromSettings);
             if (!string.IsNullOrWhiteSpace(pick))
                 return (pick, "setting");
         }
@@ -92,7 +92,7 @@ public static class AccountRoleResolver
         var activitySlot = ActivitySlotPreferred(def, context.ActivityCode);
         if (!string.IsNullOrWhiteSpace(activitySlot))
         {
-            var pick = PickPostable(context.Accounts, activitySlot, def.AccountType, def.FallbackLocalCodes);
+            var pick = PickExact(context.Accounts, activitySlot);
             if (!string.IsNullOrWhiteSpace(pick))
                 return (pick, "activity");
         }
@@ -106,6 +106,12 @@ public static class AccountRoleResolver
 
     public static string ResolveRole(string roleKey, AccountRoleResolveContext context) =>
         ResolveRoleWithSource(roleKey, context).Code;
+
+    private static string PickExact(IReadOnlyCollection<Account> accounts, string code)
+    {
+        var account = ChartOfAccounts.Find(accounts, code);
+        return account is not null && ChartOfAccounts.CanPost(account) ? account.Code : string.Empty;
+    }
 
     private static string? PartyPreferred(string roleKey, Party? party) => roleKey switch
     {
