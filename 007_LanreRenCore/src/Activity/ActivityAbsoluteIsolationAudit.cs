@@ -124,7 +124,10 @@ public static class ActivityAbsoluteIsolationAudit
         // Any one of these markers gives Pass, so a document carrying both a pass marker and the
         // pilot marker still rates Pass, because docMarkerOk is tested first below.
         docMarkerOk = docText.Contains(AbsolutePassMarker, StringComparison.OrdinalIgnoreCase)
-            || docText.Contains("VERIFIED", StringComparison.OrdinalIgnoreCase)
+            || System.Text.RegularExpressions.Regex.IsMatch(
+                docText,
+                @"(?<![A-Za-z_])(?<!\bnot\s+)VERIFIED(?![A-Za-z_])",
+                System.Text.RegularExpressions.RegexOptions.IgnoreCase)
             || docText.Contains("TECHNICALLY_ACCEPTED", StringComparison.OrdinalIgnoreCase)
             || docText.Contains("LINEAR_PASS", StringComparison.OrdinalIgnoreCase);
 
