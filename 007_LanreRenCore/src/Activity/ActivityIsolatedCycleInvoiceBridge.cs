@@ -111,7 +111,7 @@ public static class ActivityIsolatedCycleInvoiceBridge
 
         // Top-level values count only when they are strings; otherwise the value is read from the
         // nested fields object.
-        if (root.TryGetProperty("fields", out var fields) &&
+        if (root.TryGetProperty("fields", out var fields) && fields.ValueKind == JsonValueKind.Object &&
             fields.TryGetProperty(name, out var inner))
         {
             var s = inner.ValueKind == JsonValueKind.String ? inner.GetString()?.Trim() : null;
@@ -132,7 +132,7 @@ public static class ActivityIsolatedCycleInvoiceBridge
             return TryDecimal(el, out amount);
         }
 
-        return root.TryGetProperty("fields", out var fields) &&
+        return root.TryGetProperty("fields", out var fields) && fields.ValueKind == JsonValueKind.Object &&
                fields.TryGetProperty("netAmount", out var inner) &&
                TryDecimal(inner, out amount);
     }

@@ -195,7 +195,8 @@ public static class ActivityIsolatedFleetTxnPolicy
                 return value.Length > 0;
             }
 
-            if (root.TryGetProperty("fields", out var fields) && fields.TryGetProperty(name, out var inner))
+            if (root.TryGetProperty("fields", out var fields) && fields.ValueKind == JsonValueKind.Object &&
+                fields.TryGetProperty(name, out var inner))
             {
                 // A top-level property with this name hides the nested field, even when its value
                 // is empty.
