@@ -33,7 +33,7 @@ public static class BakeryForecastRules
 
         // Only posted sales invoices dated within the lookback window count; other directions,
         // states and older invoices are ignored.
-        foreach (var inv in salesHistory.Where(i => i.Direction == "Sales" && i.State == "Posted" && i.InvoiceDate >= from))
+        foreach (var inv in salesHistory.Where(i => i.Direction == "Sales" && i.State == "Posted" && i.InvoiceDate >= from && i.InvoiceDate <= asOn))
         {
             var day = inv.InvoiceDate.Date;
             foreach (var line in inv.Lines)
@@ -79,7 +79,8 @@ public static class BakeryForecastRules
             {
                 // A weekday with no sales falls back to the overall average, which gives it an
                 // index of 1.
-                var weekdayAvg = samples[i] == 0 ? overallDaily : buckets[i] / samples[i];
+                var weekdayDays = Enumerable.Range(0, lookbackDays).Count(d => asOn.Date.AddDays(-d).DayOfWeek == WeekOrder[i]);
+                var weekdayAvg = samples[i] == 0 ? overallDaily : buckets[i] / weekdayDays;
                 // Index is weekday average over overall average, e.g. Saturdays averaging 15
                 // against 5 per day gives 3.0; a non-positive overall average yields a flat 1.
                 index[i] = overallDaily <= 0 ? 1m : decimal.Round(weekdayAvg / overallDaily, 4);
