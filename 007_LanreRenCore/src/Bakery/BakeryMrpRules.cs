@@ -54,18 +54,18 @@ public static class BakeryMrpRules
         // leaves the product without a recipe.
         var approved = recipes.Where(r => r.State == "Approved").ToList();
         // Where several approved recipes exist for one finished good, the one with the latest
-        // EffectiveFrom wins, even one dated after asOn.
+        // EffectiveFrom on or before asOn wins.
         var recipeByFinished = approved
+            .Where(r => r.EffectiveFrom <= asOn)
             .GroupBy(r => r.FinishedProductId)
             .Select(g => g.OrderByDescending(r => r.EffectiveFrom).First())
             .ToDictionary(r => r.FinishedProductId);
 
         // Finished-good demand from POSTED sales in the lookback window.
         var soldQty = new Dictionary<Guid, decimal>();
-        // Invoices are filtered only on the lower date bound, so posted sales dated after asOn
-        // still count toward demand.
+        // Invoices are filtered to the window from the lookback start up to asOn.
         foreach (var invoice in salesHistory.Where(i =>
-                     i.Direction == "Sales" && i.State == "Posted" && i.InvoiceDate >= from))
+                     i.Direction == "Sales" && i.State == "Posted" && i.InvoiceDate >= from && i.InvoiceDate <= asOn))
         {
             foreach (var line in invoice.Lines)
                 soldQty[line.ProductId] = soldQty.GetValueOrDefault(line.ProductId) + line.Quantity;
