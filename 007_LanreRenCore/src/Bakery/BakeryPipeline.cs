@@ -59,6 +59,7 @@ public static class BakeryPipelineEngine
         {
             // Only active vehicles are summed. Van stock is not filtered to bakery products,
             // unlike the warehouse stages.
+            if (v.WarehouseId is null) continue;
             var balances = BakeryVanStockRules.VanBalances(ledger, v.WarehouseId!.Value, asOn);
             vanTotal += balances.Sum(l => l.Quantity);
             // Negative and zero balances still change vanTotal, but only positive ones count as
