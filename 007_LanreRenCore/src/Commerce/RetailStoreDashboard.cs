@@ -23,7 +23,7 @@ public static class RetailStoreDashboard
         var avgBasket = today.Count > 0 ? grossToday / today.Count : 0m;
         // The floor of one hour keeps early-morning rates finite: at 00:20 with 3 sales the rate
         // is 3 per hour, not 9.
-        var hoursSinceOpen = Math.Max(1, (nowUtc - day).TotalHours);
+        var hoursSinceOpen = Math.Max(1, (nowUtc - new DateTimeOffset(day, TimeSpan.Zero)).TotalHours);
         var txPerHour = today.Count / (decimal)hoursSinceOpen;
         // Refunds are a percentage of today's paid count, so 2 refunds against 8 paid sales gives
         // 25; with no paid sales it is 0 even if refunds exist.
