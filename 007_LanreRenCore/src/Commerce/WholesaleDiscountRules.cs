@@ -16,10 +16,12 @@ public static class WholesaleDiscountRules
         if (effectiveAmount > baseAmount + 0.01m)
             return Result.Fail("VALIDATION", "Discount cannot exceed line amount.");
 
-        // The ceiling checks only the percent, so a large fixed discountAmount with a low percent
-        // is not held to it.
-        if (discountPercent > maxPercentWithoutOverride && !canOverride)
-            return Result.Fail("FORBIDDEN", $"Discount {discountPercent:0.##}% exceeds authorized ceiling {maxPercentWithoutOverride:0.##}%.");
+        // The ceiling checks the percent and also the share of the base taken by a fixed discountAmount.
+        var effectivePercent = discountAmount > 0 && baseAmount > 0
+            ? Math.Max(discountPercent, discountAmount * 100m / baseAmount)
+            : discountPercent;
+        if (effectivePercent > maxPercentWithoutOverride && !canOverride)
+            return Result.Fail("FORBIDDEN", $"Discount {effectivePercent:0.##}% exceeds authorized ceiling {maxPercentWithoutOverride:0.##}%.");
 
         return Result.Ok();
     }
