@@ -34,9 +34,9 @@ public static class WholesaleFulfillmentRules
         if (order.Lines.Count == 0 && !string.Equals(toState, "Cancelled", StringComparison.OrdinalIgnoreCase))
             return Result.Fail("VALIDATION", "Fulfillment requires at least one line.");
 
-        // The switch is case-sensitive, unlike the transition table. A target given in other
-        // casing, such as "reserved", passes the table but skips quantity validation and is stored
-        // as typed.
+        // The switch is case-sensitive, unlike the transition table, so the target is first
+        // mapped to the casing used in the table.
+        toState = allowed.First(s => string.Equals(s, toState, StringComparison.OrdinalIgnoreCase));
         var validate = toState switch
         {
             "Reserved" => ValidateReserve(order),
