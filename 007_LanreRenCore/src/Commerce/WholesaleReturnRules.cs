@@ -70,7 +70,7 @@ public static class WholesaleReturnRules
             request.SettledAt = DateTimeOffset.UtcNow;
         }
 
-        request.State = toState;
+        request.State = allowed.First(s => string.Equals(s, toState, StringComparison.OrdinalIgnoreCase));
         return Result.Ok();
     }
 }
