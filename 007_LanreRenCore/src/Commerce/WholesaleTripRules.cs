@@ -26,8 +26,9 @@ public static class WholesaleTripRules
         if (!Transitions.TryGetValue(trip.State, out var allowed) || !allowed.Contains(toState, StringComparer.OrdinalIgnoreCase))
             return Result.Fail("CONFLICT", $"Cannot move trip from {trip.State} to {toState}.");
 
-        // These checks use exact-case matching, unlike the lookup above, so "planned" passes the
-        // table but skips the vehicle, driver and stop checks.
+        // The target takes the casing used in the table, so these exact-case checks also run for
+        // "planned" and the state is stored as the table writes it.
+        toState = allowed.First(s => string.Equals(s, toState, StringComparison.OrdinalIgnoreCase));
         if (toState is "Planned" or "Loading")
         {
             if (string.IsNullOrWhiteSpace(trip.VehicleCode) || string.IsNullOrWhiteSpace(trip.DriverName))
