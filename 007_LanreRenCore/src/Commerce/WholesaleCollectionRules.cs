@@ -29,7 +29,7 @@ public static class WholesaleCollectionRules
             // not-found is detected.
             if (inv.InvoiceId == Guid.Empty)
                 return Result.Fail("NOT_FOUND", "Invoice not found for allocation.");
-            if (allocation.Amount > inv.Outstanding + 0.01m)
+            if (settlement.Allocations.Where(a => a.InvoiceId == allocation.InvoiceId).Sum(a => a.Amount) > inv.Outstanding + 0.01m)
                 return Result.Fail("VALIDATION", "Allocation exceeds invoice outstanding.");
         }
 

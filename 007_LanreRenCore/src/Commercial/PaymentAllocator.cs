@@ -43,7 +43,7 @@ public static class PaymentAllocator
             if (string.Equals(payment.Direction, "Receive", StringComparison.OrdinalIgnoreCase)
                 != string.Equals(invoice.Direction, "Sales", StringComparison.OrdinalIgnoreCase))
                 return Result.Fail("VALIDATION", "Receive payments allocate to sales invoices; pay allocates to purchase invoices.");
-            if (allocation.Amount > OutstandingOf(invoice))
+            if (payment.Allocations.Where(a => a.InvoiceId == allocation.InvoiceId).Sum(a => a.Amount) > OutstandingOf(invoice))
                 return Result.Fail("VALIDATION", "Allocation exceeds invoice outstanding.");
         }
 
