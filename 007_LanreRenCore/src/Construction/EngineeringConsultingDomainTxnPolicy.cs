@@ -937,6 +937,9 @@ public static class EngineeringConsultingDomainTxnPolicy
         try
         {
             using var document = JsonDocument.Parse(payloadJson);
+            if (document.RootElement.ValueKind != JsonValueKind.Object)
+                return false;
+
             if (document.RootElement.TryGetProperty("docType", out var direct))
             {
                 // GetString throws InvalidOperationException when docType is a number or object;
@@ -946,6 +949,7 @@ public static class EngineeringConsultingDomainTxnPolicy
             }
 
             if (document.RootElement.TryGetProperty("payload", out var nested)
+                && nested.ValueKind == JsonValueKind.Object
                 && nested.TryGetProperty("docType", out var nestedDoc))
             {
                 docType = nestedDoc.GetString()?.Trim() ?? "";
@@ -1301,9 +1305,8 @@ public static class EngineeringConsultingDomainTxnPolicy
     /// <summary>
     /// Lookup order is root, then root.payload, then root.fields; the first hit wins even if it is
     /// empty. Strings are trimmed, while numbers, booleans and objects become their raw JSON text,
-    /// so 0 yields "0" and a JSON null yields "" and counts as absent for HasNonEmptyField. A
-    /// non-string value under "fields" makes GetString throw InvalidOperationException, which the
-    /// JsonException catch does not handle.
+    /// so 0 yields "0" and a JSON null yields "" and counts as absent for HasNonEmptyField. Values
+    /// under "fields" are converted the same way.
     /// </summary>
     private static bool TryGetField(string? payloadJson, string name, out string value)
     {
@@ -1327,10 +1330,14 @@ public static class EngineeringConsultingDomainTxnPolicy
 
             // The "fields" bag is only looked up at the root, never under "payload", and only
             // after root and payload have both missed.
-            if (document.RootElement.TryGetProperty("fields", out var fields)
+            if (document.RootElement.ValueKind == JsonValueKind.Object
+                && document.RootElement.TryGetProperty("fields", out var fields)
+                && fields.ValueKind == JsonValueKind.Object
                 && fields.TryGetProperty(name, out var fieldValue))
             {
-                value = fieldValue.GetString()?.Trim() ?? "";
+                value = fieldValue.ValueKind == JsonValueKind.String
+                    ? fieldValue.GetString()?.Trim() ?? ""
+                    : fieldValue.ToString();
                 return true;
             }
         }
@@ -1348,12 +1355,13 @@ public static class EngineeringConsultingDomainTxnPolicy
     /// </summary>
     private static bool TryGetProperty(JsonElement root, string name, out JsonElement element)
     {
-        if (root.TryGetProperty(name, out element))
+        if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty(name, out element))
             return true;
 
-        // TryGetProperty throws InvalidOperationException if "payload" exists but is not a JSON
-        // object, such as a string or array.
-        if (root.TryGetProperty("payload", out var payload) && payload.TryGetProperty(name, out element))
+        // A root or "payload" that is not a JSON object, such as a string or array, has no
+        // properties to read.
+        if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("payload", out var payload)
+            && payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty(name, out element))
             return true;
 
         element = default;
