@@ -54,7 +54,11 @@ public sealed class SqlAnywhereEngineSession : IDisposable
         {
             // The first check comes after 10 s, then every 10 s. The field keeps the timer from
             // being collected.
-            _watchdog = new Timer(_ => EnsureHealthy(), null, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(10));
+            _watchdog = new Timer(_ =>
+            {
+                // A failed restart is retried on the next tick.
+                try { EnsureHealthy(); } catch (Exception) { }
+            }, null, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(10));
         }
     }
 
