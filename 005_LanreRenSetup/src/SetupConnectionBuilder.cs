@@ -41,8 +41,8 @@ internal static class SetupConnectionBuilder
 
     private static string BuildSqlServer(SetupOptions options)
     {
-        // Values are inserted unescaped, so a password containing ';' would split into extra keys.
-        return $"Server={options.DbServer};Database={options.DbName};User Id={options.DbUser};Password={options.DbPassword};TrustServerCertificate=True;Encrypt=False;MultipleActiveResultSets=True";
+        // User and password are quoted where needed, so a password containing ';' stays one value.
+        return $"Server={options.DbServer};Database={options.DbName};User Id={WindowsInstallRules.QuoteValue(options.DbUser)};Password={WindowsInstallRules.QuoteValue(options.DbPassword)};TrustServerCertificate=True;Encrypt=False;MultipleActiveResultSets=True";
     }
 
     private static string BuildMySql(SetupOptions options)

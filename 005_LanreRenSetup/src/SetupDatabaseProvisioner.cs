@@ -71,7 +71,7 @@ internal static class SetupDatabaseProvisioner
     {
         // Connects to master because the target database may not exist yet.
         var masterCs =
-            $"Server={options.DbServer};Database=master;User Id={options.DbUser};Password={options.DbPassword};TrustServerCertificate=True;Encrypt=False";
+            $"Server={options.DbServer};Database=master;User Id={WindowsInstallRules.QuoteValue(options.DbUser)};Password={WindowsInstallRules.QuoteValue(options.DbPassword)};TrustServerCertificate=True;Encrypt=False";
 
         await using var conn = new SqlConnection(masterCs);
         await conn.OpenAsync(ct);
