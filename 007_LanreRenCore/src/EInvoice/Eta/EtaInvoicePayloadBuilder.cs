@@ -24,8 +24,8 @@ public static class EtaInvoicePayloadBuilder
         foreach (var line in invoice.Lines.OrderBy(l => l.LineNo))
         {
             lineNo++;
-            // Net is rounded to two places here and truncated to an integer below: 2 × 10.755 − 1
-            // = 20.51, sent as 20.
+            // Net is rounded to two places here and sent with those places: 2 × 10.755 − 1
+            // = 20.51, sent as 20.51.
             var net = decimal.Round((line.Quantity * line.UnitPrice) - line.DiscountAmount, 2, MidpointRounding.AwayFromZero);
             var tax = decimal.Round(line.TaxAmount, 2, MidpointRounding.AwayFromZero);
             var gross = net + tax;
@@ -39,18 +39,18 @@ public static class EtaInvoicePayloadBuilder
                 ["itemType"]       = "EGS",
                 ["itemCode"]       = $"EG-{taxId}-{lineNo:00000}",
                 ["unitType"]       = line.UnitOfMeasure ?? "EA",
-                ["quantity"]       = (int)line.Quantity,
+                ["quantity"]       = line.Quantity,
                 ["internalCode"]   = line.LineNo.ToString(),
-                ["salesTotal"]     = (int)net,
-                ["total"]          = (int)gross,
+                ["salesTotal"]     = net,
+                ["total"]          = gross,
                 ["valueDifference"]= 0,
                 ["totalTaxableFees"]= 0,
-                ["netTotal"]       = (int)net,
+                ["netTotal"]       = net,
                 ["itemsDiscount"]  = 0,
                 ["unitValue"]      = new Dictionary<string, object?>
                 {
                     ["currencySold"] = invoice.Currency,
-                    ["amountEGP"]    = (int)line.UnitPrice,
+                    ["amountEGP"]    = line.UnitPrice,
                 },
                 ["discount"]       = new Dictionary<string, object?> { ["rate"] = 0, ["amount"] = 0 },
                 ["taxableItems"]   = new List<object?>
@@ -60,7 +60,7 @@ public static class EtaInvoicePayloadBuilder
                         // The same TaxType is used in every line and in taxTotals, so all lines
                         // count toward the single total entry.
                         ["taxType"] = document.TaxType,
-                        ["amount"]  = (int)tax,
+                        ["amount"]  = tax,
                         ["subType"] = taxRate > 0 ? "V001" : "V009",
                         ["rate"]    = taxRate,
                     }
@@ -68,10 +68,10 @@ public static class EtaInvoicePayloadBuilder
             });
         }
 
-        // Invoice totals are rounded away from zero to whole units, while line amounts are
-        // truncated, so the sum of the lines can differ from these totals.
-        var subtotal = (int)decimal.Round(invoice.Subtotal, 0, MidpointRounding.AwayFromZero);
-        var taxTotal = (int)decimal.Round(invoice.TaxAmount, 0, MidpointRounding.AwayFromZero);
+        // Invoice totals are rounded away from zero to two places, like the line amounts; the
+        // sum of the lines can still differ from these totals by rounding.
+        var subtotal = decimal.Round(invoice.Subtotal, 2, MidpointRounding.AwayFromZero);
+        var taxTotal = decimal.Round(invoice.TaxAmount, 2, MidpointRounding.AwayFromZero);
 
         return new Dictionary<string, object?>
         {
@@ -96,14 +96,14 @@ public static class EtaInvoicePayloadBuilder
             ["internalID"]          = document.InternalId,
             ["purchaseOrderReference"] = invoice.CustomerPo ?? "",
             ["invoiceLines"]        = lines,
-            ["totalDiscountAmount"] = (int)invoice.DiscountAmount,
+            ["totalDiscountAmount"] = invoice.DiscountAmount,
             ["totalSalesAmount"]    = subtotal,
             ["netAmount"]           = subtotal,
             ["taxTotals"]           = new List<object?>
             {
                 new Dictionary<string, object?> { ["taxType"] = document.TaxType, ["amount"] = taxTotal }
             },
-            ["totalAmount"]         = (int)decimal.Round(invoice.Total, 0, MidpointRounding.AwayFromZero),
+            ["totalAmount"]         = decimal.Round(invoice.Total, 2, MidpointRounding.AwayFromZero),
             ["extraDiscountAmount"] = 0,
             ["totalItemsDiscountAmount"] = 0,
         };
