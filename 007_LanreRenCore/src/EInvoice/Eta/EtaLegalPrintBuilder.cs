@@ -154,7 +154,7 @@ public static class EtaLegalPrintBuilder
     /// Missing or non-numeric fields read as 0, so one bad field does not drop the line.
     /// </summary>
     private static decimal DecimalValue(JsonElement element, string name)
-        => element.TryGetProperty(name, out var child) && child.TryGetDecimal(out var parsed)
+        => element.TryGetProperty(name, out var child) && child.ValueKind == JsonValueKind.Number && child.TryGetDecimal(out var parsed)
             ? parsed
             : 0m;
 }
