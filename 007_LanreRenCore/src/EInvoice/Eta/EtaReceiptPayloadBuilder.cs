@@ -46,8 +46,8 @@ public static class EtaReceiptPayloadBuilder
                 ? (int)(line.TaxRate * 100)
                 : (int)line.TaxRate;
 
-            // Amounts go into the item as int casts, which truncate toward zero. A net of 30.67 is
-            // sent as 30, while totalSales still adds up the unrounded decimal.
+            // Amounts go into the item as decimals, so a net of 30.67 is sent as 30.67 and matches
+            // what totalSales adds up.
             itemData.Add(new Dictionary<string, object>
             {
                 ["internalCode"] = lineNo.ToString(),
@@ -55,11 +55,11 @@ public static class EtaReceiptPayloadBuilder
                 ["itemType"] = "EGS",
                 ["itemCode"] = $"EG-{company.Rin}-{lineNo:0000}",
                 ["unitType"] = "EA",
-                ["quantity"] = (int)line.Quantity,
-                ["unitPrice"] = (int)line.UnitPrice,
-                ["netSale"] = (int)net,
-                ["totalSale"] = (int)net,
-                ["total"] = (int)(net + tax),
+                ["quantity"] = line.Quantity,
+                ["unitPrice"] = line.UnitPrice,
+                ["netSale"] = net,
+                ["totalSale"] = net,
+                ["total"] = net + tax,
                 ["commercialDiscountData"] = new List<object>
                 {
                     new Dictionary<string, object> { ["amount"] = 0, ["description"] = "XYZ" }
@@ -75,7 +75,7 @@ public static class EtaReceiptPayloadBuilder
                     new Dictionary<string, object>
                     {
                         ["taxType"] = "T1",
-                        ["amount"] = (int)tax,
+                        ["amount"] = tax,
                         ["subType"] = "V009",
                         ["rate"] = taxRatePercent
                     }
@@ -84,11 +84,11 @@ public static class EtaReceiptPayloadBuilder
         }
 
         // Totals are summed from the per-line 2-place values and rounded again to 2 places. They
-        // are cast to int only when the output is written.
+        // are written as decimals.
         totalSales = decimal.Round(totalSales, 2, MidpointRounding.AwayFromZero);
         totalTax = decimal.Round(totalTax, 2, MidpointRounding.AwayFromZero);
-        // totalAmount is rounded to whole units away from zero, but totalSales and netAmount are
-        // truncated. Example: sales 30.67 and tax 4.29 give a total of 35, next to totalSales 30.
+        // totalAmount is the sum of the 2-place totals. Example: sales 30.67 and tax 4.29 give a
+        // total of 34.96, next to totalSales 30.67.
         var totalAmount = totalSales + totalTax;
 
         // A buyer with no tax id, or no customer at all, is typed "P" and sent with an empty id.
@@ -123,22 +123,22 @@ public static class EtaReceiptPayloadBuilder
                 ["paymentNumber"] = "123"
             },
             ["itemData"] = itemData,
-            ["totalSales"] = (int)totalSales,
+            ["totalSales"] = totalSales,
             ["totalCommercialDiscount"] = 0,
             ["totalItemsDiscount"] = 0,
             ["extraReceiptDiscountData"] = new List<object>
             {
                 new Dictionary<string, object> { ["amount"] = 0, ["description"] = "ABC" }
             },
-            ["netAmount"] = (int)totalSales,
+            ["netAmount"] = totalSales,
             ["feesAmount"] = 0,
-            ["totalAmount"] = (int)decimal.Round(totalAmount, 0, MidpointRounding.AwayFromZero),
+            ["totalAmount"] = totalAmount,
             ["taxTotals"] = new List<object>
             {
                 new Dictionary<string, object>
                 {
                     ["taxType"] = "T1",
-                    ["amount"] = (int)decimal.Round(totalTax, 0, MidpointRounding.AwayFromZero)
+                    ["amount"] = totalTax
                 }
             },
             ["paymentMethod"] = "C",
@@ -188,11 +188,11 @@ public static class EtaReceiptPayloadBuilder
                     ["itemType"] = "EGS",
                     ["itemCode"] = $"EG-{company.Rin}-{idx + 1:0000}",
                     ["unitType"] = line.UnitOfMeasure ?? "EA",
-                    ["quantity"] = (int)line.Quantity,
-                    ["unitPrice"] = (int)line.UnitPrice,
-                    ["netSale"] = (int)net,
-                    ["totalSale"] = (int)net,
-                    ["total"] = (int)(net + tax),
+                    ["quantity"] = line.Quantity,
+                    ["unitPrice"] = line.UnitPrice,
+                    ["netSale"] = net,
+                    ["totalSale"] = net,
+                    ["total"] = net + tax,
                     ["commercialDiscountData"] = new List<object>
                     {
                         new Dictionary<string, object> { ["amount"] = 0, ["description"] = "XYZ" }
@@ -206,7 +206,7 @@ public static class EtaReceiptPayloadBuilder
                         new Dictionary<string, object>
                         {
                             ["taxType"] = "T1",
-                            ["amount"] = (int)tax,
+                            ["amount"] = tax,
                             ["subType"] = "V009",
                             ["rate"] = taxRatePercent
                         }
@@ -216,10 +216,10 @@ public static class EtaReceiptPayloadBuilder
             .ToList();
 
         // The header totals come from the invoice's own Subtotal and TaxAmount, each rounded to
-        // whole units. They are not summed from the lines, so they can differ from the item
-        // values.
-        var totalSales = (int)decimal.Round(invoice.Subtotal, 0, MidpointRounding.AwayFromZero);
-        var taxAmount = (int)decimal.Round(invoice.TaxAmount, 0, MidpointRounding.AwayFromZero);
+        // 2 places. They are not summed from the lines, so they can differ from the item values
+        // by rounding.
+        var totalSales = decimal.Round(invoice.Subtotal, 2, MidpointRounding.AwayFromZero);
+        var taxAmount = decimal.Round(invoice.TaxAmount, 2, MidpointRounding.AwayFromZero);
 
         return new Dictionary<string, object>
         {
