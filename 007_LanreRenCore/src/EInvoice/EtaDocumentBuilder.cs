@@ -16,7 +16,7 @@ public static class EtaDocumentBuilder
         {
             documentType = document.DocumentKind,
             documentTypeVersion = "1.0",
-            dateTimeIssued = (document.SignedAt ?? document.CreatedAt).ToString("yyyy-MM-ddTHH:mm:ssZ", global::System.Globalization.CultureInfo.InvariantCulture),
+            dateTimeIssued = (document.SignedAt ?? document.CreatedAt).UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ", global::System.Globalization.CultureInfo.InvariantCulture),
             activityCode = document.SellerActivityCode ?? "6920",
             internalId = document.InternalId,
             uuid = document.Uuid,
@@ -24,7 +24,7 @@ public static class EtaDocumentBuilder
             receiver = new { type = document.BuyerType, id = document.BuyerTaxId ?? "", name = document.BuyerName, address = document.BuyerAddress },
             itemData = Array.Empty<object>(),
             totalSales = document.Subtotal,
-            totalDiscount = document.Discount + document.ExtraDiscount,
+            totalDiscount = document.Discount,
             netAmount = document.Subtotal - document.Discount,
             taxTotals = new[] { new { taxType = document.TaxType, amount = document.Tax } },
             totalAmount = document.Total,
