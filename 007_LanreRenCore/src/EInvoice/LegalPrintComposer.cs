@@ -94,10 +94,12 @@ public static class LegalPrintComposer
 
     private static LegalPrintBlock ComposeEta(CanonicalEInvoice doc, DateTimeOffset invoiceDate)
     {
-        // A missing UUID gets a new random one on every print, so unsigned ETA prints show
-        // different UUIDs.
-        var uuid = doc.Uuid ?? Guid.NewGuid().ToString("N");
-        var qr = EtaQrEncoder.BuildPhase1Payload(uuid, doc.InternalId, doc.SellerTaxId ?? "");
+        // A missing UUID leaves the UUID blank and yields no QR, since there is no document to
+        // verify yet.
+        var uuid = doc.Uuid ?? "";
+        var qr = string.IsNullOrWhiteSpace(uuid)
+            ? ""
+            : EtaQrEncoder.BuildPhase1Payload(uuid, doc.InternalId, doc.SellerTaxId ?? "");
         var phase = doc.Status is "Submitted" or "Accepted" ? "2" : "1";
 
         return new LegalPrintBlock
@@ -112,12 +114,12 @@ public static class LegalPrintComposer
             SubmissionId = doc.SubmissionId ?? "",
             Status = doc.Status,
             QrPayload = qr,
-            QrImageDataUri = QrImageFactory.ToPngDataUri(qr),
+            QrImageDataUri = qr.Length == 0 ? "" : QrImageFactory.ToPngDataUri(qr),
             HeaderLegal = $"رقم تسجيل البائع: {doc.SellerTaxId} · UUID: {uuid}",
             FooterLegal = phase == "2"
                 ? "فاتورة إلكترونية — مُرسلة إلى ETA (المرحلة الثانية)."
                 : "فاتورة إلكترونية — QR المرحلة الأولى (قبل الإرسال الحي).",
-            ShowQr = !string.IsNullOrWhiteSpace(doc.SellerTaxId),
+            ShowQr = !string.IsNullOrWhiteSpace(doc.SellerTaxId) && qr.Length != 0,
         };
     }
 
