@@ -20,7 +20,7 @@ public static class ZatcaQrEncoder
         {
             (1, sellerName),
             (2, vatRegistration),
-            (3, timestamp.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", global::System.Globalization.CultureInfo.InvariantCulture)),
+            (3, timestamp.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", global::System.Globalization.CultureInfo.InvariantCulture)),
             (4, FormatAmount(totalWithVat)),
             (5, FormatAmount(vatTotal)),
         };
