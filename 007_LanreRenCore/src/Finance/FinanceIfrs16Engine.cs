@@ -31,9 +31,9 @@ public static class FinanceIfrs16Engine
             ? termMonths
             : (1m - (decimal)Math.Pow((double)(1m + periodRate), -termMonths)) / periodRate;
         // The present value is computed through double Math.Pow and then rounded to cents. Initial
-        // direct costs raise both the liability and the right-of-use asset.
-        var initialLiability = Math.Round(leasePayment * annuityFactor + initialDirectCosts, 2);
-        var initialRou = initialLiability;
+        // direct costs raise only the right-of-use asset.
+        var initialLiability = Math.Round(leasePayment * annuityFactor, 2);
+        var initialRou = initialLiability + initialDirectCosts;
 
         var lines = new List<Line>(termMonths);
         var liability = initialLiability;
