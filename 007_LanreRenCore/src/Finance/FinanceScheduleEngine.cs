@@ -109,9 +109,9 @@ public static class FinanceScheduleEngine
             var interest = Math.Round(balance * monthlyRate, 2);
             var principalPart = i == termMonths
                 ? balance
-                : Math.Round(Math.Min(amortPayment - interest, balance - balloonAmount), 2);
-            // This floor applies when interest exceeds the annuity payment or the balance has
-            // already reached the balloon.
+                : Math.Round(Math.Min(amortPayment - Math.Round((balance - balloonAmount) * monthlyRate, 2), balance - balloonAmount), 2);
+            // This floor applies when interest on the amortizing portion exceeds the annuity
+            // payment or the balance has already reached the balloon.
             if (principalPart < 0m) principalPart = 0m;
             var fee = feePerInstallment;
             balance = Math.Max(0m, balance - principalPart);
