@@ -134,9 +134,9 @@ public static class HealthClinicDeepOps
     {
         // An empty day gives 0, so the first normal number is 1.
         var max = todayEntries.Select(e => e.QueueNumber).DefaultIfEmpty(0).Max();
-        // Emergency, in any casing, gets max/10 with a floor of 1. For example, max 37 gives 3.
+        // Emergency, in any casing, also gets the next unused number, with a floor of 1.
         if (string.Equals(priority, "Emergency", StringComparison.OrdinalIgnoreCase))
-            return Math.Max(1, max / 10);
+            return Math.Max(1, max + 1);
         return max + 1;
     }
 
