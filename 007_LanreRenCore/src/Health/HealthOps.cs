@@ -442,7 +442,8 @@ public static class HealthOps
                 if (rxLine is null)
                     return Result.Fail("VALIDATION", "بند الصرف لا ينتمي إلى هذه الوصفة.");
                 var remaining = rxLine.Quantity - rxLine.DispensedQuantity;
-                if (line.Quantity > remaining)
+                var requested = dispense.Lines.Where(l => l.PrescriptionLineId == lineId).Sum(l => l.Quantity);
+                if (requested > remaining)
                     return Result.Fail("VALIDATION", $"الكمية المصروفة من {rxLine.DrugName} تتجاوز المتبقي في الوصفة ({remaining}).");
                 if (rxLine.IsControlled && string.IsNullOrWhiteSpace(line.BatchCode))
                     return Result.Fail("VALIDATION", "صرف الأدوية المخدرة يتطلب رقم تشغيلة.");
