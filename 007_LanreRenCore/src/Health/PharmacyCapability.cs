@@ -16,8 +16,7 @@ public static class HealthPharmacyCapability
     /// <summary>Retail-pharmacy activity codes that require pharmacy-native UX.</summary>
     private static readonly HashSet<string> RetailPharmacyCodes = new(StringComparer.OrdinalIgnoreCase)
     {
-        "pharmacy",
-        "optical"
+        "pharmacy"
     };
 
     /// <summary>
