@@ -305,8 +305,10 @@ public static class PharmacyDrugInteractionOps
                 continue;
             }
 
-            var drugA = tokens.FirstOrDefault(n => TokensInteract(n, ruleA, row.AtcA));
-            var drugB = tokens.FirstOrDefault(n => TokensInteract(n, ruleB, row.AtcB));
+            var drugA = tokens.FirstOrDefault(n => TokensInteract(n, ruleA, row.AtcA)
+                && tokens.Any(m => !string.Equals(m, n, StringComparison.OrdinalIgnoreCase) && TokensInteract(m, ruleB, row.AtcB)));
+            var drugB = drugA is null ? null : tokens.FirstOrDefault(n => !string.Equals(n, drugA, StringComparison.OrdinalIgnoreCase)
+                && TokensInteract(n, ruleB, row.AtcB));
             // Both sides resolving to the same drug, e.g. one name matching both rule tokens, is
             // not an interaction.
             if (drugA is null || drugB is null || string.Equals(drugA, drugB, StringComparison.OrdinalIgnoreCase))
