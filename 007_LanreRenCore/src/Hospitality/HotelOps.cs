@@ -106,6 +106,15 @@ public static class HotelOps
             return Result.Ok();
         }
 
+        // Checking in a guest occupies a vacant clean or inspected room.
+        if ((from.Equals("VacantClean", StringComparison.OrdinalIgnoreCase)
+                || from.Equals("Inspected", StringComparison.OrdinalIgnoreCase))
+            && (to.Equals("OccupiedClean", StringComparison.OrdinalIgnoreCase)
+                || to.Equals("OccupiedDirty", StringComparison.OrdinalIgnoreCase)))
+        {
+            return Result.Ok();
+        }
+
         if (from.Equals("VacantDirty", StringComparison.OrdinalIgnoreCase)
             && (to.Equals("VacantClean", StringComparison.OrdinalIgnoreCase)
                 || to.Equals("Inspected", StringComparison.OrdinalIgnoreCase)))
