@@ -64,6 +64,21 @@ public static class HotelRates
         return roomType.DefaultRate > 0m ? roomType.DefaultRate : 0m;
     }
 
+    private static bool UsesPlanPrice(
+        HotelRoomType roomType,
+        Guid? ratePlanId,
+        IReadOnlyList<HotelRatePlan> plans,
+        IReadOnlyList<HotelRatePlanPrice> prices)
+    {
+        var plan = ratePlanId is { } pid
+            ? plans.FirstOrDefault(p => p.Id == pid)
+            : plans.FirstOrDefault(p => p.IsDefault && p.Status.Equals("Active", StringComparison.OrdinalIgnoreCase));
+        if (plan is null)
+            return false;
+        var line = prices.FirstOrDefault(p => p.RatePlanId == plan.Id && p.RoomTypeId == roomType.Id);
+        return line is not null && line.NightlyRate > 0m;
+    }
+
     public static StayQuote QuoteStay(
         HotelRoomType roomType,
         Guid? ratePlanId,
@@ -84,11 +99,10 @@ public static class HotelRates
         {
             var night = arrival.AddDays(i);
             var amount = ResolveNightlyAmount(roomType, ratePlanId, plans, prices, night);
-            // Source checks IsDefault without the Active filter used in resolution, so an inactive
-            // default plan still labels nights "rate_plan".
-            var source = ratePlanId is null && !plans.Any(p => p.IsDefault)
-                ? "room_type_default"
-                : "rate_plan";
+            // Source follows the same plan and price selection used in resolution.
+            var source = UsesPlanPrice(roomType, ratePlanId, plans, prices)
+                ? "rate_plan"
+                : "room_type_default";
             breakdown.Add(new NightlyRate(night, amount, source));
             subtotal += amount;
         }
@@ -98,7 +112,7 @@ public static class HotelRates
         var avg = nights == 0 ? 0m : Math.Round(subtotal / nights, 2, MidpointRounding.AwayFromZero);
         return new StayQuote(
             roomType.Id,
-            ratePlanId ?? plans.FirstOrDefault(p => p.IsDefault)?.Id,
+            ratePlanId ?? plans.FirstOrDefault(p => p.IsDefault && p.Status.Equals("Active", StringComparison.OrdinalIgnoreCase))?.Id,
             arrival,
             departure,
             nights,
