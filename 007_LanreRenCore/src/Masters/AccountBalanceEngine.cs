@@ -93,7 +93,7 @@ public static class AccountBalanceEngine
 
             // The direct balance includes the opening amounts. It is signed by the account's
             // normal side, so a positive value means the balance sits on that side.
-            return Signed(acc.NormalBalance, d.openDebit + d.periodDebit, d.openCredit + d.periodCredit);
+            return Signed(NormalSide(acc), d.openDebit + d.periodDebit, d.openCredit + d.periodCredit);
         }
 
         // The rolled-up balance is the account's own direct balance plus the rolled-up balances of
@@ -140,7 +140,7 @@ public static class AccountBalanceEngine
                 a.LocalName ?? a.Name,
                 a.ParentId,
                 a.Kind ?? "Posting",
-                a.NormalBalance ?? ChartOfAccounts.NormalBalanceFor(a.Type),
+                NormalSide(a),
                 Round(d.openDebit),
                 Round(d.openCredit),
                 Round(d.periodDebit),
@@ -188,6 +188,10 @@ public static class AccountBalanceEngine
 
         return byCodeToId;
     }
+
+    /// <summary>The stored normal side, or the type's side when none is stored (blank).</summary>
+    private static string NormalSide(Account account) =>
+        string.IsNullOrWhiteSpace(account.NormalBalance) ? ChartOfAccounts.NormalBalanceFor(account.Type) : account.NormalBalance;
 
     private static bool MatchesDimension(PostedLine line, string projectKey, string costCenterKey)
     {
