@@ -234,9 +234,8 @@ public static class AccountRenumberingEngine
         if (balanced)
         {
             var beforeMap = before.ByAccount.ToDictionary(x => x.AccountId);
-            // The check only walks the after rows. An account that appears only in the before
-            // snapshot is not detected here, although its amounts still show up in the totals
-            // check.
+            // The check walks the after rows, and the row counts must match, so an account that
+            // appears only in the before snapshot is also detected.
             foreach (var afterRow in after.ByAccount)
             {
                 if (!beforeMap.TryGetValue(afterRow.AccountId, out var beforeRow))
@@ -250,6 +249,11 @@ public static class AccountRenumberingEngine
                     balanced = false;
                     break;
                 }
+            }
+
+            if (balanced && before.ByAccount.Count != after.ByAccount.Count)
+            {
+                balanced = false;
             }
         }
 
