@@ -63,16 +63,17 @@ public static class AssetRules
     public static decimal MonthlyDepreciation(Asset row)
     {
         // Guards the division by UsefulLifeMonths for rows that have not been through Normalize.
-        if (row.UsefulLifeMonths <= 0 || row.Status is "Disposed" or "Draft") return 0;
+        if (row.UsefulLifeMonths <= 0 || row.Status is "Disposed" or "Draft" or "FullyDepreciated") return 0;
         var depreciable = row.OriginalCost - row.SalvageValue;
         if (depreciable <= 0) return 0;
 
         if (row.DepreciationMethod == "DB")
         {
             // Double-declining rate applied to net book value, e.g. 60 months gives 2/60, so a NBV
-            // of 9000 gives 300. Salvage does not cap this branch.
+            // of 9000 gives 300. The charge stops once book value reaches salvage.
             var rate = 2m / row.UsefulLifeMonths;
-            return decimal.Round(NetBookValue(row) * rate, 4, MidpointRounding.AwayFromZero);
+            var remainingBase = Math.Max(0, depreciable - row.AccumulatedDepreciation);
+            return decimal.Round(Math.Min(NetBookValue(row) * rate, remainingBase), 4, MidpointRounding.AwayFromZero);
         }
 
         var sl = depreciable / row.UsefulLifeMonths;
