@@ -246,8 +246,12 @@ public static class BoqRules
             .Where(n => n.ParentId.HasValue)
             .GroupBy(n => n.ParentId!.Value)
             .ToDictionary(g => g.Key, g => g.ToList());
+        var rolledContract = new Dictionary<Guid, decimal>();
         foreach (var node in nodes.Where(n => !n.ParentId.HasValue))
             RollTrunk(node);
+
+        decimal Weight(ProjectWbsNode c) =>
+            rolledContract.TryGetValue(c.Id, out var v) ? v : ContractValue(c);
 
         void RollTrunk(ProjectWbsNode node)
         {
@@ -261,11 +265,12 @@ public static class BoqRules
             node.CommittedCost = Round(children.Sum(c => c.CommittedCost));
             node.PlannedHours = Round(children.Sum(c => c.PlannedHours));
             node.ActualHours = Round(children.Sum(c => c.ActualHours));
-            var contractTotal = children.Sum(ContractValue);
+            var contractTotal = children.Sum(Weight);
+            rolledContract[node.Id] = contractTotal;
             // Example: children worth 300 at 50 percent and 100 at 100 percent give 62.5 percent.
             // When the total contract value is zero, the children are averaged equally.
             node.ProgressPercent = contractTotal > 0
-                ? Round(children.Sum(c => ContractValue(c) * c.ProgressPercent) / contractTotal)
+                ? Round(children.Sum(c => Weight(c) * c.ProgressPercent) / contractTotal)
                 : (children.Count > 0
                     ? Round(children.Average(c => c.ProgressPercent))
                     : 0m);
