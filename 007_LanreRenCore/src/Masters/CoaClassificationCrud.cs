@@ -17,7 +17,7 @@ public sealed class AccountClass
     public string NameAr { get; set; } = string.Empty;
     public string NameEn { get; set; } = string.Empty;
     public string AccountType { get; set; } = "Asset";
-    public string NormalBalance { get; set; } = "Debit";
+    public string NormalBalance { get; set; } = string.Empty;
     public int Level { get; set; }
     public int SortOrder { get; set; }
     public string Status { get; set; } = "Active";
