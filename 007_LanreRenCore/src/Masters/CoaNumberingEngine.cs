@@ -157,7 +157,7 @@ public static class CoaNumberingEngine
         // count in the final duplicate check.
         var used = siblings
             .Select(AccountNumbering.NaturalCode)
-            .Where(code => code.Length > 0 && code.All(char.IsDigit))
+            .Where(code => code.Length > 0 && code.All(c => c >= '0' && c <= '9'))
             .Select(code => (Raw: code, Value: long.Parse(code)))
             .OrderBy(x => x.Value)
             .ToList();
@@ -303,7 +303,7 @@ public static class CoaNumberingEngine
                 var parts = code.Split(sep, StringSplitOptions.RemoveEmptyEntries);
                 return parts.Length == 0 ? code : parts[^1];
             })
-            .Where(part => part.Length > 0 && part.All(char.IsDigit))
+            .Where(part => part.Length > 0 && part.All(c => c >= '0' && c <= '9'))
             .Select(part => int.Parse(part))
             .OrderBy(v => v)
             .ToList();
