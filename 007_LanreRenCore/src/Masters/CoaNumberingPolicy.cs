@@ -68,12 +68,12 @@ public sealed class CoaNumberingPolicy
 
         // Non-integer, zero or negative widths are ignored and the default kept; the same holds
         // for incrementBy and segmentWidth.
-        if (json.TryGetProperty("minLeafWidth", out var widthElement) && widthElement.TryGetInt32(out var width) && width > 0)
+        if (json.TryGetProperty("minLeafWidth", out var widthElement) && widthElement.ValueKind == JsonValueKind.Number && widthElement.TryGetInt32(out var width) && width > 0)
         {
             policy.MinLeafWidth = width;
         }
 
-        if (json.TryGetProperty("incrementBy", out var stepElement) && stepElement.TryGetInt32(out var step) && step > 0)
+        if (json.TryGetProperty("incrementBy", out var stepElement) && stepElement.ValueKind == JsonValueKind.Number && stepElement.TryGetInt32(out var step) && step > 0)
         {
             policy.IncrementBy = step;
         }
@@ -107,7 +107,7 @@ public sealed class CoaNumberingPolicy
             }
         }
 
-        if (json.TryGetProperty("segmentWidth", out var segWidthElement) && segWidthElement.TryGetInt32(out var segWidth) && segWidth > 0)
+        if (json.TryGetProperty("segmentWidth", out var segWidthElement) && segWidthElement.ValueKind == JsonValueKind.Number && segWidthElement.TryGetInt32(out var segWidth) && segWidth > 0)
         {
             policy.SegmentWidth = segWidth;
         }
