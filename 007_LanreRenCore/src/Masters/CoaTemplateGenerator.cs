@@ -42,7 +42,7 @@ public static class CoaTemplateGenerator
             // The blank-code and blank-name check comes last, so an empty code is reported as a
             // missing parent unless a header with that natural code exists.
             if (existingNatural.Contains(t.Code)) { status = StatusDuplicate; reason = "الحساب موجود مسبقاً."; }
-            else if (!headerByNatural.ContainsKey(t.ParentSubHeaderCode)) { status = StatusMissingParent; reason = $"المجموعة الفرعية {t.ParentSubHeaderCode} غير موجودة."; }
+            else if (!headerByNatural.ContainsKey(t.ParentSubHeaderCode ?? string.Empty)) { status = StatusMissingParent; reason = $"المجموعة الفرعية {t.ParentSubHeaderCode} غير موجودة."; }
             else if (string.IsNullOrWhiteSpace(t.Code) || string.IsNullOrWhiteSpace(t.NameAr)) { status = StatusInvalid; reason = "بيانات القالب غير مكتملة."; }
             else { status = StatusValid; }
 
@@ -69,6 +69,7 @@ public static class CoaTemplateGenerator
         {
             // Skips exactly the rows that Preview marks DUPLICATE.
             if (existingNatural.Contains(t.Code)) continue;
+            if (string.IsNullOrWhiteSpace(t.Code) || string.IsNullOrWhiteSpace(t.NameAr)) continue;
 
             // Prefer the matching sub-header; fall back to the first header of the same type.
             var parent = headers.FirstOrDefault(h => string.Equals(AccountNumbering.NaturalCode(h), t.ParentSubHeaderCode, StringComparison.OrdinalIgnoreCase))
