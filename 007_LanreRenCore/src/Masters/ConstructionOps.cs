@@ -233,9 +233,9 @@ public static class ConstructionOps
             return;
         }
 
-        // Nothing is rewritten when there is no positive work or no positive net, so the invoice
+        // Nothing is rewritten when there is no positive work or a negative net, so the invoice
         // keeps its original totals in those cases.
-        if (preview.ThisPeriodWork <= 0 || preview.NetPayable <= 0)
+        if (preview.ThisPeriodWork <= 0 || preview.NetPayable < 0)
         {
             return;
         }
