@@ -15,9 +15,8 @@ public static class CustodyRules
         row.Currency = string.IsNullOrWhiteSpace(row.Currency) ? "SAR" : row.Currency.Trim().ToUpperInvariant();
         row.Purpose = string.IsNullOrWhiteSpace(row.Purpose) ? null : row.Purpose.Trim();
         row.Notes = string.IsNullOrWhiteSpace(row.Notes) ? null : row.Notes.Trim();
-        // Only upper-case status words are recognised; "Issued" or "issued" is reset to "Draft",
-        // so a normalized row run through Normalize again returns to Draft.
-        row.Status = row.Status?.Trim() switch
+        // Status words are recognised in any letter case; anything unrecognised is reset to "Draft".
+        row.Status = row.Status?.Trim().ToUpperInvariant() switch
         {
             "ISSUED" => "Issued",
             "SETTLED" => "Settled",
