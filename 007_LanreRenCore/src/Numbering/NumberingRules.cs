@@ -41,6 +41,9 @@ public static class NumberingRules
         scheme.Activity = Blank( scheme.Activity );
         scheme.Notes = Blank( scheme.Notes );
         scheme.ResetRule = NumberingResetRule.Canonical( scheme.ResetRule );
+        // A number without the year never resets by year, as in DefaultFor; else numbers repeat.
+        if( scheme.ResetRule == NumberingResetRule.Year && !scheme.IncludeYear )
+            scheme.ResetRule = NumberingResetRule.None;
         scheme.Separator = scheme.Separator == null ? "-" : scheme.Separator.Trim();
 
         if( string.IsNullOrWhiteSpace( scheme.DocType ) )
