@@ -48,8 +48,8 @@ public static class UniversalPrintModelFlattener
                 AppendObjectFields(fields, doc, "Document", ["Title", "TitleEn", "TitleAr", "TitleArShort"]);
             }
 
-            // The Document object is matched again here as a section, so its fields are appended a
-            // second time, without the title skip list.
+            // The Document object handled above is matched again here as a section and is not
+            // appended a second time.
             foreach (var prop in root.EnumerateObject())
             {
                 if (SkipRootKeys.Contains(prop.Name))
@@ -72,7 +72,11 @@ public static class UniversalPrintModelFlattener
 
                 if (ObjectSectionKeys.Contains(prop.Name) && prop.Value.ValueKind == JsonValueKind.Object)
                 {
-                    AppendObjectFields(fields, prop.Value, prop.Name);
+                    if (prop.Name != "Document")
+                    {
+                        AppendObjectFields(fields, prop.Value, prop.Name);
+                    }
+
                     continue;
                 }
 
