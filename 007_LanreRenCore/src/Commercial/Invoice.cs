@@ -78,10 +78,9 @@ public static class InvoiceCalculator
             // Amounts are kept at 4 decimals with midpoint away from zero; only RoundedTotal drops
             // to 2.
             var base_ = decimal.Round(line.Quantity * line.UnitPrice, 4, MidpointRounding.AwayFromZero);
-            // A positive stored DiscountAmount wins over DiscountPercent, so after the first run
-            // the computed amount sticks even if the percent later changes; zero the amount to
-            // reapply the percent.
-            var discount = line.DiscountAmount > 0
+            // A non-zero percentage is recomputed from the current base on every run; a positive
+            // fixed DiscountAmount applies only when no percentage is set.
+            var discount = line.DiscountPercent == 0 && line.DiscountAmount > 0
                 ? line.DiscountAmount
                 : decimal.Round(base_ * line.DiscountPercent, 4, MidpointRounding.AwayFromZero);
             if (discount > base_)

@@ -29,9 +29,9 @@ public static class PosOrderCalculator
             // Amounts are rounded to four places, half away from zero; e.g. 3 x 1.23335 = 3.70005
             // becomes 3.7001.
             var gross = decimal.Round(line.Quantity * line.UnitPrice, 4, MidpointRounding.AwayFromZero);
-            // A positive fixed discount wins over the percentage, so a percentage is applied only
-            // while DiscountAmount is zero; after the first pass the stored amount takes over.
-            var discount = line.DiscountAmount > 0
+            // A non-zero percentage is recomputed from the current gross on every pass; a positive
+            // fixed DiscountAmount applies only when no percentage is set.
+            var discount = line.DiscountPercent == 0 && line.DiscountAmount > 0
                 ? line.DiscountAmount
                 : decimal.Round(gross * line.DiscountPercent, 4, MidpointRounding.AwayFromZero);
             line.DiscountAmount = discount;
