@@ -243,8 +243,8 @@ public static class LedgerNumberingRepairEngine
 
     public static Result ValidateCoaRenumberPlan(IReadOnlyList<CoaRenumberPlanRow> plan)
     {
-        // Only Change rows are checked for duplicates; SyncLocal rows keep their current code.
-        var duplicates = plan.Where(static r => r.Action == "Change")
+        // Change and SyncLocal rows are checked together; SyncLocal rows keep their current code.
+        var duplicates = plan.Where(static r => r.Action is "Change" or "SyncLocal")
             .GroupBy(static r => r.NewCode, StringComparer.OrdinalIgnoreCase)
             .Where(static g => g.Count() > 1)
             .ToList();
