@@ -142,6 +142,11 @@ public static class EngineeringConsultingFeeInvoiceBridge
     private static bool TryString(JsonElement root, string name, out string value)
     {
         value = "";
+        if (root.ValueKind != JsonValueKind.Object)
+        {
+            return false;
+        }
+
         if (root.TryGetProperty(name, out JsonElement el) && el.ValueKind == JsonValueKind.String)
         {
             value = el.GetString()?.Trim() ?? "";
@@ -149,6 +154,7 @@ public static class EngineeringConsultingFeeInvoiceBridge
         }
 
         if (root.TryGetProperty("fields", out JsonElement fields)
+            && fields.ValueKind == JsonValueKind.Object
             && fields.TryGetProperty(name, out JsonElement f)
             && f.ValueKind == JsonValueKind.String)
         {

@@ -106,12 +106,13 @@ public static class FacilityManagementCycleInvoiceBridge
     private static bool TryString(JsonElement root, string name, out string value)
     {
         value = "";
-        if (root.TryGetProperty(name, out var el) && el.ValueKind == JsonValueKind.String)
+        if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty(name, out var el) && el.ValueKind == JsonValueKind.String)
         {
             value = el.GetString()?.Trim() ?? "";
             return true;
         }
-        if (root.TryGetProperty("fields", out var fields) && fields.TryGetProperty(name, out var fe))
+        if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("fields", out var fields)
+            && fields.ValueKind == JsonValueKind.Object && fields.TryGetProperty(name, out var fe))
         {
             value = fe.ValueKind == JsonValueKind.String
                 ? fe.GetString()?.Trim() ?? ""
@@ -137,7 +138,8 @@ public static class FacilityManagementCycleInvoiceBridge
     private static bool TryDecimalFromFields(JsonElement root, string name, out decimal value)
     {
         value = 0;
-        if (!root.TryGetProperty("fields", out var fields) || !fields.TryGetProperty(name, out var el))
+        if (!root.TryGetProperty("fields", out var fields) || fields.ValueKind != JsonValueKind.Object
+            || !fields.TryGetProperty(name, out var el))
             return false;
         if (el.ValueKind == JsonValueKind.Number && el.TryGetDecimal(out value))
             return true;
