@@ -206,7 +206,8 @@ public static class FacilityManagementDomainTxnPolicy
                     : el.ToString();
                 return true;
             }
-            if (root.TryGetProperty("fields", out var fields) && fields.TryGetProperty(name, out var fe))
+            if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("fields", out var fields)
+                && fields.ValueKind == JsonValueKind.Object && fields.TryGetProperty(name, out var fe))
             {
                 value = fe.ValueKind == JsonValueKind.String
                     ? fe.GetString()?.Trim() ?? ""
@@ -227,9 +228,10 @@ public static class FacilityManagementDomainTxnPolicy
     /// </summary>
     private static bool TryGetProperty(JsonElement root, string name, out JsonElement element)
     {
-        if (root.TryGetProperty(name, out element))
+        if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty(name, out element))
             return true;
-        if (root.TryGetProperty("payload", out var payload) && payload.TryGetProperty(name, out element))
+        if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("payload", out var payload)
+            && payload.ValueKind == JsonValueKind.Object && payload.TryGetProperty(name, out element))
             return true;
         element = default;
         return false;
