@@ -27,8 +27,8 @@ public static class JsonPredicate
         var right = rule.GetProperty("value");
         if (left.ValueKind == JsonValueKind.Number && right.ValueKind == JsonValueKind.Number)
             return left.GetDecimal().CompareTo(right.GetDecimal());
-        // Non-numeric values are compared as case-insensitive text and only ever give 0 or 1.
-        return string.Equals(left.ToString(), right.ToString(), StringComparison.OrdinalIgnoreCase) ? 0 : 1;
+        // Non-numeric values are compared as case-insensitive text and only ever give 0 or -1.
+        return string.Equals(left.ToString(), right.ToString(), StringComparison.OrdinalIgnoreCase) ? 0 : -1;
     }
 
     private static bool IsIn(JsonElement rule, JsonElement data)
