@@ -57,9 +57,8 @@ public static class WorkflowApprovalMatrix
         decimal documentTotal,
         IReadOnlyCollection<string> userRoleCodes)
     {
-        // Only the first matching rule in list order counts, so a lower threshold listed before a
-        // higher one hides the higher one.
-        var match = matrix.Rules.FirstOrDefault(r =>
+        // The matching rule with the highest threshold counts, whatever the list order.
+        var match = matrix.Rules.OrderByDescending(r => r.MinAmount).FirstOrDefault(r =>
             r.DocType.Equals(docType, StringComparison.OrdinalIgnoreCase) &&
             r.Action.Equals(action, StringComparison.OrdinalIgnoreCase) &&
             documentTotal >= r.MinAmount);
