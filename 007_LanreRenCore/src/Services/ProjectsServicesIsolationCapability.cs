@@ -33,13 +33,11 @@ public static class ProjectsServicesIsolationCapability
         "project_commitments",
         "project_custody",
         "project_contract_guarantees",
-        "orders",
-        "crm_leads",
     ];
 
     public static readonly string[] CoreIntegrationTables =
     [
-        "parties", "invoices", "payments", "employees",
+        "parties", "invoices", "payments", "employees", "orders", "crm_leads",
     ];
 
     public static readonly string[] ForbiddenOperationalSources =
