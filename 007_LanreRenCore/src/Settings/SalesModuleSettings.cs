@@ -15,6 +15,7 @@ public static class SalesModuleSettings
             // Zero, negative, fractional or non-numeric values, and malformed JSON, all yield the
             // fallback, which matches the 14-day module default.
             if (doc.RootElement.TryGetProperty("quoteValidityDays", out var e)
+                && e.ValueKind == JsonValueKind.Number
                 && e.TryGetInt32(out var n)
                 && n > 0)
                 return n;
