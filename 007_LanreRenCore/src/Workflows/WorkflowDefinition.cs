@@ -132,7 +132,7 @@ public static class WorkflowDesignerRules
                 return Result.Fail("VALIDATION", "Workflow graph has no reachable End node.");
             return Result.Ok();
         }
-        catch (JsonException)
+        catch (Exception ex) when (ex is JsonException or InvalidOperationException)
         {
             return Result.Fail("VALIDATION", "Workflow graph JSON is invalid.");
         }
