@@ -256,6 +256,8 @@ public static class DesktopLocalCatalogService
             Tables = previous?.Tables ?? Array.Empty<string>(),
             SampleTables = previous?.SampleTables ?? Array.Empty<string>(),
             CompanyLogos = retained,
+            ActivitySchemaScope = previous?.ActivitySchemaScope ?? ActivitySchemaScopeRules.Scope.Full.Mode,
+            FocusedActivityCode = previous?.FocusedActivityCode ?? ActivitySchemaScopeRules.Scope.Full.FocusedActivityCode,
         };
         DesktopLocalCatalog.Save(contentRoot, doc);
     }
