@@ -1,3 +1,4 @@
+using System.Data;
 using LanreRen.Core.EInvoice;
 using LanreRen.Infrastructure.Persistence;
 using Microsoft.EntityFrameworkCore;
@@ -13,6 +14,7 @@ public sealed class EInvoiceSubmissionLedger
         // The key combines the invoice id with the normalized country and authority, so case and
         // spacing differences map to the same key.
         var key = $"{document.Id:N}:{normalizedCountry}:{normalizedAuthority}";
+        await using var tx = db.Database.CurrentTransaction is null ? await db.Database.BeginTransactionAsync(IsolationLevel.Serializable, ct) : null;
         var existing = await db.EInvoiceSubmissionAttempts
             .Where(a => a.TenantId == document.TenantId && a.CompanyId == document.CompanyId && a.IdempotencyKey == key)
             .OrderByDescending(a => a.AttemptNumber)
@@ -37,6 +39,7 @@ public sealed class EInvoiceSubmissionLedger
         // The Submitting row is saved before the caller submits, so a concurrent start sees it and
         // reuses it.
         await db.SaveChangesAsync(ct);
+        if (tx is not null) await tx.CommitAsync(ct);
         return new EInvoiceSubmissionStart(attempt, false);
     }
 
