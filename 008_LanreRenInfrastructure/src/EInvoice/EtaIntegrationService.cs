@@ -61,13 +61,16 @@ public sealed class EtaIntegrationService
     }
 
     /// <summary>ETA invoice sign requires Chilkat in the local agent (Proxy PKCS#11 is rejected as 4062).</summary>
-    public async Task<EtaAgentReadyResult> VerifyAgentReadyForInvoiceSignAsync(CancellationToken ct)
+    public Task<EtaAgentReadyResult> VerifyAgentReadyForInvoiceSignAsync(CancellationToken ct)
+        => VerifyAgentReadyForInvoiceSignAsync(_runtime.AgentUrl, ct);
+
+    private async Task<EtaAgentReadyResult> VerifyAgentReadyForInvoiceSignAsync(string agentUrl, CancellationToken ct)
     {
         // Same probe as GetAgentHealthAsync, but it turns every failure into NotReady with a
         // message the user can act on.
         var client = _httpClientFactory.CreateClient();
         client.Timeout = TimeSpan.FromSeconds(5);
-        var url = NormalizeAgentUrl(_runtime.AgentUrl) + "/health";
+        var url = NormalizeAgentUrl(agentUrl) + "/health";
         try
         {
             var response = await client.GetAsync(url, ct);
@@ -118,14 +121,6 @@ public sealed class EtaIntegrationService
             throw new InvalidOperationException("Company context required.");
         }
 
-        // Agent readiness is checked before loading data, so a missing token or signer fails
-        // without touching the database.
-        var preflight = await VerifyAgentReadyForInvoiceSignAsync(ct);
-        if (!preflight.IsReady)
-        {
-            throw new InvalidOperationException(preflight.Message);
-        }
-
         // FirstAsync throws if the company row is missing. The country guard then limits this path
         // to companies with country code EG.
         var company = await db.Companies.AsNoTracking().FirstAsync(c => c.Id == tenant.CompanyId.Value, ct);
@@ -135,6 +130,14 @@ public sealed class EtaIntegrationService
         if (!settings.InvoiceEnabled)
         {
             throw new InvalidOperationException("الفاتورة الإلكترونية المصرية معطّلة لإعدادات هذا الفرع.");
+        }
+
+        // Agent readiness is checked against the agent URL that signing will use, before the
+        // invoice is loaded.
+        var preflight = await VerifyAgentReadyForInvoiceSignAsync(settings.AgentUrl, ct);
+        if (!preflight.IsReady)
+        {
+            throw new InvalidOperationException(preflight.Message);
         }
 
         var sourceInvoiceId = document.SourceInvoiceId;
@@ -243,6 +246,11 @@ public sealed class EtaIntegrationService
         IClock clock,
         CancellationToken ct)
     {
+        if (_runtime.IsLocalSimulation)
+        {
+            throw new InvalidOperationException("ETA live receipt requires EInvoice:Mode=Live.");
+        }
+
         var invoice = await db.Invoices.Include(i => i.Lines).FirstOrDefaultAsync(i => i.Id == invoiceId, ct)
             ?? throw new InvalidOperationException("Invoice not found.");
         if (DataScope.OutsideBooks(invoice.CompanyId, invoice.BranchId, tenant))
