@@ -161,6 +161,11 @@ public sealed class EtaPortalClient
                 lastErr = "ETA portal connection failed: " + ex.Message;
                 continue;
             }
+            catch (OperationCanceledException) when (!ct.IsCancellationRequested)
+            {
+                lastErr = "ETA portal request timed out.";
+                continue;
+            }
         }
 
         // Reached only when every path failed; reports the error from the last path tried.
