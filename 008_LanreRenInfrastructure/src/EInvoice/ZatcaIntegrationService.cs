@@ -214,7 +214,7 @@ public sealed class ZatcaIntegrationService
                 signatureBase64 = sig,
                 publicKeyBase64 = pub,
                 signedInvoiceXml = xml,
-                invoiceXmlBase64 = xml
+                invoiceXmlBase64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(xml))
             }
         };
         // The whole outcome is kept on the invoice: counter, previous hash, endpoint, HTTP status,
