@@ -171,6 +171,8 @@ public sealed class FinanceSuiteOperations
         var app = await db.FinApplications.FirstOrDefaultAsync(a => a.Id == applicationId, ct);
         if (app is null)
             return Result.Fail<FinContract>("NOT_FOUND", "Application not found.");
+        if (app.Status == "Contracted")
+            return Result.Fail<FinContract>("VALIDATION", "Application already contracted.");
         // Only the most recent decision counts. A later Declined or Referred decision blocks
         // contracting even if an earlier one approved.
         var decision = await db.FinCreditDecisions.OrderByDescending(d => d.DecidedAt)
@@ -221,7 +223,7 @@ public sealed class FinanceSuiteOperations
 
         var product = await db.FinProducts.FirstAsync(p => p.Id == app.ProductId, ct);
         var start = startDate ?? DateOnly.FromDateTime(DateTime.UtcNow);
-        var seq = await db.FinContracts.CountAsync(c => c.CompanyId == app.CompanyId && c.ActivityCode == app.ActivityCode, ct);
+        var seq = await db.FinContracts.CountAsync(c => c.CompanyId == app.CompanyId, ct);
         var contract = new FinContract
         {
             Id = Guid.NewGuid(),

@@ -131,6 +131,23 @@ public class FinanceJobTests : IClassFixture<DemoSeededDatabase>
         Assert.False(await check.FinMigrationRecords.AnyAsync(m => m.CompanyId == _company));
     }
 
+    [Fact]
+    public async Task Contract_numbers_run_across_the_companys_activities_and_an_application_is_contracted_once()
+    {
+        var service = new FinanceMigrationService();
+        foreach (var (key, activity) in new[] { ("LEG-9", "consumer_finance"), ("LEG-10", "sme_retail_finance") })
+        {
+            var row = new FrappeLegacyContractImport { LegacyKey = key, PartyCode = key, Principal = 5_000m, LegacyOutstanding = 5_000m };
+            await using var db = _db.Open();
+            Assert.True((await service.ImportFrappeLegacyContractAsync(db, _ops, Tenant, _company, User, activity, row, Clock)).IsSuccess);
+        }
+
+        await using var check = _db.Open();
+        var contracts = await check.FinContracts.Where(c => c.CompanyId == _company).ToListAsync();
+        Assert.Equal(2, contracts.Select(c => c.Number).Distinct().Count());
+        Assert.Equal("Application already contracted.", (await _ops.CreateContractAsync(check, contracts[0].ApplicationId, null)).Error?.Message);
+    }
+
     private async Task AddOverdueContractAsync(LanreRenDbContext db)
     {
         var product = await _ops.EnsureDefaultProductAsync(db, Tenant, _company, "consumer_finance");
