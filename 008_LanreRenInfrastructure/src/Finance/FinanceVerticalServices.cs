@@ -70,6 +70,11 @@ public sealed class FinanceVerticalServices
             return Result.Fail<FinFactoringInvoice>("NOT_FOUND", "Invoice not found.");
         }
 
+        if (row.Status is not ("Open" or "Disputed"))
+        {
+            return Result.Fail<FinFactoringInvoice>("VALIDATION", "Invoice is not open for dispute.");
+        }
+
         row.Status = "Disputed";
         row.DisputeReason = reason.Trim();
         await db.SaveChangesAsync(ct);
