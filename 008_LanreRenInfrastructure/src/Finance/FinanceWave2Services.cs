@@ -145,7 +145,12 @@ public sealed class FinanceWave2Services
             var nextDue = await db.FinInstallments.Where(i => i.ContractId == c.Id && i.Status != "Paid")
                 .OrderBy(i => i.DueDate).FirstOrDefaultAsync(ct);
             // With no unpaid installment, the whole principal goes to the shortest bucket.
-            if (nextDue is null) { buckets["0-3M"] += c.OutstandingPrincipal; continue; }
+            if (nextDue is null)
+            {
+                if (!await db.FinInstallments.AnyAsync(i => i.ContractId == c.Id, ct)) complete = false;
+                buckets["0-3M"] += c.OutstandingPrincipal;
+                continue;
+            }
 
             // This is a calendar-month difference that ignores the day. For example, asOf 31 Jan
             // and a due date of 1 Feb give 1. Overdue dates are clamped to 0 and fall in 0-3M.
@@ -153,8 +158,6 @@ public sealed class FinanceWave2Services
             if (months < 0) months = 0;
             var bucket = months < 3 ? "0-3M" : months < 12 ? "3-12M" : months < 60 ? "1-5Y" : "5Y+";
             buckets[bucket] += c.OutstandingPrincipal;
-
-            if (!await db.FinInstallments.AnyAsync(i => i.ContractId == c.Id, ct)) complete = false;
         }
 
         run.PositionsComplete = complete;
