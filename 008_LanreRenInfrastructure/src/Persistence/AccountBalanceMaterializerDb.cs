@@ -36,11 +36,12 @@ namespace LanreRen.Infrastructure.Persistence
                 {
                     continue;
                 }
-                AccountPeriodBalance accountPeriodBalance = await (from b in db.AccountPeriodBalances
+                AccountPeriodBalance accountPeriodBalance = db.AccountPeriodBalances.Local.FirstOrDefault(b => b.CompanyId == journal.CompanyId && b.AccountId == accountId && b.FiscalYear == fiscalYear && b.FiscalMonth == fiscalMonth && b.BranchId == journal.BranchId)
+                                                            ?? await (from b in db.AccountPeriodBalances
                                                                    where b.CompanyId == journal.CompanyId && b.AccountId == accountId && b.FiscalYear == fiscalYear && b.FiscalMonth == fiscalMonth && b.BranchId == journal.BranchId
                                                                    select b).FirstOrDefaultAsync(ct);
-                // New rows are only added to the context; the caller must save, and two lines for
-                // the same account before a save may each create a row.
+                // New rows are only added to the context; the caller must save, and rows added
+                // earlier but not yet saved are found in the context's local cache.
                 if (accountPeriodBalance == null)
                 {
                     accountPeriodBalance = AccountBalanceMaterializer.NewRow(journal.TenantId, journal.CompanyId, journal.BranchId, accountId, fiscalYear, fiscalMonth, now);
@@ -78,9 +79,14 @@ namespace LanreRen.Infrastructure.Persistence
             {
                 foreach (JournalLine line in item.Lines)
                 {
-                    // Unlike ApplyJournalAsync, accounts are matched by code only here, so lines
-                    // whose code has no match add nothing.
-                    if (!codeIndex.TryGetValue(line.AccountCode.Trim(), out var accountId))
+                    // As in ApplyJournalAsync, an explicit AccountId wins over the account code;
+                    // lines whose code has no match add nothing.
+                    Guid accountId;
+                    if (line.AccountId.HasValue)
+                    {
+                        accountId = line.AccountId.GetValueOrDefault();
+                    }
+                    else if (!codeIndex.TryGetValue(line.AccountCode.Trim(), out accountId))
                     {
                         continue;
                     }
