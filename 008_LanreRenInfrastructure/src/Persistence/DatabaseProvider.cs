@@ -141,6 +141,7 @@ public static class DatabaseProvider
         // Must stay ahead of the Db2 and SQL Server tests; Oracle strings carry Data Source, which
         // would otherwise match nothing later.
         if (c.Contains("User Id=", StringComparison.OrdinalIgnoreCase)
+            && !c.Contains("Initial Catalog", StringComparison.OrdinalIgnoreCase)
             && (c.Contains("Data Source=", StringComparison.OrdinalIgnoreCase)
                 || c.Contains(":1521", StringComparison.OrdinalIgnoreCase)))
             return Oracle;
