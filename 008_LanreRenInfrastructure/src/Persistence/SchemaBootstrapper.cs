@@ -1593,53 +1593,46 @@ public static class SchemaBootstrapper
 
     /// <summary>
     /// Returns whether the table has a column of this name. Like TableExistsAsync, a failed probe
-    /// reads as "absent".
+    /// is passed on to the caller rather than read as "absent".
     /// </summary>
     private static async Task<bool> ColumnExistsAsync(LanreRenDbContext db, string table, string column, CancellationToken cancellationToken)
     {
-        try
+        DbConnection connection = db.Database.GetDbConnection();
+        if (connection.State != System.Data.ConnectionState.Open)
         {
-            DbConnection connection = db.Database.GetDbConnection();
-            if (connection.State != System.Data.ConnectionState.Open)
-            {
-                await connection.OpenAsync(cancellationToken);
-            }
-
-            await using DbCommand command = connection.CreateCommand();
-            if (SqlAnywhereSession.Enabled)
-            {
-                // Positional "?" markers: table first, then column.
-                command.CommandText = "SELECT COUNT(1) FROM SYS.SYSTABLE t JOIN SYS.SYSCOLUMN c ON c.table_id = t.table_id " +
-                    "WHERE UPPER(t.table_name) = UPPER(?) AND UPPER(c.column_name) = UPPER(?)";
-                AddParameter(command, "?", table);
-                AddParameter(command, "?", column);
-            }
-            else if (db.Database.IsSqlite())
-            {
-                command.CommandText = "SELECT COUNT(1) FROM pragma_table_info($table) WHERE name = $column";
-                AddParameter(command, "$table", table);
-                AddParameter(command, "$column", column);
-            }
-            else if (db.Database.IsMySql())
-            {
-                command.CommandText = "SELECT COUNT(1) FROM information_schema.columns WHERE table_schema = DATABASE() AND table_name = @table AND column_name = @column";
-                AddParameter(command, "@table", table);
-                AddParameter(command, "@column", column);
-            }
-            else
-            {
-                command.CommandText = "SELECT COUNT(1) FROM information_schema.columns WHERE table_name = @table AND column_name = @column";
-                AddParameter(command, "@table", table);
-                AddParameter(command, "@column", column);
-            }
-
-            object? result = await command.ExecuteScalarAsync(cancellationToken);
-            return Convert.ToInt64(result) > 0;
+            await connection.OpenAsync(cancellationToken);
         }
-        catch
+
+        await using DbCommand command = connection.CreateCommand();
+        if (SqlAnywhereSession.Enabled)
         {
-            return false;
+            // Positional "?" markers: table first, then column.
+            command.CommandText = "SELECT COUNT(1) FROM SYS.SYSTABLE t JOIN SYS.SYSCOLUMN c ON c.table_id = t.table_id " +
+                "WHERE UPPER(t.table_name) = UPPER(?) AND UPPER(c.column_name) = UPPER(?)";
+            AddParameter(command, "?", table);
+            AddParameter(command, "?", column);
         }
+        else if (db.Database.IsSqlite())
+        {
+            command.CommandText = "SELECT COUNT(1) FROM pragma_table_info($table) WHERE name = $column";
+            AddParameter(command, "$table", table);
+            AddParameter(command, "$column", column);
+        }
+        else if (db.Database.IsMySql())
+        {
+            command.CommandText = "SELECT COUNT(1) FROM information_schema.columns WHERE table_schema = DATABASE() AND table_name = @table AND column_name = @column";
+            AddParameter(command, "@table", table);
+            AddParameter(command, "@column", column);
+        }
+        else
+        {
+            command.CommandText = "SELECT COUNT(1) FROM information_schema.columns WHERE table_name = @table AND column_name = @column";
+            AddParameter(command, "@table", table);
+            AddParameter(command, "@column", column);
+        }
+
+        object? result = await command.ExecuteScalarAsync(cancellationToken);
+        return Convert.ToInt64(result) > 0;
     }
 
     private static void AddParameter(DbCommand command, string name, object value)
@@ -1656,67 +1649,58 @@ public static class SchemaBootstrapper
     /// </summary>
     private static async Task<bool> TableExistsAsync(LanreRenDbContext db, string table, CancellationToken cancellationToken)
     {
-        // Any failure while probing is treated as "table doesn't exist".
-        try
+        // Any failure while probing is passed on to the caller rather than read as a missing table.
+        // As in AddColumnIfMissingAsync, an opened connection stays open for later EF
+        // commands.
+        DbConnection connection = db.Database.GetDbConnection();
+        if (connection.State != System.Data.ConnectionState.Open)
         {
-            // As in AddColumnIfMissingAsync, an opened connection stays open for later EF
-            // commands.
-            DbConnection connection = db.Database.GetDbConnection();
-            if (connection.State != System.Data.ConnectionState.Open)
-            {
-                await connection.OpenAsync(cancellationToken);
-            }
-
-            await using DbCommand command = connection.CreateCommand();
-            // The SQL Anywhere check comes before the provider checks, so it wins even when the
-            // provider reports SQLite. It uses a positional "?" parameter and an upper-case
-            // comparison so that case differences still match.
-            if (SqlAnywhereSession.Enabled)
-            {
-                command.CommandText = "SELECT COUNT(1) FROM SYS.SYSTABLE WHERE table_type = 'BASE' AND UPPER(table_name) = UPPER(?)";
-                DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "?";
-                parameter.Value = table;
-                command.Parameters.Add(parameter);
-            }
-            else if (db.Database.IsSqlite())
-            {
-                // The sqlite_master lookup compares the name exactly, without case folding.
-                command.CommandText = "SELECT COUNT(1) FROM sqlite_master WHERE type='table' AND name=$name";
-                DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "$name";
-                parameter.Value = table;
-                command.Parameters.Add(parameter);
-            }
-            else if (db.Database.IsMySql())
-            {
-                // Restricting to DATABASE() stops a table of the same name in another schema on
-                // the server from counting.
-                command.CommandText = "SELECT COUNT(1) FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name = @name";
-                DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "@name";
-                parameter.Value = table;
-                command.Parameters.Add(parameter);
-            }
-            else
-            {
-                // This fallback has no schema filter, so a matching name in any visible schema
-                // counts as existing.
-                command.CommandText = "SELECT COUNT(1) FROM information_schema.tables WHERE table_name = @name";
-                DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "@name";
-                parameter.Value = table;
-                command.Parameters.Add(parameter);
-            }
-
-            object? result = await command.ExecuteScalarAsync(cancellationToken);
-            return Convert.ToInt64(result) > 0;
+            await connection.OpenAsync(cancellationToken);
         }
-        catch
+
+        await using DbCommand command = connection.CreateCommand();
+        // The SQL Anywhere check comes before the provider checks, so it wins even when the
+        // provider reports SQLite. It uses a positional "?" parameter and an upper-case
+        // comparison so that case differences still match.
+        if (SqlAnywhereSession.Enabled)
         {
-            // Any exception, including a connection failure or cancellation, reads as "absent".
-            // Callers then go on to issue their CREATE statements.
-            return false;
+            command.CommandText = "SELECT COUNT(1) FROM SYS.SYSTABLE WHERE table_type = 'BASE' AND UPPER(table_name) = UPPER(?)";
+            DbParameter parameter = command.CreateParameter();
+            parameter.ParameterName = "?";
+            parameter.Value = table;
+            command.Parameters.Add(parameter);
         }
+        else if (db.Database.IsSqlite())
+        {
+            // The sqlite_master lookup compares the name exactly, without case folding.
+            command.CommandText = "SELECT COUNT(1) FROM sqlite_master WHERE type='table' AND name=$name";
+            DbParameter parameter = command.CreateParameter();
+            parameter.ParameterName = "$name";
+            parameter.Value = table;
+            command.Parameters.Add(parameter);
+        }
+        else if (db.Database.IsMySql())
+        {
+            // Restricting to DATABASE() stops a table of the same name in another schema on
+            // the server from counting.
+            command.CommandText = "SELECT COUNT(1) FROM information_schema.tables WHERE table_schema = DATABASE() AND table_name = @name";
+            DbParameter parameter = command.CreateParameter();
+            parameter.ParameterName = "@name";
+            parameter.Value = table;
+            command.Parameters.Add(parameter);
+        }
+        else
+        {
+            // This fallback has no schema filter, so a matching name in any visible schema
+            // counts as existing.
+            command.CommandText = "SELECT COUNT(1) FROM information_schema.tables WHERE table_name = @name";
+            DbParameter parameter = command.CreateParameter();
+            parameter.ParameterName = "@name";
+            parameter.Value = table;
+            command.Parameters.Add(parameter);
+        }
+
+        object? result = await command.ExecuteScalarAsync(cancellationToken);
+        return Convert.ToInt64(result) > 0;
     }
 }

@@ -1,6 +1,8 @@
 using System.Security.Cryptography;
+using LanreRen.BuildingBlocks;
 using LanreRen.Infrastructure.Persistence;
 using LanreRen.Infrastructure.Seed;
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 
 namespace LanreRen.Tests.Infrastructure;
@@ -91,6 +93,29 @@ public class InstallBootstrapTests : IClassFixture<DemoSeededDatabase>
         await using var db = copy.Open();
         var tenant = await db.Tenants.SingleAsync();
         Assert.Equal(("DEMO", DateTimeOffset.MinValue), (tenant.Code, tenant.CreatedAt));
+    }
+
+    [Fact]
+    public async Task A_schema_probe_that_fails_on_a_busy_database_stops_the_start_and_deletes_nothing()
+    {
+        using var copy = _demo.Copy();
+        using (var holder = new SqliteConnection(copy.Connection + ";Pooling=False"))
+        {
+            holder.Open();
+            using (var exclusive = holder.CreateCommand())
+            {
+                exclusive.CommandText = "PRAGMA locking_mode=EXCLUSIVE; BEGIN EXCLUSIVE; COMMIT;";
+                exclusive.ExecuteNonQuery();
+            }
+
+            var options = new DbContextOptionsBuilder<LanreRenDbContext>();
+            DatabaseProvider.Use(options, copy.Connection + ";Default Timeout=1", DatabaseProvider.Sqlite);
+            await using var busy = new LanreRenDbContext(options.Options, new TenantContext { BypassQueryFilters = true });
+            await Assert.ThrowsAsync<SqliteException>(() => SchemaBootstrapper.EnsureCurrentSchemaAsync(busy));
+        }
+
+        await using var db = copy.Open();
+        Assert.True(await db.Parties.AnyAsync());
     }
 
     private static async Task<int[]> RowCountsAsync(LanreRenDbContext db) =>
