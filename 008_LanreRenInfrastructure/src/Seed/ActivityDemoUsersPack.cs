@@ -98,10 +98,10 @@ public static class ActivityDemoUsersPack
 
         // Runs after the user loop so a doctor added in this call is visible; the lookup is a
         // database query, so the new row is found only after it is saved.
+        await db.SaveChangesAsync(ct);
         await LinkDemoDoctorAsync(db, request, now, ct);
 
-        // One save covers all users, role links and practitioner changes, so they are written
-        // together.
+        // Users and role links are saved above; this save writes the practitioner changes.
         await db.SaveChangesAsync(ct);
         return new
         {
