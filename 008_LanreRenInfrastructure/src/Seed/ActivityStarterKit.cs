@@ -392,9 +392,9 @@ public static class ActivityStarterKit
 
         async Task AddWarehouse(string code, string name)
         {
-            // Same check as EnsureBranchPremisesAsync; when premises already ran in this call, the
-            // insert is only queued, so this AnyAsync does not see it and a second MAIN or POS may
-            // be queued with the retail or trading name.
+            // Same check as EnsureBranchPremisesAsync, plus the tracked rows, so a MAIN or POS
+            // already queued by premises in this call is not queued a second time.
+            if (db.Warehouses.Local.Any(w => w.CompanyId == request.CompanyId && w.Code == code)) return;
             if (await db.Warehouses.AnyAsync(w => w.CompanyId == request.CompanyId && w.Code == code, ct)) return;
             db.Warehouses.Add(new Warehouse
             {
