@@ -27,10 +27,13 @@ public static class ActivityVolumeDemoPack
         bool force,
         CancellationToken ct)
     {
-        // Removals are only tracked here. They reach the database through the single
-        // SaveChangesAsync at the end, together with everything added below.
+        // Removals are saved here, before the existence checks below run, so the removed
+        // rows are added again below.
         if (force)
+        {
             await ClearAsync(db, request.CompanyId, ct);
+            await db.SaveChangesAsync(ct);
+        }
 
         var branches = await EnsureBranchesAsync(db, request, now, ct);
         var warehouses = await EnsureWarehousesAsync(db, request, branches, ct);
@@ -38,7 +41,7 @@ public static class ActivityVolumeDemoPack
         var suppliers = await EnsureSuppliersAsync(db, request, now, ct);
         var items = await EnsureItemsAsync(db, request, warehouses, now, ct);
         await EnsureExtraProjectsAsync(db, request, now, ct);
-        // This is the only save. Until it runs, every AnyAsync and FirstOrDefaultAsync above
+        // This is the final save. Until it runs, every AnyAsync and FirstOrDefaultAsync above
         // queries the database and does not see the entities added earlier in this call.
         await db.SaveChangesAsync(ct);
 
