@@ -72,6 +72,7 @@ public static class CoaBranchBooks
         if (await db.Accounts.AnyAsync(a => a.BranchId == targetBranchId, ct))
         {
             if (!replaceExisting) return 0;
+            if (!await db.Accounts.AnyAsync(a => a.CompanyId == companyId && a.BranchId == sourceBranchId, ct)) return 0;
             var existing = await db.Accounts.Where(a => a.BranchId == targetBranchId).ToListAsync(ct);
             db.Accounts.RemoveRange(existing);
             await db.SaveChangesAsync(ct);
