@@ -511,14 +511,14 @@ public static partial class DatabaseSeeder
             saBranch.LocalName = "الرياض";
         }
 
-        // These matches use the code alone, across every tenant.
-        foreach (var emp in await db.Employees.Where(e => e.Code == "EMP-01").ToListAsync(ct))
+        // These matches use the code within the demo company only.
+        foreach (var emp in await db.Employees.Where(e => e.CompanyId == DemoCompanyId && e.Code == "EMP-01").ToListAsync(ct))
             emp.Name = "موظف تجريبي";
 
-        foreach (var asset in await db.Assets.Where(a => a.Code == "AST-01").ToListAsync(ct))
+        foreach (var asset in await db.Assets.Where(a => a.CompanyId == DemoCompanyId && a.Code == "AST-01").ToListAsync(ct))
             asset.Name = "أصل تجريبي";
 
-        foreach (var project in await db.Projects.Where(p => p.Code == "PRJ-01").ToListAsync(ct))
+        foreach (var project in await db.Projects.Where(p => p.CompanyId == DemoCompanyId && p.Code == "PRJ-01").ToListAsync(ct))
             project.Name = "مشروع تجريبي";
 
         // For the demo company each account's LocalName is reset to its Name.
@@ -1106,7 +1106,7 @@ public static partial class DatabaseSeeder
             // as a posting account and given the same defaults as one created through Acc.
             if (orphan.Kind == "Header" || orphan.ParentId is not null) continue;
             var headerId = ChartOfAccounts.HeaderIdFor(orphan.Type);
-            if (headerId is not null) orphan.ParentId = headerId;
+            if (headerId is not null && orphan.CompanyId == DemoCompanyId) orphan.ParentId = headerId;
             if (string.IsNullOrWhiteSpace(orphan.Kind)) orphan.Kind = "Posting";
             if (string.IsNullOrWhiteSpace(orphan.Status)) orphan.Status = "Active";
             if (string.IsNullOrWhiteSpace(orphan.NormalBalance)) orphan.NormalBalance = ChartOfAccounts.NormalBalanceFor(orphan.Type);
