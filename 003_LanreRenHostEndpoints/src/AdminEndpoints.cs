@@ -23,7 +23,7 @@ public static class AdminEndpoints
         // second, separate gate.
         var g = app.MapGroup("/v1").RequireAuthorization();
 
-        // DOC-0144 — the security pack: templates, roles, users, memberships, grants and duty
+        // The security pack: templates, roles, users, memberships, grants and duty
         // conflicts in one read.
         g.MapGet("/admin/security-pack", async (
             LanreRenDbContext db, TenantContext tenant, PermissionEvaluator evaluator, CancellationToken ct) =>
@@ -99,7 +99,7 @@ public static class AdminEndpoints
             });
         }).WithOpenApi();
 
-        // DOC-0138 — preview what would mutate, then apply.
+        // Preview what would mutate, then apply.
         g.MapGet("/admin/schema-upgrade", async (
             LanreRenDbContext db, TenantContext tenant, PermissionEvaluator evaluator, CancellationToken ct) =>
         {
@@ -127,7 +127,7 @@ public static class AdminEndpoints
             return Results.Ok(Shape(report));
         }).WithOpenApi();
 
-        // DOC-0118 — the admin console's way of adding someone.
+        // The admin console's way of adding someone.
         g.MapPost("/admin/users", async (
             CreateAdminUserRequest request, LanreRenDbContext db, TenantContext tenant,
             PermissionEvaluator evaluator, CancellationToken ct) =>
@@ -174,7 +174,7 @@ public static class AdminEndpoints
             var role = await db.Roles.FirstOrDefaultAsync(r => r.Id == request.RoleId, ct);
             if (user is null || role is null) return Results.NotFound(new { error = "Unknown user or role." });
 
-            // DOC-0144 — segregation of duties: if adding this role to the user's existing set would
+            // Segregation of duties: if adding this role to the user's existing set would
             // hit a structural conflict, the request is refused rather than silently accepted. This is
             // a hard 409, not a warning.
             var existing = (await SqlAnywhereQueryCompat.RolesForUserAsync(db, id, ct))
@@ -254,7 +254,7 @@ public static class AdminEndpoints
             return Results.NoContent();
         }).WithOpenApi();
 
-        // DOC-0144 — set a role's access in full: clear the rows, write the new ones. A full-replace
+        // Set a role's access in full: clear the rows, write the new ones. A full-replace
         // rather than a diff, because the authored template is the whole statement of that role's
         // access and a partial patch is how an "Administrator" quietly keeps a deny it no longer wants.
         g.MapPut("/admin/roles/{id:guid}/grants", async (
@@ -331,7 +331,7 @@ public static class AdminEndpoints
             return Results.Ok(new { applied = true, saved = template.Grants.Count });
         }).WithOpenApi();
 
-        // DOC-0145 — field-level access: the catalog of fields, and each role's mode per field.
+        // Field-level access: the catalog of fields, and each role's mode per field.
         g.MapGet("/admin/field-catalog", (PermissionEvaluator _) =>
             Results.Ok(FieldPolicyRules.Catalog.Select(c => new
             { docType = c.DocType, field = c.Field, kind = c.Kind }))).WithOpenApi();
@@ -363,7 +363,7 @@ public static class AdminEndpoints
             var role = await db.Roles.AnyAsync(r => r.Id == id, ct);
             if (!role) return Results.NotFound();
 
-            // Full-replace of the role's grid, same shape as PutGrantsRequest (DOC-0144): the grid is
+            // Full-replace of the role's grid, same shape as PutGrantsRequest: the grid is
             // the whole statement of this role's field access, and a partial patch is how a role
             // quietly keeps a mode it no longer wants.
             var incoming = new List<FieldPolicy>();
@@ -407,7 +407,7 @@ public static class AdminEndpoints
             var grants = await SqlAnywhereQueryCompat.FilterByGuidsAsync(
                 db.PermissionGrants.AsNoTracking(), roleIds, g => g.RoleId, ct);
 
-            // DOC-0144 §7 — administrator bypass: full access, so every field resolves as the widest
+            // Administrator bypass: full access, so every field resolves as the widest
             // mode rather than being read through a policy.
             if (evaluator.Authorize(grants, "*", "*"))
                 return Results.Ok(FieldPolicyRules.Catalog
@@ -427,7 +427,7 @@ public static class AdminEndpoints
                 }));
         }).WithOpenApi();
 
-        // DOC-0147 — the sidebar's settings, the database's persisted way. Per-user override for the
+        // The sidebar's settings, the database's persisted way. Per-user override for the
         // signed-in user, falling back to the tenant default when none is saved.
         g.MapGet("/settings/shell", async (LanreRenDbContext db, TenantContext tenant, CancellationToken ct) =>
         {
@@ -436,7 +436,7 @@ public static class AdminEndpoints
             return Results.Ok(Shape(settings));
         }).WithOpenApi();
 
-        // Loose input, one canonical storage encoding (DOC-0144 §4); writes the tenant default.
+        // Loose input, one canonical storage encoding; writes the tenant default.
         g.MapPut("/settings/shell", async (
             PutShellRequest request, LanreRenDbContext db, TenantContext tenant,
             PermissionEvaluator evaluator, CancellationToken ct) =>
@@ -484,7 +484,7 @@ public static class AdminEndpoints
             return Results.Ok(Shape(user));
         }).WithOpenApi();
 
-        // Sample-data fill / replace (Doc 81).
+        // Sample-data fill / replace.
         g.MapPost("/admin/sample-data", async (SampleDataRequest? request, LanreRenDbContext db, TenantContext tenant,
             PermissionEvaluator evaluator, CancellationToken ct) =>
         {
@@ -497,7 +497,7 @@ public static class AdminEndpoints
             return Results.Ok(result);
         }).WithOpenApi();
 
-        // Wipe the company's transactions (Doc 81 Annex Q).
+        // Wipe the company's transactions.
         g.MapPost("/admin/purge-transactions", async (PurgeRequest request, LanreRenDbContext db,
             TenantContext tenant, PermissionEvaluator evaluator, CancellationToken ct) =>
         {
@@ -526,7 +526,7 @@ public static class AdminEndpoints
         var roles = await SqlAnywhereQueryCompat.RolesForUserAsync(db, tenant.UserId.Value, ct);
         var names = roles.Select(CodeOf).ToList();
 
-        // DOC-0144 — membership in the administrator role is itself the authority to change access,
+        // Membership in the administrator role is itself the authority to change access,
         // so this is checked before the grant table is even read.
         if (StandardRoleCatalog.IsAdministrator(names)) return null;
 

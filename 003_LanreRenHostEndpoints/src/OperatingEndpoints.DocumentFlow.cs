@@ -17,7 +17,7 @@ public static partial class OperatingEndpoints
     {
         var g = app.MapGroup("/api/operating");
 
-        // ── Document Flow gate (operating-design-v1 §3): one invoice + its whole chain ──
+        // ── Document Flow gate: one invoice + its whole chain ──
         g.MapGet("/invoices/{id:guid}", async (Guid id, LanreRenDbContext db, TenantContext tenant, CancellationToken ct) =>
         {
             // Tenant scoping is applied before the id lookup, so an invoice outside the caller's

@@ -6,7 +6,7 @@ using LanreRen.Core.Platform;
 
 namespace LanreRen.Core.Activity;
 
-/// <summary>03-OWNERS spec §37 — isolation DoD per activity without domain DLLs.</summary>
+/// <summary>Isolation DoD per activity without domain DLLs.</summary>
 [SuppressMessage("Interoperability", "CA1416:Validate platform compatibility", Justification = "ERP path joins")]
 public static class ActivityIsolationDoDAudit
 {

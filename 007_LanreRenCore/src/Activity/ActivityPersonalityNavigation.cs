@@ -3,7 +3,7 @@ using LanreRen.Core;
 namespace LanreRen.Core.Activity;
 
 /// <summary>
-/// §9A — per-activity private cycle screens and sidebar desk rows.
+/// Per-activity private cycle screens and sidebar desk rows.
 /// </summary>
 public static class ActivityPersonalityNavigation
 {

@@ -1,7 +1,7 @@
 namespace LanreRen.Core.Activity;
 
 /// <summary>
-/// §9B — installed activity packages gate which activities are available.
+/// Installed activity packages gate which activities are available.
 /// </summary>
 public static class ActivityPluginEntitlements
 {

@@ -19,7 +19,7 @@ public static class ActivityProductAcceptanceRegistry
     public const string Ready = "READY";
 
     /// <summary>
-    /// P0‑007: أول عينة مرجعية لتصنيع/تموين سيارات تستعمل نفس قالب التشغيل والإثبات
+    /// أول عينة مرجعية لتصنيع/تموين سيارات تستعمل نفس قالب التشغيل والإثبات
     /// ثم تتوسّع لبقية الكتالوج (نفس الركائز: بروفايل → شاشات تشغيل → DND → Save → درع).
     /// </summary>
     public static IReadOnlyList<string> GoldReferenceActivityCodes =>
@@ -45,13 +45,13 @@ public static class ActivityProductAcceptanceRegistry
     }
 
     /// <summary>
-    /// P0‚Äë007: جميع أكواد العينة المرجعية في حالة PASS ‚Äî تحديث JSON بعد إثبات ميداني فقط.
+    /// جميع أكواد العينة المرجعية في حالة PASS ‚Äî تحديث JSON بعد إثبات ميداني فقط.
     /// </summary>
     public static bool IsGoldReferenceReady =>
         GoldReferenceActivityCodes.All(IsPass);
 
     /// <summary>
-    /// P0‚Äë008: أول موجة تطوير تشغيلي + إدارة + مبيعات وتحليل (7 أنشطة متبقية في العينة المرجعية).
+    /// أول موجة تطوير تشغيلي + إدارة + مبيعات وتحليل (7 أنشطة متبقية في العينة المرجعية).
     /// </summary>
     public static IReadOnlyList<string> ReferenceDevelopmentWaveActivityCodes =>
         Document.Value.ReferenceDevelopmentWave?.ActivityCodes is { Count: > 0 } refs
@@ -86,7 +86,7 @@ public static class ActivityProductAcceptanceRegistry
         string.Equals(ReferenceDevelopmentWaveStatus, Ready, StringComparison.OrdinalIgnoreCase)
         && ReferenceDevelopmentWaveActivityCodes.All(IsPass);
 
-    /// <summary>P0‑009 آخر جلسة مكتملة (50 نشاطاً لكل جلسة).</summary>
+    /// <summary>آخر جلسة مكتملة (50 نشاطاً لكل جلسة).</summary>
     public static int LastCompletedGlobalFleetSession =>
         Document.Value.GlobalFleetRollout?.LastCompletedSession ?? 0;
 

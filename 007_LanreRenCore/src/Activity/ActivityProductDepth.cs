@@ -1,6 +1,6 @@
 namespace LanreRen.Core.Activity;
 
-/// <summary>P1-008: عمق منتج النشاط (بروفايل ⊕ تشغيل ⊕ إثبات).</summary>
+/// <summary>عمق منتج النشاط (بروفايل ⊕ تشغيل ⊕ إثبات).</summary>
 public static class ActivityProductDepth
 {
     /// <summary>
@@ -16,7 +16,7 @@ public static class ActivityProductDepth
         return Classify(node, profile, vertical, verticalScreens);
     }
 
-    /// <summary>Programmatic classification (P1-008.3 fleet report).</summary>
+    /// <summary>Programmatic classification (fleet report).</summary>
     public static ProductDepthResult Classify(
         ActivityNode node,
         ActivityProfile profile,

@@ -1,6 +1,6 @@
 namespace LanreRen.Core.Activity;
 
-/// <summary>Entitlement ↔ API route alignment (gap-2 hardening).</summary>
+/// <summary>Entitlement ↔ API route alignment.</summary>
 public static class ActivityProfileApiGate
 {
     /// <summary>Maps API path prefix → required activity menu id.</summary>

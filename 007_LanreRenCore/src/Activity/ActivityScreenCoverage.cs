@@ -1,7 +1,7 @@
 namespace LanreRen.Core.Activity;
 
 /// <summary>
-/// Cobertura activity × blueprint / nav (auditoria gap-1 v1).  
+/// Cobertura activity × blueprint / nav.  
 /// <para>Dois mundos explícitos:</para>
 /// <list type="bullet">
 ///   <item><b>Operacional</b> — ANM/registry/nav; gap vs blueprint = verdade de coerência.</item>

@@ -6,7 +6,7 @@ using LanreRen.Core.Pos;
 namespace LanreRen.Core.Activity;
 
 /// <summary>
-/// EVIDENCE: HOTEL_ACTIVITY_ISOLATION_V1 — table ownership for dedicated PMS assurance.
+/// Table ownership for dedicated PMS assurance.
 /// </summary>
 public static class ActivityTableOwnershipCatalog
 {

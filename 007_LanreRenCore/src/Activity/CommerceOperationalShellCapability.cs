@@ -6,7 +6,7 @@ using LanreRen.Core.Hospitality;
 namespace LanreRen.Core.Activity;
 
 /// <summary>
-/// Phase 14.D — Commerce operational intake/control layouts (trading, retail, wholesale, general_trading, construction).
+/// Commerce operational intake/control layouts (trading, retail, wholesale, general_trading, construction).
 /// </summary>
 public static class CommerceOperationalShellCapability
 {
@@ -61,7 +61,7 @@ public static class CommerceOperationalShellCapability
             return;
         }
 
-        // Avoid legacy role_* menus colliding with commerce_* shells (Phase 14.D).
+        // Avoid legacy role_* menus colliding with commerce_* shells.
         menus.RemoveAll(m =>
             m.Equals("role_reception", StringComparison.OrdinalIgnoreCase) ||
             m.Equals("role_billing", StringComparison.OrdinalIgnoreCase) ||

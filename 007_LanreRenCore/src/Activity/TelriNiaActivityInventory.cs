@@ -1,6 +1,6 @@
 namespace LanreRen.Core.Activity;
 
-/// <summary>ERP Gen Ex Phase 0 — per-code inventory row (gate RED/YELLOW/BLUE/GREEN).</summary>
+/// <summary>Per-code inventory row (gate RED/YELLOW/BLUE/GREEN).</summary>
 public sealed record TelriNiaInventoryRow(
     string Activity,
     string NameAr,
@@ -18,7 +18,7 @@ public sealed record TelriNiaInventoryRow(
     string Notes);
 
 /// <summary>
-/// ERP Gen Ex — cross-code inventory from live registries.
+/// Cross-code inventory from live registries.
 /// Does not invent code lists; all taxonomy nodes are enumerated once.
 /// </summary>
 public static class TelriNiaActivityInventory

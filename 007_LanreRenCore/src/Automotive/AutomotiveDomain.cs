@@ -38,7 +38,7 @@ public sealed class AutomotiveVehicle
     public int OdometerKm { get; set; }
     public Guid? SupplierPartyId { get; set; }
     public string? PurchaseReference { get; set; }
-    /// <summary>تاريخ الاستلام الميداني للمركبة ضمن دورة الشراء (#94).</summary>
+    /// <summary>تاريخ الاستلام الميداني للمركبة ضمن دورة الشراء.</summary>
     public DateTimeOffset? PurchaseReceivedAt { get; set; }
     public Guid? PurchaseOrderId { get; set; }
     public Guid? PurchaseDeliveryId { get; set; }
@@ -53,7 +53,7 @@ public sealed class AutomotiveVehicle
     public DateTimeOffset? UpdatedAt { get; set; }
 }
 
-/// <summary>عقد تقسيط سيارات (#81).</summary>
+/// <summary>عقد تقسيط سيارات.</summary>
 public sealed class AutomotiveInstallmentContract
 {
     public Guid Id { get; set; }

@@ -3,7 +3,7 @@ using LanreRen.Core.Automotive;
 namespace LanreRen.Core.Automotive;
 
 /// <summary>
-/// منظر تشغيل المعرض/القطع/الغراج — يستبدل قوائم المبيعات والمشتريات والمخزون وPOS العامة بقوائم النشاط (#95).
+/// منظر تشغيل المعرض/القطع/الغراج — يستبدل قوائم المبيعات والمشتريات والمخزون وPOS العامة بقوائم النشاط.
 /// </summary>
 public static class AutomotiveOperationalShellCapability
 {

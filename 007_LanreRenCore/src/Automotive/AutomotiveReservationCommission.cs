@@ -2,7 +2,7 @@ using LanreRen.Core.Activity;
 
 namespace LanreRen.Core.Automotive;
 
-/// <summary>حجز مركبة + دفعة مقدمة (#86).</summary>
+/// <summary>حجز مركبة + دفعة مقدمة.</summary>
 public sealed class AutomotiveVehicleReservation
 {
     public Guid Id { get; set; }
@@ -26,7 +26,7 @@ public sealed class AutomotiveVehicleReservation
     public DateTimeOffset? UpdatedAt { get; set; }
 }
 
-/// <summary>عمولة مندوب مبيعات #87.</summary>
+/// <summary>عمولة مندوب مبيعات.</summary>
 public sealed class AutomotiveCommission
 {
     public Guid Id { get; set; }

@@ -3,7 +3,7 @@ using LanreRen.Core.Masters;
 
 namespace LanreRen.Core.Automotive;
 
-/// <summary>عقد إيجار سيارات — أسعار يومية/أسبوعية + بنود إضافية (#79).</summary>
+/// <summary>عقد إيجار سيارات — أسعار يومية/أسبوعية + بنود إضافية.</summary>
 public sealed class AutomotiveRentalContract
 {
     public Guid Id { get; set; }
@@ -50,7 +50,7 @@ public sealed class AutomotiveRentalContract
     public List<AutomotiveRentalCharge> Charges { get; set; } = new();
 }
 
-/// <summary>بند إضافي بالعقد — غرامة/تأخير/نظافة (#79).</summary>
+/// <summary>بند إضافي بالعقد — غرامة/تأخير/نظافة.</summary>
 public sealed class AutomotiveRentalCharge
 {
     public Guid Id { get; set; }
@@ -61,7 +61,7 @@ public sealed class AutomotiveRentalCharge
     public DateTimeOffset ChargedAt { get; set; }
 }
 
-/// <summary>قائمة تسليم/استلام إيجار تشغيلية (#84).</summary>
+/// <summary>قائمة تسليم/استلام إيجار تشغيلية.</summary>
 public sealed class AutomotiveRentalChecklist
 {
     public Guid Id { get; set; }
@@ -87,7 +87,7 @@ public sealed class AutomotiveRentalChecklist
     public DateTimeOffset CompletedAt { get; set; }
 }
 
-/// <summary>مخالفة أو ضرر مرتبط بعقد إيجار (#80).</summary>
+/// <summary>مخالفة أو ضرر مرتبط بعقد إيجار.</summary>
 public sealed class AutomotiveRentalViolation
 {
     public Guid Id { get; set; }
@@ -102,7 +102,7 @@ public sealed class AutomotiveRentalViolation
     public string? ReferenceNumber { get; set; }
 }
 
-/// <summary>صيانة أسطول/شاحنات — تكلفة لصرف مخزني #82.</summary>
+/// <summary>صيانة أسطول/شاحنات — تكلفة لصرف مخزني.</summary>
 public sealed class AutomotiveMaintenanceOrder
 {
     public Guid Id { get; set; }
@@ -124,7 +124,7 @@ public sealed class AutomotiveMaintenanceOrder
     public DateTimeOffset? ClosedAt { get; set; }
 }
 
-/// <summary>رحلة شاحنة — نولون وتكاليف تشغيل #83.</summary>
+/// <summary>رحلة شاحنة — نولون وتكاليف تشغيل.</summary>
 public sealed class AutomotiveTruckTrip
 {
     public Guid Id { get; set; }

@@ -2,7 +2,7 @@ using LanreRen.Core.Activity;
 
 namespace LanreRen.Core.Automotive;
 
-/// <summary>حدث دورة حياة المركبة التشغيلي — تسليم/استلام وفحص (#75).</summary>
+/// <summary>حدث دورة حياة المركبة التشغيلي — تسليم/استلام وفحص.</summary>
 public sealed class AutomotiveVehicleEvent
 {
     public Guid Id { get; set; }

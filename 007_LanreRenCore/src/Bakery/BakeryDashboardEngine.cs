@@ -4,7 +4,7 @@ using LanreRen.Core.Commercial;
 using LanreRen.Core.Crm;
 using LanreRen.Core.Inventory;
 
-/// <summary>US-013: pure aggregates for the factory / production dashboard.</summary>
+/// <summary>Pure aggregates for the factory / production dashboard.</summary>
 public static class BakeryDashboardEngine
 {
     public static ManufacturingDashboard BuildManufacturing(

@@ -4,7 +4,7 @@ using LanreRen.Core.Inventory;
 namespace LanreRen.Core.Bakery;
 
 /// <summary>
-/// Bakery &amp; retail analytics, specification §1.4 — FEFO stock ageing,
+/// Bakery &amp; retail analytics — FEFO stock ageing,
 /// WAC cost variance and per-product margin, all computed from the existing
 /// perpetual <see cref="StockLedgerEntry"/> ledger (no duplicated state)
 /// and guarded by <see cref="BakeryFefoRules.BatchBalances"/>.

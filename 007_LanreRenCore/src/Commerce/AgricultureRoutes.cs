@@ -2,7 +2,7 @@ using LanreRen.Core.DocType;
 
 namespace LanreRen.Core.Commerce;
 
-/// <summary>D3 — دفتری‌های تجارت کشاورزی (مسیر مستقل از توزیع).</summary>
+/// <summary>دفتری‌های تجارت کشاورزی (مسیر مستقل از توزیع).</summary>
 public static class AgricultureRoutes
 {
     /// <summary>

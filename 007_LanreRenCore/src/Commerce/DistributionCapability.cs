@@ -6,7 +6,7 @@ using LanreRen.Core.Health;
 
 namespace LanreRen.Core.Commerce;
 
-/// <summary>بسته مستقل (D1/P3) — قابل فعال‌سازی جدا از فنگشویی.</summary>
+/// <summary>بسته مستقل — قابل فعال‌سازی جدا از فنگشویی.</summary>
 public static class DistributionCapability
 {
     public const string Package = "package.distribution";
@@ -16,7 +16,7 @@ public static class DistributionCapability
 
     /// <summary>
     /// فعال‌سازی توزیع/خرده‌فروشی. فنگشویی (bakery/pos) و پزشکی/مکانیک (طبابت/ساینا) را با
-    /// توزیع جدا می‌کند (بند ۱.۱ ماتریس) — وگرنه همهٔ این گروه‌ها به «خرده‌فروشی/پخش/بازاریاب»
+    /// توزیع جدا می‌کند — وگرنه همهٔ این گروه‌ها به «خرده‌فروشی/پخش/بازاریاب»
     /// مپ می‌شوند و فنگشویی/پزشک/مکانیک به‌اشتباه منوی تجارت می‌گیرند.
     /// </summary>
     public static bool IsLive(ActivityProfile profile)

@@ -32,7 +32,7 @@ public static class LogisticsCommerceIsolationCapability
             StringComparison.OrdinalIgnoreCase);
     }
 
-    /// <summary>Tables that must remain logistics-domain (AA-OPS / AA-UIX audit).</summary>
+    /// <summary>Tables that must remain logistics-domain.</summary>
     public static readonly string[] OwnedTableNames =
     [
         "commercial_orders",

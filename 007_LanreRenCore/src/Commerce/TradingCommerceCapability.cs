@@ -10,7 +10,7 @@ using LanreRen.Core.Services;
 
 namespace LanreRen.Core.Commerce;
 
-/// <summary>Dedicated B2B / wholesale commerce spine (P0-COM / MERP-131..139).</summary>
+/// <summary>Dedicated B2B / wholesale commerce spine.</summary>
 public static class TradingCommerceCapability
 {
     /// <summary>Tables owned by the trading/wholesale commerce spine.</summary>

@@ -1,6 +1,6 @@
 namespace LanreRen.Core.Commerce;
 
-/// <summary>DOC-USR-010 section 48 evergreen catalog for the trading activity shell.</summary>
+/// <summary>Section 48 evergreen catalog for the trading activity shell.</summary>
 public static class TradingSection48YearDemoCatalog
 {
     public const string ActivityCode = "trading";

@@ -3,8 +3,7 @@ namespace LanreRen.Core.Commerce;
 /// <summary>
 /// Enterprise-only wholesale/distribution pipeline guard: trading is the general
 /// commerce pilot; "wholesale" selects the additional distribution/fulfillment
-/// pipeline layered onto the trading experience (MERP-137, debt
-/// DEBT-TRADING-DISTRIBUTION-PIPELINE).
+/// pipeline layered onto the trading experience.
 /// </summary>
 public static class WholesaleDistributionCapability
 {

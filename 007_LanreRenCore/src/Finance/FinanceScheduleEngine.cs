@@ -1,6 +1,6 @@
 namespace LanreRen.Core.Finance;
 
-/// <summary>Deterministic installment schedule engine (Sprint 2 — no ABP, no compound interest API).</summary>
+/// <summary>Deterministic installment schedule engine (no ABP, no compound interest API).</summary>
 public static class FinanceScheduleEngine
 {
     /// <summary>Equal-payment amortization (annuity) with exact principal final roll.</summary>

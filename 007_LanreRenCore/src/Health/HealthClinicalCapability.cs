@@ -8,7 +8,7 @@ namespace LanreRen.Core.Health;
 public static class HealthClinicalCapability
 {
     /// <summary>
-    /// HEALTH_CONVERSION_012: owned tables for hospital-class institutions.
+    /// Owned tables for hospital-class institutions.
     /// </summary>
     public static readonly string[] OwnedTableNames =
     [

@@ -1,13 +1,13 @@
 namespace LanreRen.Core.Health;
 
 /// <summary>
-/// Gate for dedicated health clinical profiles after HEALTH_CONVERSION_012.
+/// Gate for dedicated health clinical profiles.
 /// Institutional clinic only — health_* tables, no branch product catalog ownership.
 /// </summary>
 public static class HealthClinicalDomainGate
 {
     /// <summary>
-    /// HEALTH_CONVERSION_012: institutional clinic only — distinct from pharmacy/optical/trade.
+    /// Institutional clinic only — distinct from pharmacy/optical/trade.
     /// </summary>
     public static bool RequiresClinicalDomain(string? industryCode) =>
         HealthClinicalCapability.IsDedicated(industryCode);

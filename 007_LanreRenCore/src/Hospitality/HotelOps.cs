@@ -30,7 +30,7 @@ public static class HotelOps
             ? Result.Ok()
             : Result.Fail("InvalidStayDates", "تاريخ المغادرة يجب أن يكون بعد الوصول.");
 
-    /// <summary>آلة حالات الحجز — MVP-18 L1.</summary>
+    /// <summary>آلة حالات الحجز.</summary>
     public static Result ValidateReservationTransition(string from, string to)
     {
         // Null is treated as empty, and an empty or unknown "from" state allows no change except
@@ -61,7 +61,7 @@ public static class HotelOps
             : Result.Fail("InvalidTransition", $"لا يمكن تغيير الحجز من {from} إلى {to}.");
     }
 
-    /// <summary>آلة حالات الغرفة — MVP-18 L2.</summary>
+    /// <summary>آلة حالات الغرفة.</summary>
     public static Result ValidateRoomStatusTransition(string from, string to)
     {
         from = (from ?? "").Trim();
@@ -212,7 +212,7 @@ public static class HotelOps
         return Result.Ok();
     }
 
-    /// <summary>L5 — إنشاء بنود ليلية تلقائية من الحجز.</summary>
+    /// <summary>إنشاء بنود ليلية تلقائية من الحجز.</summary>
     public static IReadOnlyList<HotelFolioLine> BuildRoomNightLines(
         HotelReservation reservation,
         string roomTypeName,

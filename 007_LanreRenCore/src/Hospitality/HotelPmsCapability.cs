@@ -3,7 +3,7 @@ namespace LanreRen.Core.Hospitality;
 /// <summary>تفعيل وحدة PMS حسب نوع النشاط.</summary>
 public static class HotelPmsCapability
 {
-    /// <summary>كيانات وشاشات PMS (FR-14.1).</summary>
+    /// <summary>كيانات وشاشات PMS.</summary>
     public static readonly string[] Screens =
     [
         "HT-HUB",
@@ -33,7 +33,7 @@ public static class HotelPmsCapability
                || string.Equals(a, "resort", StringComparison.OrdinalIgnoreCase);
     }
 
-    /// <summary>بند شريط جانبي فندقي مسموح عند تفعيل PMS — لا قوائم مخزون/POS عامة (FR-14.1).</summary>
+    /// <summary>بند شريط جانبي فندقي مسموح عند تفعيل PMS — لا قوائم مخزون/POS عامة.</summary>
     public static bool IsHotelSidebarNav(string? itemId) =>
         itemId?.Trim().ToLowerInvariant() switch
         {

@@ -1,8 +1,8 @@
 namespace LanreRen.Core.Masters;
 
 /// <summary>
-/// Gaz-05 — hesap bazında bakiye/mizan hesaplayıcı. Saf hesaplama
-/// modeli — sabit ID yok. Fon dimension'ları (Gz-04) dahil.
+/// Hesap bazında bakiye/mizan hesaplayıcı. Saf hesaplama
+/// modeli — sabit ID yok. Fon dimension'ları dahil.
 /// </summary>
 public static class AccountBalanceEngine
 {
@@ -30,7 +30,7 @@ public static class AccountBalanceEngine
             .GroupBy(a => a.ParentId!.Value)
             .ToDictionary(g => g.Key, g => g.Select(a => a.Id).ToList());
 
-        // degisim-dagilimi eşleniği (Gz-04/B4): proje/maliyet-yeri dimension'ları tüm TB
+        // degisim-dagilimi eşleniği: proje/maliyet-yeri dimension'ları tüm TB
         // toplamlarının altına uygulanır; eşleşmeyen/boş satır dimension için de bu filtreden düşer
         // (dimension filtresi aktifken boş dimension bir eşleşme değildir).
         var projectKey = CoaDimensionRegistry.Normalize(project);

@@ -1,7 +1,7 @@
 namespace LanreRen.Core.Masters;
 
 /// <summary>
-/// Gaz-05 Aşama 3/B6 — AİB (AccountPeriodBalance) materiyalize katmanı: periyot satırlarından
+/// AİB (AccountPeriodBalance) materiyalize katmanı: periyot satırlarından
 /// AccountBalanceSnapshot üretir (raporlar).
 /// </summary>
 public static class AccountBalanceMaterializer

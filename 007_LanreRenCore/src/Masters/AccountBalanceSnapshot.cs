@@ -1,7 +1,7 @@
 namespace LanreRen.Core.Masters;
 
 /// <summary>
-/// Gaz-05 — bir hesabın bakiye/mizan özeti: açılış ve dönem hareketleri, direkt bakiye ve
+/// Bir hesabın bakiye/mizan özeti: açılış ve dönem hareketleri, direkt bakiye ve
 /// alt hesaplar dahil bütünleşik bakiye.
 /// </summary>
 public sealed record AccountBalanceSnapshot(

@@ -5,7 +5,7 @@ using System.Linq;
 namespace LanreRen.Core.Masters;
 
 /// <summary>
-/// §26.16 / §61 — upgrade legacy NNN-style local codes to fixed 8-digit natural tokens.
+/// Upgrades legacy NNN-style local codes to fixed 8-digit natural tokens.
 /// Only applied when journal movement count is zero (per account).
 /// </summary>
 public static class CoaNaturalEightMigrationEngine

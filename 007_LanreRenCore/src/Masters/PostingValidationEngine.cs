@@ -4,7 +4,7 @@ namespace LanreRen.Core.Masters;
 
 public static class PostingValidationEngine
 {
-    /// <summary>MASTER_DATA §10 — التحقق من المؤشرات قبل الترحيل (FOUNDATION-1B).</summary>
+    /// <summary>التحقق من المؤشرات قبل الترحيل.</summary>
     public static Result ValidateJournalPost(
         IReadOnlyCollection<LineDimensions> lines,
         IReadOnlyCollection<Account> accounts,

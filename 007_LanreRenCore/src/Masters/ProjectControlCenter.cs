@@ -77,7 +77,7 @@ public static class ProjectControlCenter
     public sealed record Alert(string Severity, string Code, string Message);
 }
 
-/// <summary>L13 — عرض قيد صادر من محرك القيود في مركز التحكم.</summary>
+/// <summary>عرض قيد صادر من محرك القيود في مركز التحكم.</summary>
 public sealed record ProjectJournalDoc(
     Guid Id,
     string Number,

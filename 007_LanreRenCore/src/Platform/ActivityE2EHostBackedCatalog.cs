@@ -5,7 +5,7 @@ namespace LanreRen.Core.Platform;
 /// <summary>
 /// Official fleet activities eligible for host smoke / pilot E2E evidence. Distinct from
 /// <see cref="ActivityDoD100Closure.Wave1Codes"/> (40-code Playwright pilot pack).
-/// Named segments remain the primary source; Wave 4 closes the remainder of the official pack.
+/// Named segments remain the primary source; the fleet remainder closes the rest of the official pack.
 /// </summary>
 public static class ActivityE2EHostBackedCatalog
 {
@@ -28,19 +28,19 @@ public static class ActivityE2EHostBackedCatalog
     public const string BackingFinanceSequential = "FinanceAllActivitiesSequentialTests";
     public const string BackingWave1Commerce = "ActivityE2ECommercePilotTests";
     /// <summary>
-    /// Wave 4 owns every taxonomy code that no named pack lists; adding a code to a named pack
-    /// moves it out of the Wave 4 remainder automatically.
+    /// The fleet remainder owns every taxonomy code that no named pack lists; adding a code to a
+    /// named pack moves it out of the remainder automatically.
     /// </summary>
     public const string BackingWave4Fleet = "Wave4FleetHostSmokeTests";
 
-    /// <summary>12-file matrix — Zero Follow-up Closure Sprint input segments.</summary>
+    /// <summary>12-file matrix input segments.</summary>
     public static IReadOnlyList<string> CommerceDemoSaTradingPack { get; } =
     [
         "wholesale", "general_trading", "supermarket", "minimarket", "hypermarket", "grocery",
         "distribution", "b2b_commerce", "ecommerce", "marketplace", "logistics", "import",
     ];
 
-    /// <summary>8-file matrix — Zero Follow-up Closure Sprint input segments.</summary>
+    /// <summary>8-file matrix input segments.</summary>
     public static IReadOnlyList<string> DedicatedShellDeskPack { get; } =
     [
         "advertising", "data_center", "law_firm", "engineering", "software_company",
@@ -63,7 +63,7 @@ public static class ActivityE2EHostBackedCatalog
         "hotel", "clinic", "retail", "banking_finance",
     ];
 
-    /// <summary>20-file matrix — Wave 3 Specialization Sprint input segments.</summary>
+    /// <summary>20-file matrix — specialization input segments.</summary>
     public static IReadOnlyList<string> Wave3SpecializationPack { get; } =
     [
         "architecture", "design_agency", "cleaning", "catering", "delivery",
@@ -85,7 +85,7 @@ public static class ActivityE2EHostBackedCatalog
             .ToArray();
 
     /// <summary>
-    /// Wave 4 Fleet Activity Closure Sprint — official taxonomy codes not covered by the named segments.
+    /// Official taxonomy codes not covered by the named segments.
     /// </summary>
     public static IReadOnlyList<string> Wave4RemainingFleetPack() =>
         ActivityTaxonomy.All()
@@ -94,7 +94,7 @@ public static class ActivityE2EHostBackedCatalog
             .OrderBy(c => c, StringComparer.OrdinalIgnoreCase)
             .ToArray();
 
-    /// <summary>Named segments plus the Wave 4 remainder, deduped and ordered.</summary>
+    /// <summary>Named segments plus the fleet remainder, deduped and ordered.</summary>
     public static IReadOnlyList<string> AllHostBacked() =>
         NamedHostBackedPacks()
             .Concat(Wave4RemainingFleetPack())

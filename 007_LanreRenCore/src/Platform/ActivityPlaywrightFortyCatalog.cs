@@ -3,12 +3,12 @@ using LanreRen.Core.Activity;
 namespace LanreRen.Core.Platform;
 
 /// <summary>
-/// Built-in Wave 1 Playwright pilot codes — reporting/legacy alias only. Canonical ids live on
+/// Built-in 40-code Playwright pilot codes — reporting/legacy alias only. Canonical ids live on
 /// <see cref="ActivityDoD100Closure.Wave1Codes"/>.
 /// </summary>
 public static class ActivityPlaywrightFortyCatalog
 {
-    /// <summary>Wave 1 pilot pack size.</summary>
+    /// <summary>Pilot pack size.</summary>
     public const int TargetCount = 40;
 
     /// <summary>
@@ -17,7 +17,7 @@ public static class ActivityPlaywrightFortyCatalog
     public const string FixtureRelativePath = "tests/e2e/playwright-40-activities.json";
     public const string SpecRelativePath = "tests/e2e/activity-playwright-40.spec.ts";
 
-    /// <summary>Canonical Wave 1 pilot codes.</summary>
+    /// <summary>Canonical pilot codes.</summary>
     public static IReadOnlyCollection<string> Codes => ActivityDoD100Closure.Wave1Codes;
 
     /// <summary>

@@ -4,7 +4,7 @@ using LanreRen.Core.Activity;
 namespace LanreRen.Core.Platform;
 
 /// <summary>
-/// Slice 99 — quantitative closure targets (not narrative-only).
+/// Quantitative closure targets (not narrative-only).
 /// </summary>
 public static class ClosureGovernanceMetrics
 {
@@ -68,7 +68,7 @@ public static class ClosureGovernanceMetrics
     }
 
     /// <summary>
-    /// Closure scoreboard driven by signed UAT sheet (Slice 99).
+    /// Closure scoreboard driven by signed UAT sheet.
     /// </summary>
     public static (string Workspace, string Legal, string Support) ResolvePillars(string repoRoot)
     {

@@ -19,7 +19,7 @@ public static class ErpDocsPaths
     public static string WorldClassGapAudit(string repoRoot) =>
         Path.Combine(repoRoot, "Docs", "WORLD_CLASS_GAP_AUDIT_AR.md");
 
-    /// <summary>Claim path to world leader — draft until go-live sign-off; see roadmap Waves 1-4.</summary>
+    /// <summary>Claim path to world leader — draft until go-live sign-off.</summary>
     public static string WorldNumberOneFinalDeclaration(string repoRoot) =>
         Path.Combine(repoRoot, "Docs", "WORLD_NUMBER_ONE_FINAL_DECLARATION_AR.md");
 
@@ -32,11 +32,11 @@ public static class ErpDocsPaths
     public static string Activities(string repoRoot) =>
         Path.Combine(ArchiveRoot(repoRoot), "activities");
 
-    /// <summary>Productization waves activities (192 loop, Wave 13 UAT, …).</summary>
+    /// <summary>Productization activities (192 loop, UAT, …).</summary>
     public static string ProductizationActivitiesRoot(string repoRoot) =>
         Path.Combine(repoRoot, "Docs", "2026-09-29", "02_ACTIVITIES");
 
-    /// <summary>Go-live evidence wave (LG-01..LG-07) — Docs/2026-10-01/02_ACTIVITIES/ACT-LG-*.</summary>
+    /// <summary>Go-live evidence (LG-01..LG-07) — Docs/2026-10-01/02_ACTIVITIES/ACT-LG-*.</summary>
     public static string ProductizationActivitiesRoot20261001(string repoRoot) =>
         Path.Combine(repoRoot, "Docs", "2026-10-01", "02_ACTIVITIES");
 

@@ -9,7 +9,7 @@ using LanreRen.Infrastructure.Persistence;
 namespace LanreRen.Infrastructure.Finance;
 
 /// <summary>
-/// Wave 2 finance services: IFRS 9 staging &amp; ECL, ALM liquidity gap, collections dunning, and a GL reconciliation.
+/// Finance services: IFRS 9 staging &amp; ECL, ALM liquidity gap, collections dunning, and a GL reconciliation.
 /// Product-neutral — thresholds and rates come from the contract's product. JournalPostingService is reused for provisions;
 /// other figures are recorded in the run's lines rather than posted.
 /// </summary>

@@ -43,7 +43,7 @@ public sealed class LanreRenDbContext : DbContext
         _tenant = tenant;
     }
 
-    // ---- 0.2 context / security / design ----
+    // ---- context / security / design ----
     public DbSet<Tenant> Tenants => Set<Tenant>();
     public DbSet<Company> Companies => Set<Company>();
     public DbSet<Branch> Branches => Set<Branch>();
@@ -59,7 +59,7 @@ public sealed class LanreRenDbContext : DbContext
     public DbSet<DocumentTemplate> DocumentTemplates => Set<DocumentTemplate>();
     public DbSet<FieldPolicy> FieldPolicies => Set<FieldPolicy>();
 
-    // ---- 0.4 DocType Engine ----
+    // ---- DocType Engine ----
     public DbSet<DocTypeDefinition> DocTypeDefinitions => Set<DocTypeDefinition>();
     public DbSet<BusinessDocument> Documents => Set<BusinessDocument>();
     public DbSet<DocumentNumberSequence> NumberSequences => Set<DocumentNumberSequence>();
@@ -226,7 +226,7 @@ public sealed class LanreRenDbContext : DbContext
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
-        // ---- Phase 0.2: identity / tenancy / security ----
+        // ---- identity / tenancy / security ----
         modelBuilder.Entity<Tenant>(e =>
         {
             // Tenants has no query filter, so every tenant row stays visible whatever the current
@@ -269,7 +269,7 @@ public sealed class LanreRenDbContext : DbContext
 
         modelBuilder.Entity<FieldPolicy>(ConfigureFieldPolicy);
 
-        // ---- Phase 0.4: DocType Engine ----
+        // ---- DocType Engine ----
         modelBuilder.Entity<DocTypeDefinition>(e =>
         {
             e.ToTable("doctype_definitions");
@@ -402,7 +402,7 @@ public sealed class LanreRenDbContext : DbContext
             e.Property(x => x.ExpectedAmount).HasPrecision(18, 4);
         });
 
-        // ---- Phase 6: languages & translations ----
+        // ---- languages & translations ----
         ConfigureTenant<LanreRen.Core.Localization.I18nLanguage>(modelBuilder, "i18n_languages");
         modelBuilder.Entity<LanreRen.Core.Localization.I18nLanguage>(e =>
         {

@@ -4,7 +4,7 @@ using LanreRen.Core.Masters;
 namespace LanreRen.Infrastructure.Seed;
 
 /// <summary>
-/// Activity-driven CoA inputs (plan §6.2 / P2-9): the posting ledger accounts a company
+/// Activity-driven CoA inputs: the posting ledger accounts a company
 /// provisions from its <c>IndustryCode</c> (pack-aligned subset of the standard CoA)
 /// and the subs the tree surfaces. Pure data — the SubHeader/Header ids come from
 /// <see cref="ChartOfAccounts"/>; the pack from <see cref="ActivityTaxonomy"/>.

@@ -1,7 +1,7 @@
 namespace LanreRen.Infrastructure.Seed;
 
 /// <summary>
-/// E-1.B: self-serve bootstrap input (plan §6.12). Everything the signup flow asked for
+/// Self-serve bootstrap input. Everything the signup flow asked for
 /// lands here as a DTO. IDs are allocated by the caller so references can be baked
 /// in before provisioning (deterministic, retry-safe signup).
 /// </summary>
@@ -22,7 +22,7 @@ public sealed class CompanyProvisionRequest
     public string CompanyCode { get; init; } = "CO-01";
     public string CompanyName { get; init; } = string.Empty;
 
-    // Activity → pack resolution (Amendment Law §26.3).
+    // Activity → pack resolution.
     public string IndustryCode { get; init; } = "services";
     /// <summary>
     /// The defaults are Egyptian: country EG, currency EGP and locale ar-EG. A request that sets
@@ -30,11 +30,11 @@ public sealed class CompanyProvisionRequest
     /// </summary>
     public string CountryCode { get; init; } = "EG";
 
-    // Company defaults (plan §6.1).
+    // Company defaults.
     public string CurrencyCode { get; init; } = "EGP";
     public string Locale { get; init; } = "ar-EG";
 
-    // The first human user — created with their own password (A.3, no default).
+    // The first human user — created with their own password (no default).
     public string AdminEmail { get; init; } = string.Empty;
     /// <summary>
     /// This has no default value. An empty password is left for the provisioning step to reject.

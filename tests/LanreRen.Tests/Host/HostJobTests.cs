@@ -7,7 +7,7 @@ using static LanreRen.Infrastructure.Seed.DatabaseSeeder;
 
 namespace LanreRen.Tests.Host;
 
-/// <summary>One test per job of the host (issue 7), each through the real routes as the demo admin.</summary>
+/// <summary>One test per job of the host, each through the real routes as the demo admin.</summary>
 [Collection("host")]
 public class HostJobTests(HostFactory host)
 {
