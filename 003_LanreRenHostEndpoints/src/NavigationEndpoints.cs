@@ -57,7 +57,7 @@ public static class NavigationEndpoints
                 .ToList();
             // Counted after blank ids and case-insensitive duplicates are dropped, so twenty-one
             // entries with one repeat still pass.
-            if (incoming.Count > 20)
+            if (incoming.Count > NavigationPinRules.MaxFavorites)
             {
                 return Results.BadRequest(new { error = "Favorite limit is 20." });
             }

@@ -335,7 +335,7 @@ public static class ActivityProductAcceptanceRegistry
         public int LastCompletedSession { get; set; }
 
         [JsonPropertyName("sessionSize")]
-        public int SessionSize { get; set; } = 50;
+        public int SessionSize { get; set; } = GlobalFleetRolloutCatalog.SessionSize;
 
         [JsonPropertyName("runner")]
         public string? Runner { get; set; }

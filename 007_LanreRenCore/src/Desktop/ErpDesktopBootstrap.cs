@@ -71,7 +71,7 @@ public static class ErpDesktopBootstrap
         ApplyDesktopShutdownPolicy(session, contentRoot);
         // Without a saved endpoint, port 5080 is assumed here and in the other entry points, so
         // all probes agree.
-        var endpoint = HostEndpointResolver.TryLoadSaved(contentRoot) ?? HostEndpoint.ForPort(5080);
+        var endpoint = HostEndpointResolver.TryLoadSaved(contentRoot) ?? HostEndpoint.ForPort(HostEndpointResolver.PreferredPort);
 
         // An API that already answers twice in a row is reused; the database is not started or
         // checked, and the deployment is only loaded from settings.
@@ -135,7 +135,7 @@ public static class ErpDesktopBootstrap
         string contentRoot,
         CancellationToken cancellationToken = default)
     {
-        var endpoint = HostEndpointResolver.TryLoadSaved(contentRoot) ?? HostEndpoint.ForPort(5080);
+        var endpoint = HostEndpointResolver.TryLoadSaved(contentRoot) ?? HostEndpoint.ForPort(HostEndpointResolver.PreferredPort);
         // Probed a second time after the database starts, because the tray or another process may
         // bring the API up meanwhile.
         if (await ErpStartupSequence.IsApiStableAsync(endpoint, cancellationToken))

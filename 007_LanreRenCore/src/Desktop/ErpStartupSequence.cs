@@ -89,7 +89,7 @@ public static class ErpStartupSequence
     {
         deployment ??= await EnsureDatabaseStableAsync(contentRoot, status, cancellationToken);
 
-        var endpoint = HostEndpointResolver.TryLoadSaved(contentRoot) ?? HostEndpoint.ForPort(5080);
+        var endpoint = HostEndpointResolver.TryLoadSaved(contentRoot) ?? HostEndpoint.ForPort(HostEndpointResolver.PreferredPort);
         if (await IsApiStableAsync(endpoint, cancellationToken))
         {
             status?.Invoke("خادم API جاهز");

@@ -56,8 +56,8 @@ public static class CoaNaturalEightMigrationEngine
 
                 // A locked posting account that already has an 8-digit natural code stays as it
                 // is; any other locked posting account becomes LegacyKeep.
-                var naturalLen = AccountNumbering.NaturalCode(lockedAccount);
-                if (naturalLen.Length == 8 && naturalLen.All(char.IsDigit))
+                var lockedNatural = AccountNumbering.NaturalCode(lockedAccount);
+                if (lockedNatural.Length == CoaNumberingEngine.NaturalPostingDigitLength && lockedNatural.All(char.IsDigit))
                 {
                     rows.Add(row);
                     continue;
@@ -80,7 +80,7 @@ public static class CoaNaturalEightMigrationEngine
             }
 
             var natural = AccountNumbering.NaturalCode(account);
-            if (natural.Length == 8 && natural.All(char.IsDigit))
+            if (natural.Length == CoaNumberingEngine.NaturalPostingDigitLength && natural.All(char.IsDigit))
             {
                 rows.Add(row);
                 continue;
@@ -112,7 +112,7 @@ public static class CoaNaturalEightMigrationEngine
 
             // Example: natural "123" becomes "00000123"; a natural longer than 8 digits is left
             // unchanged by PadLeft.
-            var padded8 = natural.PadLeft(8, '0');
+            var padded8 = natural.PadLeft(CoaNumberingEngine.NaturalPostingDigitLength, '0');
             // Company and branch come from the first two "/" segments of the old code, defaulting
             // to "01" when absent.
             var company = ExtractCompany(row.OldCode);

@@ -47,7 +47,7 @@ public static class CoaSegmentEngine
     {
         // The natural account is 8 wide only when the policy requires it. A null policy, or one
         // without that flag, gives 6.
-        var naturalWidth = policy?.EnforceNatural8Digits == true ? 8 : 6;
+        var naturalWidth = policy?.EnforceNatural8Digits == true ? CoaNumberingEngine.NaturalPostingDigitLength : 6;
         return new[]
         {
             Segment(SegmentCompany, "الشركة", "Company", 1, 2, true, "master:company"),

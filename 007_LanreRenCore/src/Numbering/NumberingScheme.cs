@@ -25,7 +25,7 @@ public sealed class NumberingScheme
 
     public string Separator { get; set; } = "-";
 
-    public int Digits { get; set; } = 5;
+    public int Digits { get; set; } = DocumentTypeRegistry.DefaultDigits;
 
     public int StartNumber { get; set; } = 1;
 

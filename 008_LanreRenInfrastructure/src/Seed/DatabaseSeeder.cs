@@ -1008,18 +1008,18 @@ public static partial class DatabaseSeeder
                 Id = Guid.NewGuid(), TenantId = DemoTenantId, DefinitionId = definitionId,
                 Code = code, NameAr = nameAr, Language = "ar", Direction = "rtl", PaperSize = "A4",
                 Kind = "System", IsDefault = isDefault, IsSystem = true,
-                Status = "Published", Version = 3, BodyHtml = bodyHtml,
+                Status = "Published", Version = SystemPrintCatalog.TemplateVersion, BodyHtml = bodyHtml,
                 UpdatedAt = now
             });
             return;
         }
         // Any difference from the catalog body, or a version below 3, replaces the stored body.
         // Edits to a system template are reverted on the next start.
-        if (existing.Version < 3 || existing.BodyHtml != bodyHtml)
+        if (existing.Version < SystemPrintCatalog.TemplateVersion || existing.BodyHtml != bodyHtml)
         {
             existing.NameAr = nameAr;
             existing.BodyHtml = bodyHtml;
-            existing.Version = 3;
+            existing.Version = SystemPrintCatalog.TemplateVersion;
             existing.Status = "Published";
             existing.UpdatedAt = now;
             // IsDefault is only ever set to true here, never cleared.
