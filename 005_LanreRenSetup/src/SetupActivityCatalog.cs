@@ -71,8 +71,7 @@ static class SetupActivityCatalog
         if (byLabel != null)
             return byLabel.Code;
 
-        var yaml = ActivityTaxonomy.Resolve(typed);
-        return yaml.Code;
+        return ActivityTaxonomy.Resolve(typed).Code;
     }
 
     static string FormatLabel(ActivityNode node)

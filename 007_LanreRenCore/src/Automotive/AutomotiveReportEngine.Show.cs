@@ -91,7 +91,7 @@ public static partial class AutomotiveDashboardEngine
                     code = v.Code,
                     make = v.Make,
                     model = v.Model,
-                    modelYear = v.ModelYear as int?,
+                    modelYear = v.ModelYear,
                     vin = v.Vin,
                     plateNumber = v.PlateNumber,
                     revenue,

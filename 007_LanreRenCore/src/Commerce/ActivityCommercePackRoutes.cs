@@ -16,14 +16,12 @@ public static class ActivityCommercePackRoutes
 
     public static DocTypeDefinition Purchase(string activityCode, DateTimeOffset publishedAt)
     {
-        var d = Build(activityCode, PurchaseDocType(activityCode), publishedAt, purchase: true);
-        return d;
+        return Build(activityCode, PurchaseDocType(activityCode), publishedAt, purchase: true);
     }
 
     public static DocTypeDefinition Sale(string activityCode, DateTimeOffset publishedAt)
     {
-        var d = Build(activityCode, SaleDocType(activityCode), publishedAt, purchase: false);
-        return d;
+        return Build(activityCode, SaleDocType(activityCode), publishedAt, purchase: false);
     }
 
     /// <summary>

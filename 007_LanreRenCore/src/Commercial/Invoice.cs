@@ -133,8 +133,7 @@ public static class InvoiceCalculator
 
         // The schedule step runs last because it may depend on the final totals; its result is the
         // method's result.
-        var scheduleResult = PaymentScheduleRules.Normalize(invoice);
-        return scheduleResult;
+        return PaymentScheduleRules.Normalize(invoice);
     }
 
 }

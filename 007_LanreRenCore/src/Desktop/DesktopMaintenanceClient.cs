@@ -151,7 +151,7 @@ public static class DesktopMaintenanceClient
                 // The status shown is the tested route's code as reported by the server; the proxy
                 // response's own code is used only when statusCode is missing.
                 var statusCode = doc.RootElement.TryGetProperty("statusCode", out var sc)
-                    ? (int)sc.GetInt32()
+                    ? sc.GetInt32()
                     : (int)proxyResponse.StatusCode;
                 var elapsedMs = doc.RootElement.TryGetProperty("elapsedMs", out var el) ? el.GetInt64() : 0L;
                 return (proxyOk, $"{method} {path} → HTTP {statusCode} ({elapsedMs} ms)");

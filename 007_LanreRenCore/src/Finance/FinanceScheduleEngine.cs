@@ -113,9 +113,8 @@ public static class FinanceScheduleEngine
             // This floor applies when interest on the amortizing portion exceeds the annuity
             // payment or the balance has already reached the balloon.
             if (principalPart < 0m) principalPart = 0m;
-            var fee = feePerInstallment;
             balance = Math.Max(0m, balance - principalPart);
-            lines.Add(new Line(i, startDate.AddMonths(i), principalPart, interest, fee));
+            lines.Add(new Line(i, startDate.AddMonths(i), principalPart, interest, feePerInstallment));
         }
 
         var sum = lines.Sum(l => l.Principal);

@@ -17,7 +17,7 @@ public static class PharmacyInventoryOps
         // Batch codes are trimmed and upper-cased before grouping, so " ab1" and "AB1" with the
         // same expiry net into one balance; the same code with two expiry dates stays as two
         // batches.
-        var batches = ledger.Where(e => e.ProductId == productId && e.WarehouseId == warehouseId)
+        return ledger.Where(e => e.ProductId == productId && e.WarehouseId == warehouseId)
             .GroupBy(e => new { Batch = e.BatchCode?.Trim().ToUpperInvariant(), e.ExpiryDate })
             .Select(g => new BatchBalance(
                 string.IsNullOrWhiteSpace(g.Key.Batch) ? null : g.Key.Batch,
@@ -27,7 +27,6 @@ public static class PharmacyInventoryOps
             .OrderBy(b => b.ExpiryDate ?? DateTimeOffset.MaxValue)
             .ThenBy(b => b.BatchCode)
             .ToList();
-        return batches;
     }
 
     /// <summary>FEFO suggestion from ledger only — never auto-selects expired stock.</summary>

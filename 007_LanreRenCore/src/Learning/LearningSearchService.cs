@@ -58,16 +58,11 @@ public static class LearningSearchService
 
             // The error path marks Verified from the catalog entry, while the topic and navigation
             // paths always send true.
-            var errWhy = error.Why;
-            IReadOnlyList<string> errSteps = new[] { error.FixHint };
-            var errErrors = Array.Empty<string>();
-            var errRelated = errNav is null ? Array.Empty<LearningNavTarget>() : new[] { errNav };
-
             return new LearningAskResponse(
-                errWhy,
-                errSteps,
-                errErrors,
-                errRelated,
+                error.Why,
+                new[] { error.FixHint },
+                Array.Empty<string>(),
+                errNav is null ? Array.Empty<LearningNavTarget>() : new[] { errNav },
                 errNav,
                 "error-catalog",
                 error.TopicId,

@@ -341,14 +341,13 @@ public static class DesktopLocalCatalogService
             return null;
         }
 
-        var relative = fileName;
         return new DesktopCompanyLogoCacheEntry
         {
             CompanyId = companyId,
             Code = code,
             Name = name,
             AttachmentId = attachmentId,
-            RelativeLogoPath = relative,
+            RelativeLogoPath = fileName,
         };
     }
 }

@@ -61,10 +61,9 @@ public sealed class ZatcaFatooraClient
     public static string ResolveApiRoot(EInvoiceRuntimeOptions runtime, ZatcaModuleSettings settings)
     {
         var env = (settings.Environment ?? runtime.Environment ?? "simulation").Trim().ToLowerInvariant();
-        var root = env is "production" or "prod" or "core"
+        return env is "production" or "prod" or "core"
             ? runtime.ZatcaCoreBase.TrimEnd('/')
             : runtime.ZatcaSimulationBase.TrimEnd('/');
-        return root;
     }
 
     public static string PathForFlow(ZatcaFatooraFlow flow)

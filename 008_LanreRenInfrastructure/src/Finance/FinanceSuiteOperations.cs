@@ -472,8 +472,7 @@ public sealed class FinanceSuiteOperations
         if (installments.Count == 0)
             return Result.Fail<FinanceEarlySettlementEngine.Quote>("VALIDATION", "No open installments.");
         var today = DateOnly.FromDateTime(clock.UtcNow.Date);
-        var q = FinanceEarlySettlementEngine.BuildQuote(contract, installments, today, product.EarlySettlementPenaltyPercent);
-        return Result.Ok(q);
+        return Result.Ok(FinanceEarlySettlementEngine.BuildQuote(contract, installments, today, product.EarlySettlementPenaltyPercent));
     }
 
     public async Task<Result<FinRepayment>> ExecuteEarlySettlementAsync(

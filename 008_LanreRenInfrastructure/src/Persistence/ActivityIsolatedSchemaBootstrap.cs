@@ -148,8 +148,7 @@ namespace LanreRen.Infrastructure.Persistence
         {
             // Each registry entry gets one table per suffix, e.g. prefix plus "doc" and prefix
             // plus "line".
-            string[] array = DepthSuffixes;
-            foreach (string suffix in array)
+            foreach (string suffix in DepthSuffixes)
             {
                 string table = entry.TablePrefix + suffix;
                 string sql = "CREATE TABLE IF NOT EXISTS \"" + table + "\" (\r\n    \"id\" TEXT NOT NULL PRIMARY KEY,\r\n    \"company_id\" TEXT NOT NULL,\r\n    \"activity_code\" TEXT NOT NULL,\r\n    \"payload_json\" TEXT\r\n)";
@@ -158,8 +157,7 @@ namespace LanreRen.Infrastructure.Persistence
         }
         private static async Task EnsureSqlAnywhereDepthTablesAsync(LanreRenDbContext db, ActivityPerCodeIsolationRegistry.Entry entry, CancellationToken cancellationToken)
         {
-            string[] array = DepthSuffixes;
-            foreach (string suffix in array)
+            foreach (string suffix in DepthSuffixes)
             {
                 string table = entry.TablePrefix + suffix;
                 if (!(await SchemaBootstrapper.TableExistsForUpgradeAsync(db, table, cancellationToken)))

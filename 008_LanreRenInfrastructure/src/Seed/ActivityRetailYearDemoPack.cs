@@ -121,14 +121,13 @@ public static class ActivityRetailYearDemoPack
             InvoiceCalculator.Recalculate(invoice);
             db.Invoices.Add(invoice);
 
-            var posBranchId = request.BranchId;
             var orderId = Guid.NewGuid();
             var order = new PosOrder
             {
                 Id = orderId,
                 TenantId = request.TenantId,
                 CompanyId = request.CompanyId,
-                BranchId = posBranchId,
+                BranchId = request.BranchId,
                 Number = $"{DocPrefix}POS-{monthIndex:00}",
                 ClientTxnId = $"{DocPrefix}POS-{monthIndex:00}",
                 OrderType = "Quick",

@@ -349,7 +349,7 @@ namespace IBM.EntityFrameworkCore.Query.Internal
                             continue;
                         }
 
-                        var sqlConstantExpression = (SqlExpression)_sqlExpressionFactory.Constant(value, typeMapping);
+                        var sqlConstantExpression = _sqlExpressionFactory.Constant(value, typeMapping);
                         processedValues.Add(sqlConstantExpression);
                     }
 
@@ -502,11 +502,9 @@ namespace IBM.EntityFrameworkCore.Query.Internal
             // Nullable items were taken out of the IN (WHERE x.Nullable IN (3, @p)).
             // Now join all of those with [original item] == [nullable item].
             // The final form is: ([v].[Nullable] IN (3) AND [v].[Nullable] IS NOT NULL) OR [v].[Nullable] == @p
-            var finalExpression = nullableItems.Aggregate(
+            return nullableItems.Aggregate(
                 inWithoutNull,
                 (expr, nullableValue) => BuildNullableItem(expr, nullableValue));
-
-            return finalExpression;
         }
 
         #region To supress EF warnings while processing OrderBy
