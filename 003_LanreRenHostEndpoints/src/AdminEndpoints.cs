@@ -360,8 +360,8 @@ public static class AdminEndpoints
             if (tenant.TenantId is null) return Results.Unauthorized();
 
             // A role is only checked for existence here, because nothing on it is read afterward.
-            var role = await db.Roles.AnyAsync(r => r.Id == id, ct);
-            if (!role) return Results.NotFound();
+            var roleExists = await db.Roles.AnyAsync(r => r.Id == id, ct);
+            if (!roleExists) return Results.NotFound();
 
             // Full-replace of the role's grid, same shape as PutGrantsRequest: the grid is
             // the whole statement of this role's field access, and a partial patch is how a role
@@ -457,31 +457,31 @@ public static class AdminEndpoints
                 return Results.BadRequest(new { error = "Density must be comfortable or compact." });
 
             // The row with no user is the tenant default. Per-user rows are never written by this
-            // endpoint, though the variable is named user.
-            var user = await db.ShellSettings.FirstOrDefaultAsync(s => s.UserId == null, ct);
-            if (user is null)
+            // endpoint.
+            var tenantRow = await db.ShellSettings.FirstOrDefaultAsync(s => s.UserId == null, ct);
+            if (tenantRow is null)
             {
                 // First write creates the tenant row with defaults, so fields left out of this
                 // request still hold valid values.
-                user = new ShellSettings
+                tenantRow = new ShellSettings
                 {
                     Id = Guid.NewGuid(), TenantId = tenant.TenantId.Value,
                     MenuOrderJson = "[]", HiddenMenusJson = "[]",
                     Accent = "#1e56a0", Shell = "#163a72", Density = "comfortable",
                     UpdatedAt = DateTimeOffset.UtcNow
                 };
-                db.ShellSettings.Add(user);
+                db.ShellSettings.Add(tenantRow);
             }
             // Null means "leave unchanged", while an empty list overwrites with an empty list.
-            if (request.MenuOrder is not null) user.MenuOrderJson = ShellSettingsCodec.WriteList(request.MenuOrder);
-            if (request.HiddenMenus is not null) user.HiddenMenusJson = ShellSettingsCodec.WriteList(request.HiddenMenus);
-            if (request.Accent is not null) user.Accent = request.Accent;
-            if (request.Shell is not null) user.Shell = request.Shell;
-            if (density is not null) user.Density = density;
-            user.UpdatedAt = DateTimeOffset.UtcNow;
+            if (request.MenuOrder is not null) tenantRow.MenuOrderJson = ShellSettingsCodec.WriteList(request.MenuOrder);
+            if (request.HiddenMenus is not null) tenantRow.HiddenMenusJson = ShellSettingsCodec.WriteList(request.HiddenMenus);
+            if (request.Accent is not null) tenantRow.Accent = request.Accent;
+            if (request.Shell is not null) tenantRow.Shell = request.Shell;
+            if (density is not null) tenantRow.Density = density;
+            tenantRow.UpdatedAt = DateTimeOffset.UtcNow;
 
             await db.SaveChangesAsync(ct);
-            return Results.Ok(Shape(user));
+            return Results.Ok(Shape(tenantRow));
         }).WithOpenApi();
 
         // Sample-data fill / replace.

@@ -145,22 +145,22 @@ public static class BankRecEndpoints
             if (line is null) return Results.NotFound();
             // Tracked rather than AsNoTracking because the result is handed to the matching rules,
             // which may change it before the save.
-            var book = await DataScope.ApplyBooks(db.Payments, tenant, p => p.CompanyId, p => p.BranchId)
+            var payment = await DataScope.ApplyBooks(db.Payments, tenant, p => p.CompanyId, p => p.BranchId)
                 .FirstOrDefaultAsync(p => p.Id == request.PaymentId, ct);
-            if (book is null) return Results.NotFound();
+            if (payment is null) return Results.NotFound();
             // The line being matched is excluded so re-matching it to its own current payment is
             // not treated as a clash.
             var takenIds = await db.BankReconciliationLines.AsNoTracking()
                 .Where(l => l.PaymentId != null && l.Id != lineId)
                 .Select(l => l.PaymentId!.Value).ToListAsync(ct);
 
-            var result = BankReconciliationRules.Match(row, line, book, takenIds);
+            var result = BankReconciliationRules.Match(row, line, payment, takenIds);
             if (!result.IsSuccess)
             {
                 // Rule error codes map to HTTP status: FORBIDDEN to 403, CONFLICT to 409, anything
                 // else to 400.
-                var maps = result.Error!.Value.Code switch { "FORBIDDEN" => 403, "CONFLICT" => 409, _ => 400 };
-                return Results.Json(new { error = result.Error!.Value.Message }, statusCode: maps);
+                var statusCode = result.Error!.Value.Code switch { "FORBIDDEN" => 403, "CONFLICT" => 409, _ => 400 };
+                return Results.Json(new { error = result.Error!.Value.Message }, statusCode: statusCode);
             }
             await db.SaveChangesAsync(ct);
             return Results.Ok(row);

@@ -101,9 +101,9 @@ public static class NavigationEndpoints
                 // Matched with case-sensitive equality, unlike the case-insensitive dedupe above,
                 // so an id sent with different casing than its first occurrence gets no label or
                 // folder and both are cleared to null.
-                var add = request.Items?.FirstOrDefault(x => x.ItemId == id);
-                pin.Label = string.IsNullOrWhiteSpace(add?.Label) ? null : add!.Label!.Trim();
-                pin.Folder = string.IsNullOrWhiteSpace(add?.Folder) ? null : add!.Folder!.Trim();
+                var requestItem = request.Items?.FirstOrDefault(x => x.ItemId == id);
+                pin.Label = string.IsNullOrWhiteSpace(requestItem?.Label) ? null : requestItem!.Label!.Trim();
+                pin.Folder = string.IsNullOrWhiteSpace(requestItem?.Folder) ? null : requestItem!.Folder!.Trim();
                 // Order follows the position in the deduplicated request, starting at zero, so the
                 // client's list order becomes the stored order.
                 pin.SortOrder = order++;

@@ -507,7 +507,7 @@ public static class OperatingEndpoints
 
             var assignments = await db.EmployeeAssignments.AsNoTracking()
                 .Where(a => a.IsCurrent)
-                .Select(a => new { a.Id, am = a.EmployeeId, a.DepartmentId, a.PositionId })
+                .Select(a => new { a.Id, a.EmployeeId, a.DepartmentId, a.PositionId })
                 .ToListAsync();
 
             var allEmployees = await db.Employees.AsNoTracking()
@@ -523,7 +523,7 @@ public static class OperatingEndpoints
                 foreach (var pos in deptPositions)
                 {
                     var holderAssign = assignments.FirstOrDefault(a => a.PositionId == pos.Id);
-                    var holder = holderAssign != null ? allEmployees.FirstOrDefault(e => e.Id == holderAssign.am) : null;
+                    var holder = holderAssign != null ? allEmployees.FirstOrDefault(e => e.Id == holderAssign.EmployeeId) : null;
 
                     positionNodes.Add(new
                     {
@@ -579,10 +579,10 @@ public static class OperatingEndpoints
         });
         group.MapGet("/fi/assets/summary", async (AppDbContext db) =>
         {
-            var total = await db.FixedAssets.CountAsync();
+            var assetCount = await db.FixedAssets.CountAsync();
             var netBook = await db.FixedAssets.SumAsync(a => a.NetBookValue);
             var totalAcq = await db.FixedAssets.SumAsync(a => a.AcquisitionCost);
-            return Results.Ok(new { totalAssets = total, totalNetBookValue = netBook, totalAcquisitionCost = totalAcq });
+            return Results.Ok(new { totalAssets = assetCount, totalNetBookValue = netBook, totalAcquisitionCost = totalAcq });
         });
 
         // ======================= DM APPRAISAL & QUALITY =======================

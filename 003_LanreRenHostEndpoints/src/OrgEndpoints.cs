@@ -233,7 +233,7 @@ public static class OrgEndpoints
         if (request.Status is not null) branch.Status = request.Status;
         // Setting this to false only clears the flag on this branch. The else branch above then
         // relies on EnsureOneDefault for the sibling branches.
-        if (request.IsDefault is { } defaultBranch) branch.IsDefault = defaultBranch;
+        if (request.IsDefault is { } isDefault) branch.IsDefault = isDefault;
         if (request.Phone is not null) branch.Phone = request.Phone;
         if (request.AddressLine is not null) branch.AddressLine = request.AddressLine;
         if (request.City is not null) branch.City = request.City;

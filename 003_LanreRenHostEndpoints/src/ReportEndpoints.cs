@@ -67,10 +67,10 @@ public static class ReportEndpoints
         {
             // Party name falls back to the invoice's bill-to name, then a dash, so rows still show
             // something when the party is missing or outside the loaded set.
-            var party = parties.TryGetValue(i.PartyId, out var p) ? p.Name : i.BillToName ?? "—";
+            var partyName = parties.TryGetValue(i.PartyId, out var p) ? p.Name : i.BillToName ?? "—";
             return new ReportInvoice(
                 i.Id, i.Number, i.Direction, i.InvoiceType, i.State,
-                i.PartyId, party,
+                i.PartyId, partyName,
                 i.InvoiceDate, i.DueDate, i.Total, i.TaxAmount, PaymentAllocator.OutstandingOf(i), i.Currency,
                 i.Lines.Select(l => new ReportInvoiceLine(
                     l.ProductId, l.Description ?? "", l.Quantity, l.LineAmount, l.TaxAmount)).ToList());

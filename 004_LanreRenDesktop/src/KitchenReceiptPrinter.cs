@@ -11,13 +11,13 @@ internal static class KitchenReceiptPrinter
 {
     public static IReadOnlyList<string> ListPrinters()
     {
-        var out_ = new List<string>();
+        var printers = new List<string>();
         foreach (string name in PrinterSettings.InstalledPrinters)
         {
-            out_.Add(name);
+            printers.Add(name);
         }
 
-        return out_;
+        return printers;
     }
 
     public static string? ResolvePrinterName(string? requested)

@@ -24,11 +24,11 @@ namespace IBM.EntityFrameworkCore.Metadata.Internal
 
             // Only the first mapped key is consulted, so keys sharing this constraint are assumed
             // to agree on clustering.
-            var property = constraint.MappedKeys.First();
+            var key = constraint.MappedKeys.First();
             var table = constraint.Table;
             var storeObject = StoreObjectIdentifier.Table(table.Name, table.Schema);
             // The clustered flag is emitted only when one was set; false is still written out.
-            if (property.IsClustered(storeObject) is bool isClustered)
+            if (key.IsClustered(storeObject) is bool isClustered)
             {
                 yield return new Annotation("Db2:Clustered", isClustered);
             }
@@ -52,8 +52,8 @@ namespace IBM.EntityFrameworkCore.Metadata.Internal
             {
                 // Include entries are property names and are turned into column names for this
                 // table; FindProperty returning null would throw here.
-                var includePropertyNames = includeProperties.Select(p => modelIndex.DeclaringEntityType.FindProperty(p).GetColumnName(table)).ToArray();
-                yield return new Annotation("Db2:Include", includePropertyNames);
+                var includeColumns = includeProperties.Select(p => modelIndex.DeclaringEntityType.FindProperty(p).GetColumnName(table)).ToArray();
+                yield return new Annotation("Db2:Include", includeColumns);
             }
 
             if (modelIndex.IsCreatedOnline(table) is bool isCreatedOnline)

@@ -137,7 +137,7 @@ namespace IBM.Data.Entity.Update.Internal
       // The mappings count before adding equals the index of the first pending command, because
       // mappings stay index-aligned with ModificationCommands.
       var lastIndex = ResultSetMappings.Count;
-      var foo = IsCommandTextEmpty;
+      var wasCommandTextEmpty = IsCommandTextEmpty;
       var resultSetMapping = UpdateSqlGenerator
           .AppendBulkInsertOperation(SqlBuilder, _pendingBulkInsertCommands, lastIndex); 
 
