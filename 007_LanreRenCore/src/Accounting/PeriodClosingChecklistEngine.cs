@@ -68,12 +68,12 @@ public static class PeriodClosingChecklistEngine
             Detail: counts.DraftPaymentsInPeriod == 0 ? null : $"{counts.DraftPaymentsInPeriod} unposted payment(s) in period."));
 
         // Posted journal lines must self-balance at the header level.
-        var journalIdsInPeriod = snapshot.Journals
+        var journalsInPeriod = snapshot.Journals
             .Where(j => j.PostedAt >= periodStart && j.PostedAt <= periodEnd)
             .GroupBy(j => j.JournalId);
         // Counts journals whose lines leave a gap of one cent or more; for example lines 50 + 50
         // debit against 99.99 credit fail.
-        var unbalancedHeaders = journalIdsInPeriod
+        var unbalancedHeaders = journalsInPeriod
             .Count(g => Math.Abs(g.Sum(l => l.Debit) - g.Sum(l => l.Credit)) >= 0.01m);
         items.Add(new PeriodClosingCheckItem(
             "ACC-JE-BAL", "closing.journalsBalanced",

@@ -69,10 +69,10 @@ public static class ActivityRegistry
     /// </summary>
     public static bool IsKnown(string? code)
     {
-        var raw = ActivityTaxonomy.Normalize(code);
-        if (raw.Length == 0)
+        var normalized = ActivityTaxonomy.Normalize(code);
+        if (normalized.Length == 0)
             return false;
-        return ActivityTaxonomy.All().Any(n => n.Code.Equals(raw, StringComparison.OrdinalIgnoreCase))
-            || ActivityTaxonomy.AliasMap().ContainsKey(raw);
+        return ActivityTaxonomy.All().Any(n => n.Code.Equals(normalized, StringComparison.OrdinalIgnoreCase))
+            || ActivityTaxonomy.AliasMap().ContainsKey(normalized);
     }
 }

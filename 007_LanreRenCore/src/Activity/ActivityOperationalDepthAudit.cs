@@ -113,9 +113,9 @@ public static class ActivityOperationalDepthAudit
         var score = ComputeInternalScore(blueprintComplete, inv.LiveOperationalSpec, spec, specErrors.Count,
             sidebar.Defects.Count, profile);
         var status = ResolveStatus(gaps, blueprintComplete, inv, specErrors.Count, score, product.Score);
-        // For example, 3 spec reports plus 2 profile screens starting with RP- gives a cycle count
+        // For example, 3 spec reports plus 2 profile screens starting with RP- gives a report count
         // of 5.
-        var cycleCount = spec.Reports.Count + profile.Screens.Count(s => s.StartsWith("RP-", StringComparison.OrdinalIgnoreCase));
+        var reportCount = spec.Reports.Count + profile.Screens.Count(s => s.StartsWith("RP-", StringComparison.OrdinalIgnoreCase));
 
         return new ActivityOperationalRow(
             node.Code,
@@ -132,7 +132,7 @@ public static class ActivityOperationalDepthAudit
             spec.DashboardKpis.Count,
             spec.PrimaryCycleScreenIds.Count,
             profile.Screens.Count,
-            cycleCount,
+            reportCount,
             hasGl,
             profile.Features.Inventory,
             profile.Features.Purchasing,

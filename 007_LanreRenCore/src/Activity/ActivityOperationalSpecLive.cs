@@ -68,16 +68,16 @@ internal static class ActivityOperationalSpecLive
             && !LanreRen.Core.Finance.FinanceGroupCapability.IsDedicated(code))
         {
             // Prefer the T0 DNA deck over the thin descriptor spec.
-            if (ActivityOperationalDnaRegistry.TryGet(code, out var dnaded))
+            if (ActivityOperationalDnaRegistry.TryGet(code, out var dnaDedicated))
             {
-                spec = BuildFromDna(node, profile, dnaded);
+                spec = BuildFromDna(node, profile, dnaDedicated);
                 return true;
             }
             // Without a DNA entry, the descriptor's screens are used with the default KPIs. All of
             // them are passed on; the first-five slice is only kept when there are at least five.
             var fallback = ActivityOperationalSpecBuilder.BuildDefault(node, profile);
-            var dnaKpis = fallback.DashboardKpis.Take(5).ToArray();
-            spec = WithScreens(node, profile, d.ProcessAr, d.ProcessAr, d.Screens.ToList(), dnaKpis.Length >= 5 ? dnaKpis : fallback.DashboardKpis.ToArray());
+            var defaultKpis = fallback.DashboardKpis.Take(5).ToArray();
+            spec = WithScreens(node, profile, d.ProcessAr, d.ProcessAr, d.Screens.ToList(), defaultKpis.Length >= 5 ? defaultKpis : fallback.DashboardKpis.ToArray());
             return true;
         }
 

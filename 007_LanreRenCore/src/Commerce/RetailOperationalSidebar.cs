@@ -20,7 +20,7 @@ public static class RetailOperationalSidebar
     /// Order here is the sidebar order. Id forms the navigation entity id and Primary is the
     /// preferred screen. Several desks share one screen.
     /// </summary>
-    private static readonly (string Id, string Primary, string Nar, string Eng)[] Desks =
+    private static readonly (string Id, string Primary, string LabelAr, string LabelEn)[] Desks =
     {
         ("retail_store", "CM-HUB", "لوحة متجر التجزئة", "Retail store dashboard"),
         ("day_open", "POS-SHIFT", "فتح اليوم", "Day open"),
@@ -74,14 +74,14 @@ public static class RetailOperationalSidebar
         var menuId = "commerce";
         var items = new List<NavigationItem>(DeskCount);
 
-        foreach (var (id, primary, nar, eng) in Desks)
+        foreach (var (id, primary, labelAr, labelEn) in Desks)
         {
             // Desks whose screen, and every fallback, is not allowed for the profile are left out.
             var screen = ResolveScreen(profile, primary);
             if (string.IsNullOrWhiteSpace(screen))
                 continue;
 
-            items.Add(new NavigationItem($"retail__{id}", menuId, screen, nar, eng, eng));
+            items.Add(new NavigationItem($"retail__{id}", menuId, screen, labelAr, labelEn, labelEn));
         }
 
         return items;

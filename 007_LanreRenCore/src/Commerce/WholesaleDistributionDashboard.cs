@@ -40,8 +40,8 @@ public static class WholesaleDistributionDashboard
         // Any decision other than the exact string "Allow" counts here, while CreditExceptions
         // compares it ignoring case, so the two totals can differ.
         var creditExceptions = creditRows.Count(c => c.Decision != "Allow");
-        var returnedAfterDispatch = returns.Count(r => r.State is not ("Settled" or "Cancelled" or "Rejected"));
-        var deliveringNow = trips.Count(t => t.State is not ("Closed" or "Cancelled"));
+        var openReturns = returns.Count(r => r.State is not ("Settled" or "Cancelled" or "Rejected"));
+        var openTrips = trips.Count(t => t.State is not ("Closed" or "Cancelled"));
         return new WholesaleDashboardKpis(
             openWs,
             pendingRelease,
@@ -49,8 +49,8 @@ public static class WholesaleDistributionDashboard
             tripsToday,
             overdueTrips,
             creditExceptions,
-            returnedAfterDispatch,
-            deliveringNow,
+            openReturns,
+            openTrips,
             collectionsToday,
             reservedStock);
     }

@@ -18,7 +18,7 @@ public static class WholesaleTradingOperationalSidebar
     /// Order here is the sidebar order. Id forms the navigation entity id and Primary is the
     /// preferred screen. Several desks share one screen.
     /// </summary>
-    private static readonly (string Id, string Primary, string Nar, string Eng)[] Desks =
+    private static readonly (string Id, string Primary, string LabelAr, string LabelEn)[] Desks =
     {
         ("desk-1", "CM-HUB", "لوحة تجارة الجملة", "Wholesale dashboard"),
         ("credit-customers", "SA-INV-L/O", "عملاء الجملة B2B", "Wholesale B2B customers"),
@@ -62,7 +62,7 @@ public static class WholesaleTradingOperationalSidebar
         var menuId = "commerce";
         var items = new List<NavigationItem>(DeskCount);
 
-        foreach (var (id, primary, nar, eng) in Desks)
+        foreach (var (id, primary, labelAr, labelEn) in Desks)
         {
             // Desks whose screen, and every fallback, is not allowed for the profile are left out
             // rather than failing.
@@ -72,7 +72,7 @@ public static class WholesaleTradingOperationalSidebar
 
             var entityId = $"trading__{id}";
             // The English label is passed twice, filling two of the item's text fields.
-            items.Add(new NavigationItem(entityId, menuId, screen, nar, eng, eng));
+            items.Add(new NavigationItem(entityId, menuId, screen, labelAr, labelEn, labelEn));
         }
 
         return items;

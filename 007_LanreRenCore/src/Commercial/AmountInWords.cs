@@ -93,10 +93,10 @@ public static class AmountInWords
 
         if (value < 1_000_000)
         {
-            var hundredsPart = value / 1000;
+            var thousandsPart = value / 1000;
             var rest = Arabic(value % 1000);
             // Thousand counts from 3 to 10 take a different noun form than counts of 11 and above.
-            var unit = hundredsPart == 1 ? "ألف" : hundredsPart == 2 ? "ألفان" : hundredsPart <= 10 ? Arabic(hundredsPart) + " آلاف" : Arabic(hundredsPart) + " ألف";
+            var unit = thousandsPart == 1 ? "ألف" : thousandsPart == 2 ? "ألفان" : thousandsPart <= 10 ? Arabic(thousandsPart) + " آلاف" : Arabic(thousandsPart) + " ألف";
             return string.IsNullOrEmpty(rest) ? unit : unit + " و" + rest;
         }
 

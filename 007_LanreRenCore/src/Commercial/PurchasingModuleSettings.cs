@@ -23,7 +23,7 @@ public static class PurchasingModuleSettings
         // read as false.
         var grnRequired = merged.TryGetValue("grnRequiredBeforeInvoice", out var grn) && grn.ValueKind == JsonValueKind.True;
         var threeWay = merged.TryGetValue("threeWayMatch", out var tw) && tw.ValueKind == JsonValueKind.True;
-        var threeWayLine = merged.TryGetValue("threeWayMatchLineLevel", out var two) && two.ValueKind == JsonValueKind.True;
+        var threeWayLine = merged.TryGetValue("threeWayMatchLineLevel", out var lineLevel) && lineLevel.ValueKind == JsonValueKind.True;
         var supplierQuote = merged.TryGetValue("supplierQuoteRequired", out var sq) && sq.ValueKind == JsonValueKind.True;
         // Falls back to 0.05 only when the key is absent or unreadable; an explicit 0 is kept and
         // means no fixed tolerance.

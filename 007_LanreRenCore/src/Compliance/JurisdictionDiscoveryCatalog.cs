@@ -112,7 +112,7 @@ public sealed class JurisdictionDiscoveryCatalog
                 _ => ComplianceImplementationStatus.NotStarted,
             };
 
-            var tierVal = el.TryGetProperty("supportLevel", out var level) && level.TryGetInt32(out var n)
+            var supportLevel = el.TryGetProperty("supportLevel", out var level) && level.TryGetInt32(out var n)
                 ? (ComplianceSupportLevel)Math.Clamp(n, 0, 6)
                 : ComplianceSupportLevel.DiscoveryOnly;
 
@@ -131,7 +131,7 @@ public sealed class JurisdictionDiscoveryCatalog
                 DiscoveryStatus = status,
                 TechnicalModel = el.TryGetProperty("technicalModel", out var tech) ? tech.GetString() : null,
                 KeyDateSummary = el.TryGetProperty("keyDate", out var kd) ? kd.GetString() : null,
-                SupportLevel = tierVal,
+                SupportLevel = supportLevel,
                 ImplementationStatus = implStatus,
                 AdapterId = el.TryGetProperty("adapterId", out var aid) && aid.ValueKind == JsonValueKind.String
                     ? aid.GetString()

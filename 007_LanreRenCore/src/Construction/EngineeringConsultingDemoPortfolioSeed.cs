@@ -30,7 +30,7 @@ public static class EngineeringConsultingDemoPortfolioSeed
 
     /// <summary>10 design + 10 supervision projects (20 total).</summary>
     public static IReadOnlyList<DemoProject> AllProjects =>
-        TenProjects.Concat(SupervisionProjects).ToArray();
+        DesignProjects.Concat(SupervisionProjects).ToArray();
 
     /// <summary>
     /// The output differs on every call because generatedAt is the current UTC time, so two builds
@@ -56,10 +56,10 @@ public static class EngineeringConsultingDemoPortfolioSeed
         });
 
     /// <summary>
-    /// Despite the name, this list holds only the design projects; codes run ENG-D01 to ENG-D10 and
+    /// This list holds only the design projects; codes run ENG-D01 to ENG-D10 and
     /// must stay unique across both lists.
     /// </summary>
-    public static IReadOnlyList<DemoProject> TenProjects { get; } =
+    public static IReadOnlyList<DemoProject> DesignProjects { get; } =
     [
         new DemoProject("ENG-D01", "برج مكاتب الرياض", "Riyadh office tower design", "Commercial", "2", "ENG-DES-001", "Design"),
         new DemoProject("ENG-D02", "مجمع جدة السكني", "Jeddah residential design", "Residential", "1", "ENG-DES-002", "Design"),

@@ -136,13 +136,13 @@ public static class DesktopMaintenanceClient
             try
             {
                 using var proxy = new HttpClient { Timeout = TimeSpan.FromSeconds(45) };
-                using var binary = new HttpRequestMessage(
+                using var request = new HttpRequestMessage(
                     HttpMethod.Post,
                     $"{endpoint.ApiBaseUrl}/v1/platform/local-catalog/route-test")
                 {
                     Content = JsonContent.Create(new { method, path }),
                 };
-                using var proxyResponse = await proxy.SendAsync(binary, cancellationToken).ConfigureAwait(false);
+                using var proxyResponse = await proxy.SendAsync(request, cancellationToken).ConfigureAwait(false);
                 var proxyBody = await proxyResponse.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
                 // No status check comes before parsing, so a non-JSON error body throws and the
                 // catch returns the parser's message.

@@ -290,9 +290,9 @@ public static class ErpDesktopBootstrap
         var path = Path.Combine(contentRoot, "TELRINIA-ApiTray.exe");
         if (!File.Exists(path))
         {
-            var stardest = Path.Combine(AppContext.BaseDirectory, "TELRINIA-ApiTray.exe");
-            if (File.Exists(stardest))
-                path = stardest;
+            var besideApp = Path.Combine(AppContext.BaseDirectory, "TELRINIA-ApiTray.exe");
+            if (File.Exists(besideApp))
+                path = besideApp;
         }
 
         if (!File.Exists(path))

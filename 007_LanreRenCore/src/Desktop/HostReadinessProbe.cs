@@ -178,8 +178,8 @@ public static class HostReadinessProbe
             var root = doc.RootElement;
             var status = root.TryGetProperty("status", out var sEl) ? sEl.GetString() ?? "" : "";
             // Ready needs both a success code and status "ready"; either alone is not enough.
-            var http503Ready = response.IsSuccessStatusCode
-                               && string.Equals(status, "ready", StringComparison.OrdinalIgnoreCase);
+            var ready = response.IsSuccessStatusCode
+                        && string.Equals(status, "ready", StringComparison.OrdinalIgnoreCase);
 
             string? phase = null;
             var failed = false;
@@ -197,7 +197,7 @@ public static class HostReadinessProbe
             }
 
             var dbOk = root.TryGetProperty("database", out var db)
-                       && db.TryGetProperty("ok", out var dbOk2) && dbOk2.GetBoolean();
+                       && db.TryGetProperty("ok", out var dbOkEl) && dbOkEl.GetBoolean();
 
             var schemaReady = root.TryGetProperty("schema", out var sc)
                               && sc.TryGetProperty("ready", out var scr) && scr.GetBoolean();
@@ -216,7 +216,7 @@ public static class HostReadinessProbe
             }
 
             return new HostReadinessDiagnostic(
-                Ready: http503Ready,
+                Ready: ready,
                 Status: status,
                 BootstrapPhase: phase!,
                 BootstrapFailed: failed,

@@ -26,7 +26,7 @@ public static class LearningActivityOverviewTopics
 
         // Search aliases in both languages plus generic terms, so a general activity query finds
         // this topic.
-        var sa = new[]
+        var searchAliases = new[]
         {
             profile.NameAr,
             profile.NameEn,
@@ -53,7 +53,7 @@ public static class LearningActivityOverviewTopics
             id,
             profile.Code,
             first.Id,
-            sa,
+            searchAliases,
             $"دليل سريع لنشاط «{profile.NameAr}» — الشاشات المتاحة مرتبطة بصلاحيات نشاطك.",
             $"Quick guide for «{profile.NameEn}» — screens match your activity entitlements.",
             stepsAr,

@@ -21,11 +21,11 @@ public static class AccountRenumberingEngine
         // and the output is stable across runs.
         foreach (var account in accounts.OrderBy(a => a.Level).ThenBy(a => a.SortOrder).ThenBy(a => a.Code))
         {
-            var oldLocal = account.Code;
+            var oldCode = account.Code;
             var oldNatural = AccountNumbering.NaturalCode(account);
             // One journal line can be counted more than once when the code and the natural code
             // are the same string, so this count is only meaningful when compared with zero.
-            var journalCount = journalRefs.GetValueOrDefault(oldLocal) + journalRefs.GetValueOrDefault(oldNatural)
+            var journalCount = journalRefs.GetValueOrDefault(oldCode) + journalRefs.GetValueOrDefault(oldNatural)
                 + (string.IsNullOrWhiteSpace(account.LocalCode) ? 0 : journalRefs.GetValueOrDefault(account.LocalCode));
             var externalCount = externalRefs.GetValueOrDefault(account.Id, 0);
             var hasMovements = journalCount > 0 || externalCount > 0;
@@ -72,7 +72,7 @@ public static class AccountRenumberingEngine
 
             rows.Add(new AccountRenumberSimulationRow(
                 account.Id,
-                oldLocal,
+                oldCode,
                 oldNatural,
                 account.LocalName ?? account.Name,
                 newQualified,

@@ -26,13 +26,13 @@ public static class CoaIntegrityChecker
         var byId = accounts.ToDictionary(a => a.Id);
 
         // Duplicate natural code inside same company and branch
-        var withLocal = accounts
-            .GroupBy(a => (a.CompanyId, a.BranchId, Head: AccountNumbering.NaturalCode(a).ToLowerInvariant()))
+        var localDupGroups = accounts
+            .GroupBy(a => (a.CompanyId, a.BranchId, Natural: AccountNumbering.NaturalCode(a).ToLowerInvariant()))
             .Where(g => g.Count() > 1)
             .ToList();
         // Every member of a duplicate group is reported, not just the later ones, so a pair yields
         // two issues.
-        foreach (var g in withLocal)
+        foreach (var g in localDupGroups)
         {
             foreach (var a in g)
             {

@@ -127,17 +127,16 @@ public static class CoaNumberingEngine
 
         // The flat preview is a fixed four-entry sample regardless of depth; only the padding
         // follows the policy widths.
-        var width2 = Math.Max(1, policy.EffectiveMinLeafWidth);
-        var chart = new[]
+        var leafWidth = Math.Max(1, policy.EffectiveMinLeafWidth);
+        return new[]
         {
             "1",
             "11",
-            "1101".PadLeft(Math.Max(width2, 4), '0'),
+            "1101".PadLeft(Math.Max(leafWidth, 4), '0'),
             policy.EnforceNatural8Digits
                 ? "11100101"
-                : "110101".PadLeft(Math.Max(width2 + 2, 6), '0'),
+                : "110101".PadLeft(Math.Max(leafWidth + 2, 6), '0'),
         };
-        return chart;
     }
 
     // ------------------------------------------------------------------

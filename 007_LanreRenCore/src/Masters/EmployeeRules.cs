@@ -51,7 +51,7 @@ public static class EmployeeRules
         // Both dates must be present for the order check; when either is missing the check passes.
         if (row.TerminationDate is { } term && row.HireDate is { } hire && term < hire)
             return Result.Fail("VALIDATION", "Termination date cannot precede hire date.");
-        if (row.ProbationEndDate is { } prob && row.HireDate is { } h2 && prob < h2)
+        if (row.ProbationEndDate is { } prob && row.HireDate is { } hireDate && prob < hireDate)
             return Result.Fail("VALIDATION", "Probation end cannot precede hire date.");
         if (string.IsNullOrWhiteSpace(row.Code) || string.IsNullOrWhiteSpace(row.Name))
             return Result.Fail("VALIDATION", "Employee code and name are required.");

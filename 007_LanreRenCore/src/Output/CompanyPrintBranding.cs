@@ -74,7 +74,7 @@ public static class CompanyPrintBranding
         var pageFooterText = useInvoiceFooterAsPageFooter ? defaultPageFooterInvoice : defaultPageFooterErp;
         // The block footer follows the same flag, so a template never shows the same invoice text
         // as both page footer and inline footer when the flag is off.
-        var blockFooterIsInvoice = useInvoiceFooterAsPageFooter ? defaultPageFooterDoc : inlineFooter;
+        var blockFooter = useInvoiceFooterAsPageFooter ? defaultPageFooterDoc : inlineFooter;
         return new
         {
             name = name ?? "",
@@ -102,9 +102,9 @@ public static class CompanyPrintBranding
             printHeaderSubtitle = FirstNonEmpty(printHeaderSubtitle, subtitleLine) ?? "",
             printFooter = pageFooterText,
             invoicePrintFooter = defaultPageFooterInvoice,
-            inlineFooterEmpty = string.IsNullOrWhiteSpace(blockFooterIsInvoice),
-            hasInlineFooter = !string.IsNullOrWhiteSpace(blockFooterIsInvoice),
-            inlineFooter = blockFooterIsInvoice ?? "",
+            inlineFooterEmpty = string.IsNullOrWhiteSpace(blockFooter),
+            hasInlineFooter = !string.IsNullOrWhiteSpace(blockFooter),
+            inlineFooter = blockFooter ?? "",
             documentFooterEmpty = string.IsNullOrWhiteSpace(defaultPageFooterDoc),
             hasInvoicePrintFooter = !string.IsNullOrWhiteSpace(defaultPageFooterDoc),
             documentFooter = defaultPageFooterDoc ?? "",

@@ -33,10 +33,10 @@ public static class IndustryPackFactory
 
 			// Falls back to the live "services" pack when the node's capability pack isn't
 			// authored. With neither present, only the two party capabilities are granted.
-			var live_pack = live.GetValueOrDefault(node.CapabilityPack) ?? live.GetValueOrDefault("services");
+			var livePack = live.GetValueOrDefault(node.CapabilityPack) ?? live.GetValueOrDefault("services");
 			// Document-type capabilities are never inherited by a satellite; duplicates are
 			// removed ignoring case.
-			var caps = (live_pack?.Capabilities ?? ["party.customer", "party.supplier"])
+			var caps = (livePack?.Capabilities ?? ["party.customer", "party.supplier"])
 				.Where(c => !c.StartsWith("doctype.", StringComparison.OrdinalIgnoreCase))
 				.Distinct(StringComparer.OrdinalIgnoreCase)
 				.ToList();

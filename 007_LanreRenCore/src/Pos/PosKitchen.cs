@@ -106,7 +106,7 @@ public static class PosKitchenRouting
         // slip.
         var tablePart = string.IsNullOrWhiteSpace(tableName) ? "" : "<br/>طاولة: " + Enc(tableName);
         var typePart = string.IsNullOrWhiteSpace(orderType) ? "" : "<br/>" + Enc(orderType);
-        var finishedAt = at.ToLocalTime().ToString("yyyy-MM-dd HH:mm");
+        var slipTime = at.ToLocalTime().ToString("yyyy-MM-dd HH:mm");
 
         var sb = new StringBuilder();
         // Right-to-left Arabic page sized for 80 mm receipt paper; station name, group and order
@@ -125,7 +125,7 @@ public static class PosKitchenRouting
           .Append("<h1>").Append(Enc(stationName)).Append("</h1>")
           .Append("<div class=\"meta\">قسم: ").Append(Enc(itemGroup))
           .Append("<br/>طلب ").Append(Enc(orderNumber)).Append(tablePart).Append(typePart)
-          .Append("<br/>").Append(finishedAt).Append("</div>")
+          .Append("<br/>").Append(slipTime).Append("</div>")
           .Append("<table>").Append(rows).Append("</table>")
           .Append("<div class=\"foot\">إرسال مطبخ — TelriNia POS</div>")
           .Append("</body></html>");
