@@ -112,12 +112,12 @@ public static class DesktopLocalCatalogService
     {
         var scope = schemaScope ?? ActivitySchemaScopeRules.Scope.Full;
         var minCompleteTables = ActivitySchemaScopeRules.MinCompleteTableCount(scope);
-        var sqliteFile = DesktopLocalCatalog.ResolveCatalogDatabaseFile(contentRoot);
+        var databaseFile = DesktopLocalCatalog.ResolveCatalogDatabaseFile(contentRoot);
         // This runs before the fingerprint and size are read, so both describe the file that is
         // resolved here.
-        SqlAnywhereRules.TryPersistConfiguredDatabaseFile(contentRoot, sqliteFile);
-        var fingerprint = DesktopLocalCatalog.ComputeDatabaseFingerprint(sqliteFile);
-        var fileBytes = File.Exists(sqliteFile) ? new FileInfo(sqliteFile).Length : 0L;
+        SqlAnywhereRules.TryPersistConfiguredDatabaseFile(contentRoot, databaseFile);
+        var fingerprint = DesktopLocalCatalog.ComputeDatabaseFingerprint(databaseFile);
+        var fileBytes = File.Exists(databaseFile) ? new FileInfo(databaseFile).Length : 0L;
         var previous = DesktopLocalCatalog.TryLoad(contentRoot);
         var (names, source) = await ListBaseTableInventoryAsync(db, cancellationToken);
         var tableCount = names.Count;

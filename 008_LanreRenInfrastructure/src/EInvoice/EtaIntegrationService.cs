@@ -316,8 +316,8 @@ public sealed class EtaIntegrationService
     {
         var settings = await LoadSettingsAsync(db, tenant, _runtime, ct);
         // True selects the preprod auth URL, false the production one, for the chosen channel.
-        var env = receipt ? settings.IsReceiptTest : settings.IsInvoiceTest;
-        var auth = env ? _runtime.EtaPreprodAuthUrl : _runtime.EtaProdAuthUrl;
+        var isTest = receipt ? settings.IsReceiptTest : settings.IsInvoiceTest;
+        var auth = isTest ? _runtime.EtaPreprodAuthUrl : _runtime.EtaProdAuthUrl;
         var client = _httpClientFactory.CreateClient();
         client.Timeout = TimeSpan.FromSeconds(30);
         return await EtaOAuthClient.TestAsync(client, auth, settings, receipt, ct);

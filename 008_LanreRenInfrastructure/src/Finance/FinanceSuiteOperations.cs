@@ -504,8 +504,8 @@ public sealed class FinanceSuiteOperations
         // installments are then marked fully paid, and the contract is closed no matter how the
         // allocation came out.
         var contract = await db.FinContracts.FirstAsync(c => c.Id == contractId, ct);
-        var innstalments = await db.FinInstallments.Where(i => i.ContractId == contractId).ToListAsync(ct);
-        foreach (var i in innstalments.Where(i => i.Status != "Paid"))
+        var installments = await db.FinInstallments.Where(i => i.ContractId == contractId).ToListAsync(ct);
+        foreach (var i in installments.Where(i => i.Status != "Paid"))
         {
             i.PrincipalPaid = i.PrincipalDue;
             i.InterestPaid = i.InterestDue;

@@ -30,7 +30,7 @@ public static class ActivityBakeryYearDemoPack
 
         var products = await db.Products.Where(p => p.CompanyId == request.CompanyId).ToListAsync(ct);
         var bread = products.First(p => p.Code == "BK-BREAD");
-        var finishedBig = products.First(p => p.Code == "BK-FINO");
+        var bun = products.First(p => p.Code == "BK-FINO");
         var flour = products.First(p => p.Code == "BK-FLOUR");
         var recipe = await db.BakeryRecipes.Include(r => r.Lines).FirstAsync(r => r.CompanyId == request.CompanyId && r.Code.StartsWith("BK-"), ct);
         var customers = await db.Parties.Where(p => p.CompanyId == request.CompanyId && p.IsCustomer).Take(8).ToListAsync(ct);
@@ -120,7 +120,7 @@ public static class ActivityBakeryYearDemoPack
                     TenantId = request.TenantId,
                     CompanyId = request.CompanyId,
                     BranchId = request.BranchId,
-                    ProductId = finishedBig.Id,
+                    ProductId = bun.Id,
                     WarehouseId = finWh,
                     Quantity = -30,
                     BatchCode = batch,
@@ -133,7 +133,7 @@ public static class ActivityBakeryYearDemoPack
                     TenantId = request.TenantId,
                     CompanyId = request.CompanyId,
                     BranchId = request.BranchId,
-                    ProductId = finishedBig.Id,
+                    ProductId = bun.Id,
                     WarehouseId = showWh.Value,
                     Quantity = 30,
                     BatchCode = batch,
@@ -178,10 +178,10 @@ public static class ActivityBakeryYearDemoPack
                         Id = Guid.NewGuid(),
                         OrderId = orderId,
                         LineNo = 2,
-                        ProductId = finishedBig.Id,
-                        Description = finishedBig.LocalName ?? finishedBig.Name,
+                        ProductId = bun.Id,
+                        Description = bun.LocalName ?? bun.Name,
                         Quantity = 40 + m * 3,
-                        UnitPrice = finishedBig.SalePrice,
+                        UnitPrice = bun.SalePrice,
                         TaxRate = 0.14m,
                     },
                 },
@@ -304,12 +304,12 @@ public static class ActivityBakeryYearDemoPack
                     {
                         Id = Guid.NewGuid(),
                         LineNo = 2,
-                        ProductId = finishedBig.Id,
+                        ProductId = bun.Id,
                         Quantity = 80,
-                        UnitPrice = finishedBig.SalePrice,
+                        UnitPrice = bun.SalePrice,
                         TaxRate = 0.14m,
-                        LineAmount = 80 * finishedBig.SalePrice,
-                        TaxAmount = 80 * finishedBig.SalePrice * 0.14m,
+                        LineAmount = 80 * bun.SalePrice,
+                        TaxAmount = 80 * bun.SalePrice * 0.14m,
                     },
                 },
             };

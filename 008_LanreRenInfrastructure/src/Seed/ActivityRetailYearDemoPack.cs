@@ -37,15 +37,15 @@ public static class ActivityRetailYearDemoPack
             return new { skipped = true, reason = "Retail year demo already seeded." };
         }
 
-        var tax = await db.TaxCodes.AsNoTracking()
+        var taxRate = await db.TaxCodes.AsNoTracking()
             .Where(t => t.CompanyId == request.CompanyId)
             .Select(t => t.Rate)
             .FirstOrDefaultAsync(ct);
         // A missing tax code yields the default decimal 0, so zero or negative rates fall back to
         // 0.14.
-        if (tax <= 0)
+        if (taxRate <= 0)
         {
-            tax = 0.14m;
+            taxRate = 0.14m;
         }
 
         var parties = await db.Parties.AsNoTracking()
@@ -112,7 +112,7 @@ public static class ActivityRetailYearDemoPack
                         Description = $"مبيعات تجزئة {monthIndex:00}",
                         Quantity = qty,
                         UnitPrice = unitPrice,
-                        TaxRate = tax,
+                        TaxRate = taxRate,
                     },
                 ],
             };
@@ -145,7 +145,7 @@ public static class ActivityRetailYearDemoPack
                         Description = $"نقطة بيع {monthIndex:00}",
                         Quantity = 2 + m % 3,
                         UnitPrice = unitPrice,
-                        TaxRate = tax,
+                        TaxRate = taxRate,
                     },
                 ],
             };

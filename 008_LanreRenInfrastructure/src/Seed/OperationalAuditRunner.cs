@@ -331,17 +331,17 @@ public static class OperationalAuditRunner
             // The customer's subledger balance is the signed sum of invoice bases, with credit
             // notes subtracted. It is passed as SubledgerBalance, while GlBalance and
             // StatementOutstanding are sent as zero.
-            var glBalance = invoices.Sum(i => IsCreditNote(i) ? -InvoiceBasis(i) : InvoiceBasis(i));
-            var statementOutstanding = invoices.Sum(i => PaymentAllocator.OutstandingOf(i));
+            var subledger = invoices.Sum(i => IsCreditNote(i) ? -InvoiceBasis(i) : InvoiceBasis(i));
+            var calculated = invoices.Sum(i => PaymentAllocator.OutstandingOf(i));
 
             // A customer with an empty code is labelled by name instead.
             samples.Add(new CustomerReconciliationSample(
                 party.Code.Length > 0 ? party.Code : party.Name,
                 GlBalance: 0m,
-                SubledgerBalance: glBalance,
+                SubledgerBalance: subledger,
                 AllocatedPayments: allocated,
                 StatementOutstanding: 0m,
-                CalculatedOutstanding: statementOutstanding));
+                CalculatedOutstanding: calculated));
         }
 
         return samples;
