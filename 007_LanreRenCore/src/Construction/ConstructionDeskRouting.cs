@@ -96,8 +96,9 @@ public static class ConstructionDeskRouting
 
         // This wide family runs before the site, claim, RFI and other checks, so a tab containing
         // "خط" or "ري" anywhere is taken as a measurement even if it also names, say, "مواد".
-        // Short needles like "ري" match inside longer words.
-        if (ContainsAny(
+        // Short needles like "ري" match inside longer words; "خط" inside "تخطيط" does not count,
+        // so planning tabs reach the schedule check below.
+        if (!ContainsAny(trimmed, "تخطيط") && ContainsAny(
                 trimmed,
                 "قياس",
                 "تقدم",

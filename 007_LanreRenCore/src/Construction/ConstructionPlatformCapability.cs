@@ -27,7 +27,7 @@ public static class ConstructionPlatformCapability
         var sector = ConstructionSectorCatalog.TryGet(sectorCode);
         if (sector is not null && string.Equals(sector.Family, "marine", StringComparison.OrdinalIgnoreCase))
         {
-            required.Add("CST-MEAS");
+            required.Add("CST-SECTOR");
         }
 
         // This removes case-insensitive duplicates and returns a new array, so callers cannot
@@ -112,7 +112,7 @@ public static class ConstructionPlatformCapability
         }
 
         // The sector-bound case combines the sector's base screens with the six activity screens.
-        // "CST-SECTOR" is not included.
+        // "CST-SECTOR" is included only for a marine sector.
         if (!string.IsNullOrWhiteSpace(binding?.SectorCode))
         {
             return RequiredScreensForSector(binding.SectorCode)

@@ -92,12 +92,12 @@ public static class AccountRenumberingEngine
     {
         var errors = new List<string>();
         // Only rows with status "Proposed" and a non-blank new code are checked for collisions.
-        // Locked, Skipped and Unchanged rows keep their codes and are not compared against
-        // proposals.
+        // Locked, Skipped and Unchanged rows keep their codes, so a proposal may not take one.
         var proposed = rows.Where(r => r.Status == "Proposed" && !string.IsNullOrWhiteSpace(r.NewCode)).ToList();
+        var kept = rows.Where(r => r.Status != "Proposed").Select(r => r.OldCode).ToHashSet(StringComparer.OrdinalIgnoreCase);
         // Duplicate proposed codes are compared case-insensitively, matching the comparer used
         // everywhere else in this class.
-        var duplicates = proposed.GroupBy(r => r.NewCode!, StringComparer.OrdinalIgnoreCase).Where(g => g.Count() > 1).ToList();
+        var duplicates = proposed.GroupBy(r => r.NewCode!, StringComparer.OrdinalIgnoreCase).Where(g => g.Count() > 1 || kept.Contains(g.Key)).ToList();
         if (duplicates.Count > 0)
         {
             errors.Add("أكواد جديدة مكررة في المحاكاة.");

@@ -22,21 +22,21 @@ public static class CoaOracleSegmentResolver
     /// <summary>الرقم الطبيعي أو المحلي → حساب رئيسي 3 خانات + حساب فرعي 4 خانات.</summary>
     public static MainSubSplit SplitMainSub(string? naturalOrLocal)
     {
-        // Separator handling inside StripSeparators decides whether a "-" survives for the split
-        // below.
-        var digits = CoaDimensionRegistry.StripSeparators(naturalOrLocal ?? string.Empty);
+        // StripSeparators drops "-" too, so the dash split below looks at the trimmed input.
+        var raw = (naturalOrLocal ?? string.Empty).Trim();
+        var digits = CoaDimensionRegistry.StripSeparators(raw);
         if (string.IsNullOrWhiteSpace(digits))
         {
             return new MainSubSplit("000", "0000");
         }
 
-        var dash = digits.IndexOf('-', StringComparison.Ordinal);
+        var dash = raw.IndexOf('-', StringComparison.Ordinal);
         // A dash at the very start or end is not used as a split point.
-        if (dash > 0 && dash < digits.Length - 1)
+        if (dash > 0 && dash < raw.Length - 1)
         {
             return new MainSubSplit(
-                PadMain(digits[..dash]),
-                PadSub(digits[(dash + 1)..]));
+                PadMain(raw[..dash]),
+                PadSub(raw[(dash + 1)..]));
         }
 
         // Purely numeric codes longer than 4 keep their last 4 digits as the sub part: 11010105

@@ -365,6 +365,8 @@ public static class ActivityBakeryYearDemoPack
         db.BakeryWasteEntries.RemoveRange(waste);
         var qc = await db.BakeryQualityChecks.Where(q => q.CompanyId == companyId && q.Number.StartsWith(DocPrefix)).ToListAsync(ct);
         db.BakeryQualityChecks.RemoveRange(qc);
+        var stock = await db.StockLedger.Where(s => s.CompanyId == companyId && s.BatchCode != null && s.BatchCode.StartsWith(DocPrefix)).ToListAsync(ct);
+        db.StockLedger.RemoveRange(stock);
         await db.SaveChangesAsync(ct);
     }
 }

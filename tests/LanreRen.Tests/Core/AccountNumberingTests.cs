@@ -34,4 +34,20 @@ public class AccountNumberingTests
         Assert.Equal(ok, AccountNumbering.TryParse(code, out var c, out var b, out var l));
         Assert.Equal((company, branch, local), (c, b, l));
     }
+
+    [Fact]
+    public void Oracle_split_takes_main_and_sub_from_either_side_of_a_dash()
+    {
+        Assert.Equal(new CoaOracleSegmentResolver.MainSubSplit("011", "0005"), CoaOracleSegmentResolver.SplitMainSub("11-5"));
+    }
+
+    [Fact]
+    public void Renumber_validation_refuses_a_proposed_code_that_a_kept_account_still_holds()
+    {
+        static AccountRenumberSimulationRow Row(string oldCode, string newCode, string status) =>
+            new(Guid.NewGuid(), oldCode, "", "", newCode, "", "", 0, 0, 0m, status, "");
+
+        Assert.True(AccountRenumberingEngine.ValidateSimulation([Row("DEMO/HQ/1010", "", "Locked"), Row("DEMO/HQ/ 1020", "DEMO/HQ/1020", "Proposed")]).IsSuccess);
+        Assert.False(AccountRenumberingEngine.ValidateSimulation([Row("DEMO/HQ/1010", "", "Locked"), Row("DEMO/HQ/ 1010", "DEMO/HQ/1010", "Proposed")]).IsSuccess);
+    }
 }

@@ -118,6 +118,22 @@ public class InstallBootstrapTests : IClassFixture<DemoSeededDatabase>
         Assert.True(await db.Parties.AnyAsync());
     }
 
+    [Fact]
+    public async Task Bakery_year_demo_reseeded_with_force_keeps_one_set_of_stock_movements()
+    {
+        using var copy = _demo.Copy();
+        await using var db = copy.Open();
+        var branch = await db.Branches.FirstAsync(b => b.CompanyId == DatabaseSeeder.DemoCompanyId);
+        var request = new CompanyProvisionRequest { TenantId = DatabaseSeeder.DemoTenantId, CompanyId = DatabaseSeeder.DemoCompanyId, BranchId = branch.Id };
+        var now = new DateTimeOffset(2026, 6, 15, 0, 0, 0, TimeSpan.Zero);
+
+        await ActivityBakeryYearDemoPack.EnsureAsync(db, request, now, force: false, default);
+        var seeded = await db.StockLedger.CountAsync();
+        await ActivityBakeryYearDemoPack.EnsureAsync(db, request, now, force: true, default);
+
+        Assert.Equal(seeded, await db.StockLedger.CountAsync());
+    }
+
     private static async Task<int[]> RowCountsAsync(LanreRenDbContext db) =>
     [
         await db.Tenants.CountAsync(), await db.Companies.CountAsync(), await db.Branches.CountAsync(),
